@@ -1,0 +1,90 @@
+using GarraRel.Bluetooth.Device;
+using JalmeVia.Bluetooth.Commands;
+using JalmeVia.Bluetooth.Notifications;
+using JalmeVia.Device;
+using JalmeVia.GameManagement.Communications;
+using System;
+using UnityEngine;
+
+namespace JalmeVia.GameManagement.Versionning
+{
+    public class FirmwareVersionValidator : MonoBehaviour, IFirmwareVersionValidator
+    {
+        private const string TAG = "FirmwareVersionValidator";
+
+        [Header("Version")]
+        [SerializeField]
+        private string m_TargetVersion;
+
+        public string Version
+        {
+            get
+            {
+                return mVersion;
+            }
+        }
+
+        private bool mRequesting;
+        private string mVersion;
+        private readonly FirmwareVersionNotification_Packet NotificationReader = new FirmwareVersionNotification_Packet();
+
+        private void OnDestroy()
+        {
+            Dispose();
+        }
+
+        public void RequestVersion()
+        {
+            // Only one request at a time; a lost reply leaves this flag set and blocks further
+            // requests.
+            if (mRequesting)
+            {
+                return;
+            }
+            if(!DeviceManager.Instance.IsConnectedToDevice)
+            {
+                return;
+            }
+            mRequesting = true;
+            // The old version is cleared so callers can tell no reply has arrived yet.
+            mVersion = null;
+
+            // Subscribes before sending so a quick reply is not missed.
+            DeviceManager.Instance.NotificationReceived += OnNotificationReceived;
+            DeviceManager.Instance.ConnectedDevice.Robot.SendCommand(new GetFirmwareCommand());
+        }
+
+        public void Dispose()
+        {
+            if (DeviceManager.IsInstantiated)
+            {
+                DeviceManager.Instance.NotificationReceived -= OnNotificationReceived;
+            }
+        }
+
+        public bool CheckVersionUpdateRequired()
+        {
+            // Ordinal comparison of version strings: "10.0" sorts before "9.0". A null version
+            // sorts first, so update is required.
+            return string.CompareOrdinal(mVersion, m_TargetVersion) < 0;
+        }
+
+        private void OnNotificationReceived(byte[] aBytes)
+        {
+            NotificationType notificationType = (NotificationType)(aBytes[0]);
+            if (notificationType == NotificationType.FirmwareVersion)
+            {
+                NotificationReader.Read(aBytes);
+                mVersion = NotificationReader.FirmwareVersion;
+                // The listener stays subscribed, so later firmware notifications still update the
+                // version.
+                mRequesting = false;
+                // The device may have disconnected while the request was pending.
+                if (DeviceManager.Instance.ConnectedDevice != null)
+                {
+                    DeviceManager.Instance.ConnectedDevice.Version = mVersion;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace UnityEngine.UI.Extensions
+{
+    public interface IBoxSelectable
+    {
+        bool selected { get; set; }
+
+        bool preSelected { get; set; }
+
+        /// <summary>
+        /// Matches Component.transform, so a MonoBehaviour satisfies it without extra code.
+        /// </summary>
+        Transform transform { get; }
+    }
+}
