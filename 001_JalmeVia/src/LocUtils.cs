@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using ArabicSupport;
 using I2.Loc;
 using TMPro;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GarraRel.Localization;
 using GarraRel.Screens;
 using GarraRel.UI;
 using ToolkitEvent;

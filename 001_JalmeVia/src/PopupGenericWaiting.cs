@@ -69,7 +69,7 @@ public class PopupGenericWaiting : BasePopup
     private void OnBtnClickLeave()
     {
         // Confirm for leaving
-        PopupHelper.PromptGenericPopup(EScreen.MatchLeavePopup, new Dictionary<ECustomPopupButton, object>
+        PopupHelper.PromptGenericPopup(EScreen.Popup_Generic_QuitMatch, new Dictionary<ECustomPopupButton, object>
         {
             { ECustomPopupButton.Cancel, 0 },
             { ECustomPopupButton.Leave, 1 },

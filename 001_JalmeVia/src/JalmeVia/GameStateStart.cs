@@ -1,4 +1,3 @@
-using GarraRel.Extensions;
 using GarraRel.Save;
 using ToolkitEvent;
 using UnityEngine;

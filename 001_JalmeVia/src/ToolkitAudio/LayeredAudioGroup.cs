@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine.Audio;
-using Debug = GarraRel.Utility.Debug.Debug;
 
 namespace ToolkitAudio
 {

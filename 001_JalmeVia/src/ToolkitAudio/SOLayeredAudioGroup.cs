@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Debug = GarraRel.Utility.Debug.Debug;
 using UnityEngine;
 using UnityEngine.Audio;
 

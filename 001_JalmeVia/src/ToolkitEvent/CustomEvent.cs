@@ -422,6 +422,37 @@ namespace ToolkitEvent
         }
 
         /// <summary>
+        /// Remove a listener
+        /// </summary>
+        /// <param name="aFunction">A function.</param>
+        public void RemoveListener<T1, T2, T3, T4>(Action<T1, T2, T3, T4> aFunction)
+        {
+            for (int i = 0; i < mListeners.Count; i++)
+            {
+                Listener4<T1, T2, T3, T4> item = mListeners[i] as Listener4<T1, T2, T3, T4>;
+                if (item != null)
+                {
+                    if (item.mCallback == aFunction)
+                    {
+                        mDeletedListener.Add(item);
+                        break;
+                    }
+                }
+            }
+            if (mNestedDispatchCount <= 0)
+            {
+                if (mDeletedListener.Count > 0)
+                {
+                    //remove the listener delete in nested calls
+                    foreach (BaseListener item in mDeletedListener)
+                    {
+                        mListeners.Remove(item);
+                    }
+                    mDeletedListener.Clear();
+                }
+            }
+        }
+        /// <summary>
         /// Dispatch an event in an async call
         /// </summary>
         /// <param name="aParams">A parameters.</param>

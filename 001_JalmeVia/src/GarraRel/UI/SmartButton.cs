@@ -1,5 +1,5 @@
 namespace GarraRel.UI {
-    using GarraRel.Core;
+    using Core;
     using ToolkitAudio;
     using UnityEngine;
     using UnityEngine.Events;

@@ -1,4 +1,3 @@
-using SolsaLio.UnitySDK.Bluetooth;
 
 namespace JalmeVia.Device
 {

@@ -1,4 +1,3 @@
-using SolsaLio.UnitySDK.Bluetooth;
 using System;
 
 namespace JalmeVia.GameManagement

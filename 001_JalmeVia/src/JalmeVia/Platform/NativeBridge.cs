@@ -33,7 +33,7 @@ namespace JalmeVia.Platform
             EPlatformPermission aPermission, 
             EPermissionRequestCode aRequestCode, 
             System.Action<EPermissionRequestResult> aResponseCallback,
-            bool aCheck = true)
+            bool aShowAppInfoIfNeeded = true)
         {
             AssertBridgeInitialized();
 
@@ -74,7 +74,7 @@ namespace JalmeVia.Platform
                 // EPermissionRequestResult.
                 EPermissionRequestResult requestResult = (EPermissionRequestResult)int.Parse(responseArguments[0]);
                 delegateObject.DynamicInvoke(requestResult);
-            }, permissionName, (int)aRequestCode, aCheck);
+            }, permissionName, (int)aRequestCode, aShowAppInfoIfNeeded);
         }
         
         public void OpenAppSettings()

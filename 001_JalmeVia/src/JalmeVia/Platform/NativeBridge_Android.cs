@@ -4,14 +4,14 @@ using UnityEngine;
 
 namespace JalmeVia.Platform
 {
-    using GarraRel.Utility.ExtensionMethods;
-
     /// <summary>
     /// Sends platform requests to a static Java class through JNI.
     /// </summary>
-    public class NativeBridge_Android : PlatformNativeBridge
+    public partial class NativeBridge_Android : PlatformNativeBridge
     {
         private readonly AndroidJavaObject mJavaBridge;
+
+        public static int PermissionRequestCode = 42;
 
         public NativeBridge_Android()
         {

@@ -1,6 +1,5 @@
 using System.Collections;
 using GarraRel.Screens;
-using JalmeVia.Achievements;
 using TD;
 using UnityEngine;
 using UnityEngine.Video;

@@ -1,7 +1,6 @@
 using JalmeVia.Screens.Components;
 using JalmeVia.Screens.Utility;
 using JalmeVia.ProfileManagement;
-using JalmeVia.Inputs;
 using TD;
 using GarraRel.Save;
 using GarraRel.UI;
@@ -10,7 +9,6 @@ using UnityEngine.UI;
 using JalmeVia.GameManagement;
 using JalmeVia.CarMoves;
 using GarraRel.Utility.Extensions;
-using GarraRel.RuntimeReferences;
 
 namespace JalmeVia.Screens
 {
@@ -178,25 +176,25 @@ namespace JalmeVia.Screens
             {
                 case SectionTab.Avatars:
                     aSection.mListController.LoadSelectionItemGrid(
-                        aItems: ProfileManager.Instance.GetAvatarIconConfigs(),
-                        aItemLoadCallback: (aItem, aConfig) =>
+                        aItemsData: ProfileManager.Instance.GetAvatarIconConfigs(),
+                        aItemSetter: (aItem, aConfig) =>
                         {
                             aItem.Id = aConfig.m_Id;
                             aItem.Name = aConfig.m_Name;
                             aItem.SetIcon(aConfig.m_Icon);
                         },
-                        aSelectedItemId: ProfileManager.Instance.AvatarId);
+                        aSelectedId: ProfileManager.Instance.AvatarId);
                     break;
                 case SectionTab.CelebrationMoves:
                     aSection.mListController.LoadSelectionItemGrid(
-                        aItems: ProfileManager.Instance.GetCelebrationMoves(true), 
-                        aItemLoadCallback: (aItem, aConfig) =>
+                        aItemsData: ProfileManager.Instance.GetCelebrationMoves(true), 
+                        aItemSetter: (aItem, aConfig) =>
                         {
                             aItem.Id = aConfig.m_Id;
                             aItem.Name = aConfig.m_Name;
                             aItem.SetIcon(aConfig.m_Icon);
                         },
-                        aSelectedItemId: ProfileManager.Instance.CelebrationMoveId);
+                        aSelectedId: ProfileManager.Instance.CelebrationMoveId);
                     break;
             }
         }

@@ -6,21 +6,17 @@ using GarraRel.Bluetooth.Device;
 using GarraRel.Utility.Extensions;
 using I2.Loc;
 using JalmeVia.Bluetooth.Controllers;
-using JalmeVia.Bluetooth.Controllers.Extensions;
 using JalmeVia.Bluetooth.Debugging;
 using JalmeVia.Debugging;
 using JalmeVia.GameManagement;
 using JalmeVia.GameManagement.Extensions;
-using JalmeVia.Save.Extensions;
-using JalmeVia.Save.Models;
 using JalmeVia.Screens.Components;
-using JalmeVia.Screens.Helpers;
 using JalmeVia.Texts;
+using Core;
 using ToolkitEvent;
 using ToolkitUI.ScreenManagement;
 using UnityEngine;
 using UnityEngine.UI;
-using Utility.Animations;
 using Utility.Unity;
 using Random = UnityEngine.Random;
 
@@ -565,13 +561,13 @@ namespace JalmeVia.Screens
 			// nothing.
 			if ((mConfigDirty & EDirtyFlag.GameConfig) == EDirtyFlag.GameConfig)
 			{
-				DeviceMonitor.LogToFile("Action", "Changing Config to: {0}", mLobby.Configuration);
+				DeviceMonitor.LogToFile("Action", "Changing Config to: {0}", DebugLogger.ELogLevel.Info, mLobby.Configuration);
 				mLobby.SetConfiguration(mLobby.Configuration);
 				mConfigDirty &= ~EDirtyFlag.GameConfig;
 			}
 			if ((mConfigDirty & EDirtyFlag.CarSpeed) == EDirtyFlag.CarSpeed)
 			{
-				DeviceMonitor.LogToFile("Action", "Changing Car Speed Config to: {0}", (EControlSpeed)m_CarSpeedOption.SelectedValue);
+				DeviceMonitor.LogToFile("Action", "Changing Car Speed Config to: {0}", DebugLogger.ELogLevel.Info, (EControlSpeed)m_CarSpeedOption.SelectedValue);
 				mLobby.SetCarSpeed((EControlSpeed)m_CarSpeedOption.SelectedValue);
 				mConfigDirty &= ~EDirtyFlag.CarSpeed;
 			}

@@ -226,7 +226,7 @@ namespace JalmeVia.Screens
                 {
                     // No game exists, so the player is offered to create one. Choosing Create
                     // restarts the whole create flow.
-                    PopupHelper.PromptGenericPopup(EScreen.Popup_Generic_GameNotCreatedYet, new Dictionary<ECustomPopupButton, object>()
+                    PopupHelper.PromptGenericPopup(EScreen.Popup_Generic_NoMultiplayerGame, new Dictionary<ECustomPopupButton, object>()
                     {
                         { ECustomPopupButton.Create, 0b1 },
                         { ECustomPopupButton.Cancel, 0b0 },

@@ -7,7 +7,6 @@ using GarraRel.Save;
 using GarraRel.Screens;
 using GarraRel.UI;
 using GarraRel.Utility.Attributes;
-using GarraRel.Utility.Editor;
 using GarraRel.Utility.Extensions;
 using GarraRel.Utility.Unity;
 using I2.Loc;
@@ -18,7 +17,6 @@ using TMPro;
 using ToolkitAudio;
 using ToolkitEvent;
 using ToolkitUI;
-using ToolkitUI.AdvancedButton;
 using ToolkitUI.ScreenManagement;
 using UnityEngine;
 using UnityEngine.UI;
@@ -358,7 +356,7 @@ namespace JalmeVia.Screens
 				{ECustomPopupButton.Leave, 1}
 			};
 
-			PopupHelper.PromptGenericPopup<int>(EScreen.Popup_Default, customButtons, "UI/POPUP/QuitMatch/Title", "UI/POPUP/QuitMatch/Desc", (int aResult) =>
+			PopupHelper.PromptGenericPopup<int>(EScreen.Popup_Generic_QuitMatch, customButtons, "UI/POPUP/QuitMatch/Title", "UI/POPUP/QuitMatch/Desc", (int aResult) =>
 			{
 				// 1 is the value bound to the Leave button in the dictionary above; Cancel (0)
 				// does nothing.
@@ -382,7 +380,7 @@ namespace JalmeVia.Screens
 					{ECustomPopupButton.Continue, 1}
 				};
 
-				PopupHelper.PromptGenericPopup<int>(EScreen.Popup_Confirmation, customButtons, "UI/POPUP/PairNewCar/Title", "UI/POPUP/PairNewCar/Desc", (int aResult) =>
+				PopupHelper.PromptGenericPopup<int>(EScreen.Popup_Generic_PairNewCar, customButtons, "UI/POPUP/PairNewCar/Title", "UI/POPUP/PairNewCar/Desc", (int aResult) =>
 				{
 					if(aResult == 1)
 					{

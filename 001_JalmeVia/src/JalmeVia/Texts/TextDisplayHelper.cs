@@ -1,5 +1,3 @@
-using ArabicSupport;
-using JalmeVia.ProfileManagement;
 using UnityEngine;
 
 namespace JalmeVia.Texts {

@@ -1,5 +1,4 @@
 using GarraRel.Utility.Interfaces;
-using IoC;
 
 namespace ToolkitUI.ScreenManagement
 {

@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Debug = GarraRel.Utility.Debug.Debug;
 using ListExtensions = GarraRel.Utility.Extensions.ListExtensions;
-using UnityExtensions = GarraRel.Utility.Extensions.UnityExtensions;
 using UnityEngine;
 
 namespace ToolkitUI.ScreenManagement

@@ -9,7 +9,7 @@ using JalmeVia.GameManagement;
 using JalmeVia.Save;
 using JalmeVia.Screens;
 using JalmeVia.Debugging;
-using JalmeVia.Screens.VideoClipPopup;
+using static JalmeVia.Screens.VideoClipPopup;
 
 namespace Brareno.Screens.Debug
 {
@@ -211,10 +211,10 @@ namespace Brareno.Screens.Debug
 
         private void OnTriggerGoalVideo(EGoal aGoal)
         {
-            // Goal A plays the 09_A celebration; every other goal plays 10_B.
+            // Goal A plays the orange team's celebration; every other goal plays the blue team's.
             SPopupConfig popupConfig = new SPopupConfig
             {
-                Cinematic = aGoal == EGoal.GoalA ? EGameCinematic.Cin_GoalCel_09_A : EGameCinematic.Cin_GoalCel_10_B
+                Cinematic = aGoal == EGoal.GoalA ? EGameCinematic.OrangeTeamScored : EGameCinematic.BlueTeamScored
             };
 
             ScreenManager.Instance.ShowPopupWithParameter(EScreen.Popup_VideoCinematic, popupConfig);

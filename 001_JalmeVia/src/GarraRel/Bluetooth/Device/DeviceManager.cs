@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using GarraRel.Bluetooth.Core;
 using GarraRel.Bluetooth.Device.Validations;
 using GarraRel.Utility.Extensions;
-using Gaia;
 using I2.Loc;
 using MCPP;
 using JalmeVia.Debugging;
@@ -13,7 +12,6 @@ using JalmeVia.Device;
 using JalmeVia.Device.Extensions;
 using JalmeVia.GameManagement.Extensions;
 using JalmeVia.Platform;
-using ToolkitController;
 using ToolkitEvent;
 using ToolkitUI;
 using ToolkitUI.ScreenManagement;
@@ -515,7 +513,7 @@ namespace GarraRel.Bluetooth.Device
 			mStateMachine.Register(EState.Disconnecting, EStateAction.Update, OnDisconnectingUpdate);
 			mStateMachine.Register(EState.Disconnected, EStateAction.OnEnter, OnDisconnectedEnter);
 			mStateMachine.Register(EState.Disconnected, EStateAction.Update, OnDisconnectedUpdate);
-			mStateMachine.ChangeState(EState.Initializing, bIgnoreIfStateIsAlreadyApplied: false);
+			mStateMachine.ChangeState(EState.Initializing, aFlushCommand: false);
 			mStateMachine.StateChanged += delegate
 			{
 			};

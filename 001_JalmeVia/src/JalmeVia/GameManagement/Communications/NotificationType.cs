@@ -1,4 +1,3 @@
-using SolsaLio.UnitySDK.Bluetooth.Data.Messages;
 
 namespace JalmeVia.GameManagement.Communications
 {

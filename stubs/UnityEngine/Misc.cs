@@ -1,0 +1,609 @@
+// Stand-in for the Unity engine: attributes, logging, application, input, maths, assets, scenes and web requests. Not the engine.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    #region Attributes
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute
+    {
+    }
+
+    public abstract class PropertyAttribute : Attribute
+    {
+    }
+
+    public class HeaderAttribute : PropertyAttribute
+    {
+        public HeaderAttribute(string aHeader) { }
+    }
+
+    public class TooltipAttribute : PropertyAttribute
+    {
+        public TooltipAttribute(string aTooltip) { }
+    }
+
+    public sealed class HideInInspector : Attribute
+    {
+    }
+
+    public sealed class AddComponentMenu : Attribute
+    {
+        public AddComponentMenu(string aMenu) { }
+    }
+
+    public sealed class RequireComponent : Attribute
+    {
+        public RequireComponent(Type aType) { }
+    }
+
+    public sealed class CreateAssetMenuAttribute : Attribute
+    {
+        public string fileName { get; set; }
+        public string menuName { get; set; }
+        public int order { get; set; }
+    }
+
+    #endregion
+
+    public enum LogType
+    {
+        Error,
+        Assert,
+        Warning,
+        Log,
+        Exception
+    }
+
+    public class Debug
+    {
+        /// <summary>
+        /// Stand-in only: where the log goes (standard error unless the host says otherwise).
+        /// </summary>
+        public static TextWriter Output = Console.Error;
+
+        /// <summary>
+        /// Stand-in only: every line logged, with its type, for a host or a test to read.
+        /// </summary>
+        public static event Action<LogType, string> LogReceived;
+
+        static void Write(LogType aType, object aMessage)
+        {
+            string lText = aMessage == null ? "Null" : aMessage.ToString();
+            LogReceived?.Invoke(aType, lText);
+            Output?.WriteLine(aType == LogType.Log ? lText : aType + ": " + lText);
+        }
+
+        public static void Log(object aMessage) { Write(LogType.Log, aMessage); }
+        public static void LogWarning(object aMessage) { Write(LogType.Warning, aMessage); }
+        public static void LogError(object aMessage) { Write(LogType.Error, aMessage); }
+        public static void LogException(Exception aException) { Write(LogType.Exception, aException); }
+        public static void LogFormat(string aFormat, params object[] aArgs) { Write(LogType.Log, string.Format(aFormat, aArgs)); }
+        public static void LogWarningFormat(string aFormat, params object[] aArgs) { Write(LogType.Warning, string.Format(aFormat, aArgs)); }
+        public static void LogErrorFormat(string aFormat, params object[] aArgs) { Write(LogType.Error, string.Format(aFormat, aArgs)); }
+    }
+
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16
+    }
+
+    public enum NetworkReachability
+    {
+        NotReachable,
+        ReachableViaCarrierDataNetwork,
+        ReachableViaLocalAreaNetwork
+    }
+
+    public enum SystemLanguage
+    {
+        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English,
+        Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian,
+        Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian,
+        SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese,
+        ChineseSimplified, ChineseTraditional, Unknown
+    }
+
+    public static class Application
+    {
+        /// <summary>
+        /// The code's only back ends are the Android ones.
+        /// </summary>
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
+        public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "unity-persistent");
+        public static string streamingAssetsPath { get; set; } = "jar:file:///android_asset";
+        public static string identifier { get; set; } = "com.garrarel.jalmevia";
+        public static string version { get; set; } = "1.0.0";
+        public static bool isEditor { get { return false; } }
+        public static bool isPlaying { get { return true; } }
+        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+
+        /// <summary>
+        /// Stand-in only: every URL the game asked to open.
+        /// </summary>
+        public static readonly List<string> OpenedUrls = new List<string>();
+
+        public static void OpenURL(string aUrl)
+        {
+            OpenedUrls.Add(aUrl);
+        }
+    }
+
+    public static class SystemInfo
+    {
+        public static string deviceName { get; set; } = "Stand-in phone";
+        public static string deviceModel { get; set; } = "Stand-in";
+        public static string operatingSystem { get; set; } = "Android OS 12 / API-31";
+    }
+
+    public static class Screen
+    {
+        public static int sleepTimeout { get; set; }
+        public static int width { get; set; } = 1920;
+        public static int height { get; set; } = 1080;
+    }
+
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+        public const int SystemSetting = -2;
+    }
+
+    public enum KeyCode
+    {
+        None = 0,
+        Escape = 27
+    }
+
+    public class LocationService
+    {
+        public bool isEnabledByUser { get; set; } = true;
+    }
+
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> mKeysDown = new HashSet<KeyCode>();
+
+        public static Vector3 mousePosition { get; set; }
+        public static LocationService location { get; } = new LocationService();
+
+        /// <summary>
+        /// Stand-in only: the key counts as pressed during the next frame (the host's back key).
+        /// </summary>
+        public static void PressKey(KeyCode aKey)
+        {
+            mKeysDown.Add(aKey);
+        }
+
+        public static bool GetKeyDown(KeyCode aKey)
+        {
+            return mKeysDown.Contains(aKey);
+        }
+
+        public static bool GetMouseButtonDown(int aButton)
+        {
+            return false;
+        }
+
+        internal static void EndFrame()
+        {
+            mKeysDown.Clear();
+        }
+    }
+
+    public struct Mathf
+    {
+        public const float PI = (float)Math.PI;
+        public const float Epsilon = float.Epsilon;
+
+        public static float Abs(float f) { return Math.Abs(f); }
+        public static int Abs(int i) { return Math.Abs(i); }
+        public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
+        public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
+        public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
+        public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
+        public static float InverseLerp(float a, float b, float v) { return a == b ? 0f : Clamp01((v - a) / (b - a)); }
+        public static float Max(float a, float b) { return Math.Max(a, b); }
+        public static int Max(int a, int b) { return Math.Max(a, b); }
+        public static float Min(float a, float b) { return Math.Min(a, b); }
+        public static int Min(int a, int b) { return Math.Min(a, b); }
+        public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
+        public static int FloorToInt(float f) { return (int)Math.Floor(f); }
+        public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
+        public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
+        public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
+        public static bool Approximately(float a, float b) { return Math.Abs(a - b) < 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b))); }
+    }
+
+    public static class Random
+    {
+        static readonly System.Random mRandom = new System.Random();
+
+        public static float Range(float aMin, float aMax) { return aMin + (float)mRandom.NextDouble() * (aMax - aMin); }
+
+        /// <summary>
+        /// The maximum is excluded, as in Unity.
+        /// </summary>
+        public static int Range(int aMin, int aMax) { return aMax <= aMin ? aMin : mRandom.Next(aMin, aMax); }
+
+        public static float value { get { return (float)mRandom.NextDouble(); } }
+    }
+
+    public struct Vector2
+    {
+        public float x;
+        public float y;
+
+        public Vector2(float aX, float aY) { x = aX; y = aY; }
+
+        public static Vector2 zero { get { return new Vector2(0, 0); } }
+        public static Vector2 one { get { return new Vector2(1, 1); } }
+        public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
+
+        public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
+        public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
+        public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
+        public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
+        public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
+        public override string ToString() { return "(" + x.ToString("F2") + ", " + y.ToString("F2") + ")"; }
+    }
+
+    public struct Vector3
+    {
+        public float x;
+        public float y;
+        public float z;
+
+        public Vector3(float aX, float aY, float aZ) { x = aX; y = aY; z = aZ; }
+        public Vector3(float aX, float aY) : this(aX, aY, 0) { }
+
+        public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
+        public static Vector3 one { get { return new Vector3(1, 1, 1); } }
+
+        public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
+        public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
+        public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+        public override string ToString() { return "(" + x.ToString("F2") + ", " + y.ToString("F2") + ", " + z.ToString("F2") + ")"; }
+    }
+
+    public struct Color
+    {
+        public float r;
+        public float g;
+        public float b;
+        public float a;
+
+        public Color(float aR, float aG, float aB, float aA = 1f) { r = aR; g = aG; b = aB; a = aA; }
+
+        public static Color clear { get { return new Color(0, 0, 0, 0); } }
+        public static Color white { get { return new Color(1, 1, 1, 1); } }
+        public static Color black { get { return new Color(0, 0, 0, 1); } }
+    }
+
+    public struct Rect
+    {
+        public float x;
+        public float y;
+        public float width;
+        public float height;
+
+        public Rect(float aX, float aY, float aWidth, float aHeight)
+        {
+            x = aX;
+            y = aY;
+            width = aWidth;
+            height = aHeight;
+        }
+
+        public float xMin { get { return x; } }
+        public float yMin { get { return y; } }
+        public float xMax { get { return x + width; } }
+        public float yMax { get { return y + height; } }
+        public bool Contains(Vector2 aPoint) { return aPoint.x >= x && aPoint.x < xMax && aPoint.y >= y && aPoint.y < yMax; }
+        public override string ToString() { return "(x:" + x + ", y:" + y + ", width:" + width + ", height:" + height + ")"; }
+    }
+
+    public class RectOffset
+    {
+        public int left;
+        public int right;
+        public int top;
+        public int bottom;
+
+        public RectOffset() { }
+
+        public RectOffset(int aLeft, int aRight, int aTop, int aBottom)
+        {
+            left = aLeft;
+            right = aRight;
+            top = aTop;
+            bottom = aBottom;
+        }
+
+        public int horizontal { get { return left + right; } }
+        public int vertical { get { return top + bottom; } }
+    }
+
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
+
+    public class ScriptableObject : Object
+    {
+        /// <summary>
+        /// Unity's asset factory. The host fills the asset and then calls OnAfterDeserialize where the
+        /// asset takes serialization callbacks, as a load would.
+        /// </summary>
+        public static T CreateInstance<T>() where T : ScriptableObject
+        {
+            var lAsset = (T)Activator.CreateInstance(typeof(T), true);
+            lAsset.name = typeof(T).Name;
+            return lAsset;
+        }
+    }
+
+    public class Texture : Object
+    {
+    }
+
+    public sealed class Texture2D : Texture
+    {
+    }
+
+    /// <summary>
+    /// A blank placeholder: the art is not here.
+    /// </summary>
+    public sealed class Sprite : Object
+    {
+        public Sprite() { }
+        public Sprite(string aName) { name = aName; }
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+    }
+
+    public static class Resources
+    {
+        /// <summary>
+        /// Stand-in only: the assets by path, which the host fills (blank placeholders for art).
+        /// </summary>
+        public static readonly Dictionary<string, Object> Assets = new Dictionary<string, Object>();
+
+        public static ResourceRequest LoadAsync(string aPath)
+        {
+            Assets.TryGetValue(aPath, out Object lAsset);
+            return new ResourceRequest { asset = lAsset, isDone = true };
+        }
+
+        public static T Load<T>(string aPath) where T : Object
+        {
+            Assets.TryGetValue(aPath, out Object lAsset);
+            return lAsset as T;
+        }
+
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            return new AsyncOperation { isDone = true };
+        }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode
+    {
+        Single,
+        Additive
+    }
+
+    public static class SceneManager
+    {
+        internal const string DontDestroyOnLoadScene = "DontDestroyOnLoad";
+        static readonly Dictionary<string, Action> mBuilders = new Dictionary<string, Action>();
+        static readonly List<(string Name, LoadSceneMode Mode, AsyncOperation Operation)> mPending = new List<(string, LoadSceneMode, AsyncOperation)>();
+        static readonly List<string> mLoaded = new List<string>();
+        static string mBuilding;
+
+        /// <summary>
+        /// The scene a new root object belongs to: the one being built, else the active one.
+        /// </summary>
+        internal static string CurrentScene
+        {
+            get { return mBuilding ?? mLoaded.FirstOrDefault(); }
+        }
+
+        /// <summary>
+        /// Stand-in only: what the scene of that name holds is made by this builder.
+        /// </summary>
+        public static void RegisterBuilder(string aSceneName, Action aBuilder)
+        {
+            mBuilders[aSceneName] = aBuilder;
+        }
+
+        public static bool IsLoaded(string aSceneName)
+        {
+            return mLoaded.Contains(aSceneName);
+        }
+
+        public static void LoadScene(string aSceneName, LoadSceneMode aMode = LoadSceneMode.Single)
+        {
+            Load(aSceneName, aMode);
+        }
+
+        /// <summary>
+        /// The scene is built during the next frame; the operation is done after it.
+        /// </summary>
+        public static AsyncOperation LoadSceneAsync(string aSceneName, LoadSceneMode aMode = LoadSceneMode.Single)
+        {
+            var lOperation = new AsyncOperation();
+            mPending.Add((aSceneName, aMode, lOperation));
+            return lOperation;
+        }
+
+        public static AsyncOperation UnloadSceneAsync(string aSceneName)
+        {
+            Unload(aSceneName);
+            return new AsyncOperation { isDone = true };
+        }
+
+        internal static void RunPendingLoads()
+        {
+            foreach (var lLoad in mPending.ToArray())
+            {
+                mPending.Remove(lLoad);
+                Load(lLoad.Name, lLoad.Mode);
+                lLoad.Operation.isDone = true;
+            }
+        }
+
+        internal static void Reset()
+        {
+            mPending.Clear();
+            mLoaded.Clear();
+            mBuilding = null;
+        }
+
+        static void Load(string aSceneName, LoadSceneMode aMode)
+        {
+            if (!mBuilders.TryGetValue(aSceneName, out Action lBuilder))
+                throw new ArgumentException("Scene '" + aSceneName + "' couldn't be loaded: no builder is registered for it");
+            if (aMode == LoadSceneMode.Single)
+            {
+                foreach (string lScene in mLoaded.ToArray())
+                    Unload(lScene);
+            }
+            mLoaded.Add(aSceneName);
+            mBuilding = aSceneName;
+            try
+            {
+                lBuilder();
+            }
+            finally
+            {
+                mBuilding = null;
+            }
+        }
+
+        static void Unload(string aSceneName)
+        {
+            mLoaded.Remove(aSceneName);
+            foreach (GameObject lObject in Engine.Objects.ToArray())
+            {
+                if (lObject.transform.parent == null && lObject.mScene == aSceneName)
+                    Object.Destroy(lObject);
+            }
+        }
+    }
+}
+
+namespace UnityEngine.Assertions
+{
+    public static class Assert
+    {
+        public static void IsNotNull<T>(T aValue) where T : class
+        {
+            if (aValue == null)
+                Debug.LogError("Assertion failed. Value was Null");
+        }
+
+        public static void IsTrue(bool aCondition)
+        {
+            if (!aCondition)
+                Debug.LogError("Assertion failed. Value was False");
+        }
+    }
+}
+
+namespace UnityEngine.Serialization
+{
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public class FormerlySerializedAsAttribute : Attribute
+    {
+        public FormerlySerializedAsAttribute(string aOldName) { }
+    }
+}
+
+namespace UnityEngine.Networking
+{
+    public class DownloadHandler : IDisposable
+    {
+        public byte[] data { get; internal set; }
+        public string text { get { return data == null ? null : System.Text.Encoding.UTF8.GetString(data); } }
+        public void Dispose() { }
+    }
+
+    public sealed class UnityWebRequestAsyncOperation : AsyncOperation
+    {
+    }
+
+    /// <summary>
+    /// There is no network here: a file URL (or a plain path) is read from the disk, anything else
+    /// fails as a network error.
+    /// </summary>
+    public class UnityWebRequest : IDisposable
+    {
+        readonly string mUrl;
+
+        UnityWebRequest(string aUrl)
+        {
+            mUrl = aUrl;
+        }
+
+        public DownloadHandler downloadHandler { get; } = new DownloadHandler();
+        public bool isNetworkError { get; private set; }
+        public bool isHttpError { get; private set; }
+        public string error { get; private set; }
+        public long responseCode { get; private set; }
+
+        public static UnityWebRequest Get(string aUrl)
+        {
+            return new UnityWebRequest(aUrl);
+        }
+
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            try
+            {
+                var lUri = new Uri(mUrl, UriKind.RelativeOrAbsolute);
+                if (lUri.IsAbsoluteUri && !lUri.IsFile)
+                    throw new IOException("Cannot resolve destination host");
+                string lPath = lUri.IsAbsoluteUri ? lUri.LocalPath : mUrl;
+                if (File.Exists(lPath))
+                {
+                    downloadHandler.data = File.ReadAllBytes(lPath);
+                    responseCode = 200;
+                }
+                else
+                {
+                    isHttpError = true;
+                    responseCode = 404;
+                    error = "HTTP/1.1 404 Not Found";
+                }
+            }
+            catch (Exception lException)
+            {
+                isNetworkError = true;
+                error = lException.Message;
+            }
+            return new UnityWebRequestAsyncOperation { isDone = true };
+        }
+
+        public void Dispose() { }
+    }
+}
