@@ -37,29 +37,45 @@ namespace UnityEngine
             return aName.Replace('/', '.').Replace('$', '.');
         }
 
+        static bool mAllLoaded;
+
         /// <summary>
-        /// The loaded assemblies are searched again when a name is not known yet.
+        /// The loaded assemblies are searched again when a name is not known yet, and once more
+        /// after loading every assembly beside the program.
         /// </summary>
         internal static Type FindClass(string aName)
         {
             if (mClasses == null || !mClasses.ContainsKey(Normalize(aName)))
+                Scan();
+            if (!mClasses.ContainsKey(Normalize(aName)) && !mAllLoaded)
             {
-                mClasses = new Dictionary<string, Type>();
-                foreach (Assembly lAssembly in AppDomain.CurrentDomain.GetAssemblies())
+                mAllLoaded = true;
+                foreach (string lFile in System.IO.Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
                 {
-                    Type[] lTypes;
-                    try { lTypes = lAssembly.GetTypes(); }
-                    catch (ReflectionTypeLoadException e) { lTypes = e.Types.Where(t => t != null).ToArray(); }
-                    foreach (Type lType in lTypes)
-                    {
-                        foreach (JavaClassAttribute lAttribute in lType.GetCustomAttributes<JavaClassAttribute>())
-                            mClasses[Normalize(lAttribute.Name)] = lType;
-                    }
+                    try { Assembly.LoadFrom(lFile); }
+                    catch (Exception) { }
                 }
+                Scan();
             }
             if (!mClasses.TryGetValue(Normalize(aName), out Type lFound))
                 throw new AndroidJavaException("java.lang.ClassNotFoundException: " + aName);
             return lFound;
+        }
+
+        static void Scan()
+        {
+            mClasses = new Dictionary<string, Type>();
+            foreach (Assembly lAssembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] lTypes;
+                try { lTypes = lAssembly.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { lTypes = e.Types.Where(t => t != null).ToArray(); }
+                foreach (Type lType in lTypes)
+                {
+                    foreach (JavaClassAttribute lAttribute in lType.GetCustomAttributes<JavaClassAttribute>())
+                        mClasses[Normalize(lAttribute.Name)] = lType;
+                }
+            }
         }
 
         static object Unwrap(object aArg)

@@ -607,3 +607,35 @@ namespace UnityEngine.Networking
         public void Dispose() { }
     }
 }
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Fills what Unity would serialize (public fields and [SerializeField] ones) from JSON.
+    /// </summary>
+    public static class JsonUtility
+    {
+        public static T FromJson<T>(string aJson)
+        {
+            object lObject = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(T));
+            typeof(T).GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(lObject, null);
+            FromJsonOverwrite(aJson, lObject);
+            return (T)lObject;
+        }
+
+        public static void FromJsonOverwrite(string aJson, object aObjectToOverwrite)
+        {
+            using (var lDocument = System.Text.Json.JsonDocument.Parse(aJson))
+            {
+                foreach (System.Text.Json.JsonProperty lProperty in lDocument.RootElement.EnumerateObject())
+                {
+                    System.Reflection.FieldInfo lField = null;
+                    for (Type lType = aObjectToOverwrite.GetType(); lType != null && lField == null; lType = lType.BaseType)
+                        lField = lType.GetField(lProperty.Name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                    if (lField != null && (lField.IsPublic || lField.IsDefined(typeof(SerializeField), true)))
+                        lField.SetValue(aObjectToOverwrite, System.Text.Json.JsonSerializer.Deserialize(lProperty.Value, lField.FieldType, new System.Text.Json.JsonSerializerOptions { IncludeFields = true }));
+                }
+            }
+        }
+    }
+}

@@ -10,10 +10,10 @@ namespace GarraRel.Utilities
         // Cmd metadata.
         private const string CommandFile = "cmd.exe";
         /// <summary>
-        /// /K makes cmd.exe run the rest of the string as a command line. cmd.exe is Windows-only,
-        /// so the command-line variant is too.
+        /// /C makes cmd.exe run the rest of the string as a command line and then return. cmd.exe
+        /// is Windows-only, so the command-line variant is too.
         /// </summary>
-        private const string CommandArgumentsHeaderFormat = "/K {0}";
+        private const string CommandArgumentsHeaderFormat = "/C {0}";
         #endregion
 
         #region Constructors

@@ -48,7 +48,7 @@ namespace GarraRel.Utilities
 
         public static Rect CompleteToTop(this Rect rect, Rect container, float space, float topBorder)
         {
-            return new Rect(rect.x, container.y + space, rect.width, rect.y - container.y - space - topBorder);
+            return new Rect(rect.x, container.y + topBorder, rect.width, rect.y - container.y - space - topBorder);
         }
         #endregion
         #region Horizontal Layout

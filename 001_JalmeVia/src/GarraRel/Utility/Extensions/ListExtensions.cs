@@ -27,11 +27,11 @@ namespace GarraRel.Utility.Extensions
 		{
 			if (aList == null)
 				return;
+			// Arrays can't change length, so the caller's array is filled in place up to its own
+			// length.
 			if (aList is Array) {
-				T[] array = aList as T[];
-				Array.Resize(ref array, aSize);
-				for (int i = 0; i < aSize; ++i)
-					array[i] = aDefaultValue;
+				for (int i = 0; i < Math.Min(aSize, aList.Count); ++i)
+					aList[i] = aDefaultValue;
 			}
 			else {
 				aList.Clear();
