@@ -43,6 +43,21 @@ namespace UnityEngine
             return !IsNull(aObject);
         }
 
+        /// <summary>
+        /// As in Unity, a destroyed object equals null.
+        /// </summary>
+        public override bool Equals(object aOther)
+        {
+            if (aOther != null && !(aOther is Object))
+                return false;
+            return this == (Object)aOther;
+        }
+
+        public override int GetHashCode()
+        {
+            return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
+        }
+
         public override string ToString()
         {
             return name + " (" + GetType().Name + ")";

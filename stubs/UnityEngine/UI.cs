@@ -229,8 +229,17 @@ namespace UnityEngine.UI
             set { m_Interactable = value; }
         }
 
+        /// <summary>
+        /// A CanvasGroup above that is not interactable makes the control not interactable either.
+        /// </summary>
         public virtual bool IsInteractable()
         {
+            for (Transform lCurrent = transform; lCurrent != null && m_Interactable; lCurrent = lCurrent.parent)
+            {
+                CanvasGroup lGroup = lCurrent.GetComponent<CanvasGroup>();
+                if (lGroup != null && !lGroup.interactable)
+                    return false;
+            }
             return m_Interactable;
         }
 
