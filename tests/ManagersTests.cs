@@ -28,15 +28,8 @@ public class ManagersTests : IDisposable
 
     public ManagersTests()
     {
-        Engine.Reset();
+        World.Clear();
         mAwakeOrder.Clear();
-        foreach (FieldInfo lField in typeof(Managers).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-        {
-            if (lField.FieldType == typeof(bool) || lField.FieldType == typeof(Managers))
-                lField.SetValue(null, lField.FieldType == typeof(bool) ? (object)false : null);
-            else
-                lField.FieldType.GetMethod("Clear")?.Invoke(lField.GetValue(null), null);
-        }
     }
 
     public void Dispose()

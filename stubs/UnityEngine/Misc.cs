@@ -36,9 +36,18 @@ namespace UnityEngine
         public AddComponentMenu(string aMenu) { }
     }
 
+    /// <summary>
+    /// AddComponent adds the required component first when the object lacks it.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public RequireComponent(Type aType) { }
+        public Type m_Type0;
+
+        public RequireComponent(Type aType)
+        {
+            m_Type0 = aType;
+        }
     }
 
     public sealed class CreateAssetMenuAttribute : Attribute
@@ -434,6 +443,14 @@ namespace UnityEngine.SceneManagement
         public static void RegisterBuilder(string aSceneName, Action aBuilder)
         {
             mBuilders[aSceneName] = aBuilder;
+        }
+
+        /// <summary>
+        /// Stand-in only: whether a builder is registered for the scene.
+        /// </summary>
+        public static bool HasBuilder(string aSceneName)
+        {
+            return mBuilders.ContainsKey(aSceneName);
         }
 
         public static bool IsLoaded(string aSceneName)

@@ -113,10 +113,19 @@ namespace UnityEngine
             }
 
             var lMap = new Dictionary<Object, Object>();
-            GameObject lClone = Cloner.CloneHierarchy(lSource, aParent, lMap);
-            lClone.name = lSource.name + "(Clone)";
-            foreach (KeyValuePair<Object, Object> lPair in lMap.ToArray())
-                Cloner.CopyFields(lPair.Key, lPair.Value, lMap);
+            Cloner.Cloning = true;
+            GameObject lClone;
+            try
+            {
+                lClone = Cloner.CloneHierarchy(lSource, aParent, lMap);
+                lClone.name = lSource.name + "(Clone)";
+                foreach (KeyValuePair<Object, Object> lPair in lMap.ToArray())
+                    Cloner.CopyFields(lPair.Key, lPair.Value, lMap);
+            }
+            finally
+            {
+                Cloner.Cloning = false;
+            }
             lClone.Activated();
             return (T)lMap[aOriginal];
         }
@@ -258,6 +267,11 @@ namespace UnityEngine
         {
             if (aType == typeof(RectTransform) && transform is RectTransform)
                 return transform;
+            foreach (RequireComponent lRequired in aType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                if (mComponents.All(c => !lRequired.m_Type0.IsInstanceOfType(c)))
+                    AddComponent(lRequired.m_Type0);
+            }
             var lComponent = (Component)Activator.CreateInstance(aType, true);
             Attach(lComponent);
             if (activeInHierarchy)
@@ -283,6 +297,13 @@ namespace UnityEngine
         public T GetComponentInChildren<T>()
         {
             return GetComponentsInChildren<T>().FirstOrDefault();
+        }
+
+        public T GetComponentInChildren<T>(bool aIncludeInactive)
+        {
+            var lResult = new List<T>();
+            GetComponentsInChildren(aIncludeInactive, lResult);
+            return lResult.FirstOrDefault();
         }
 
         public T GetComponentInParent<T>()
@@ -359,6 +380,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
         public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
+        public T GetComponentInChildren<T>(bool aIncludeInactive) { return gameObject.GetComponentInChildren<T>(aIncludeInactive); }
         public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
         public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
     }
@@ -412,7 +434,8 @@ namespace UnityEngine
             {
                 aParent.mChildren.Add(this);
                 gameObject.mScene = aParent.root.gameObject.mScene;
-                gameObject.Activated();
+                if (!Cloner.Cloning)
+                    gameObject.Activated();
             }
         }
 
@@ -547,6 +570,11 @@ namespace UnityEngine
     /// </summary>
     static class Cloner
     {
+        /// <summary>
+        /// While a clone is made, nothing in it awakes: its fields are not copied yet.
+        /// </summary>
+        internal static bool Cloning;
+
         internal static GameObject CloneHierarchy(GameObject aSource, Transform aParent, Dictionary<Object, Object> aMap)
         {
             var lClone = new GameObject(aSource.name, aSource.transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0]);

@@ -60,7 +60,7 @@ namespace GarraRel.Screens
                     mButtonListeners[lButton] = lListener;
                     lButton.onClick.AddListener(lListener);
                 }
-                TMP_Text lLabel = lButton.GetComponentInChildren<TMP_Text>();
+                TMP_Text lLabel = lButton.GetComponentInChildren<TMP_Text>(true);
                 if (lLabel != null && !string.IsNullOrEmpty(lPopupButton.mTextLocId))
                     lLabel.text = ScriptLocalization.Get(lPopupButton.mTextLocId) ?? lPopupButton.mTextLocId;
             }

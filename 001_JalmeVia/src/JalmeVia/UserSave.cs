@@ -1,0 +1,71 @@
+using System.IO;
+using Allalor.Igloo.SaveGame.Serialization;
+using JalmeVia.Bluetooth.Controllers;
+using JalmeVia.Save;
+
+namespace JalmeVia
+{
+    /// <summary>
+    /// What the game keeps of the player between runs. A field added later is read only from saves
+    /// of the version that brought it; older saves keep its default.
+    /// </summary>
+    public class UserSave : ISerializable<UserSave>
+    {
+        #region Properties
+
+        public bool SetupCompleted { get; set; }
+
+        /// <summary>
+        /// Null until the player picks a language; the system language is used meanwhile.
+        /// </summary>
+        public string LanguageCode { get; set; }
+
+        public float VolumeSound { get; set; } = 1f;
+        public float VolumeMusic { get; set; } = 1f;
+        public int AvatarId { get; set; }
+        public int CelebrationMoveId { get; set; }
+        public EControlSpeed ControlSpeed { get; set; } = EControlSpeed.Normal;
+        public StatisticsSave Statistics { get; private set; } = new StatisticsSave();
+
+        #endregion
+
+        #region ISerializable
+
+        public int CurVersion
+        {
+            get { return 1; }
+        }
+
+        public UserSave ReadBinary(BinaryReader aBinReader, int aVersion)
+        {
+            var lSave = new UserSave();
+            lSave.SetupCompleted = aBinReader.ReadBoolean();
+            lSave.LanguageCode = aBinReader.ReadBoolean() ? aBinReader.ReadString() : null;
+            lSave.VolumeSound = aBinReader.ReadSingle();
+            lSave.VolumeMusic = aBinReader.ReadSingle();
+            lSave.AvatarId = aBinReader.ReadInt32();
+            lSave.CelebrationMoveId = aBinReader.ReadInt32();
+            lSave.ControlSpeed = (EControlSpeed)aBinReader.ReadInt32();
+            int lStatisticsVersion = aBinReader.ReadInt32();
+            lSave.Statistics = lSave.Statistics.ReadBinary(aBinReader, lStatisticsVersion);
+            return lSave;
+        }
+
+        public void WriteBinary(BinaryWriter aBinWriter)
+        {
+            aBinWriter.Write(SetupCompleted);
+            aBinWriter.Write(LanguageCode != null);
+            if (LanguageCode != null)
+                aBinWriter.Write(LanguageCode);
+            aBinWriter.Write(VolumeSound);
+            aBinWriter.Write(VolumeMusic);
+            aBinWriter.Write(AvatarId);
+            aBinWriter.Write(CelebrationMoveId);
+            aBinWriter.Write((int)ControlSpeed);
+            aBinWriter.Write(Statistics.CurVersion);
+            Statistics.WriteBinary(aBinWriter);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,105 @@
+// Stand-in for the player's fingers and eyes: typed commands act on the visible screens, which are printed as text.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using TMPro;
+using ToolkitUI.ScreenManagement;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static class Commands
+    {
+        public const string HELP = "commands: screens | press NAME | toggle NAME | set NAME VALUE | back | wait SECONDS | quit";
+
+        /// <summary>
+        /// Runs one command line and a few frames after it; returns what to print.
+        /// </summary>
+        public static string Execute(string aLine)
+        {
+            string[] lWords = aLine.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (lWords.Length == 0)
+                return "";
+            string lResult;
+            switch (lWords[0].ToLowerInvariant())
+            {
+                case "screens":
+                    return Screens();
+                case "press":
+                    lResult = Act<Button>(lWords, b => { var e = new PointerEventData(); b.OnPointerDown(e); b.OnPointerClick(e); b.OnPointerUp(e); });
+                    break;
+                case "toggle":
+                    lResult = Act<Toggle>(lWords, t => t.OnPointerClick(new PointerEventData()));
+                    break;
+                case "set":
+                    lResult = lWords.Length < 3 ? "usage: set NAME VALUE" : Act<Slider>(lWords, s => s.value = float.Parse(lWords[2], CultureInfo.InvariantCulture));
+                    break;
+                case "back":
+                    Input.PressKey(KeyCode.Escape);
+                    lResult = "back";
+                    break;
+                case "wait":
+                    PlayerHost.Run(lWords.Length > 1 ? float.Parse(lWords[1], CultureInfo.InvariantCulture) : 1f);
+                    return "waited";
+                default:
+                    return HELP;
+            }
+            PlayerHost.Run(0.2f);
+            return lResult;
+        }
+
+        /// <summary>
+        /// The visible screens, top first.
+        /// </summary>
+        static List<BaseScreen> VisibleScreens()
+        {
+            if (!ScreenManager.IsInstantiated)
+                return new List<BaseScreen>();
+            return Enum.GetValues(typeof(EScreenLayers)).Cast<EScreenLayers>().Reverse()
+                .SelectMany(l => ScreenManager.Instance.GetAllScreenFromLayer(l)).ToList();
+        }
+
+        static string Act<T>(string[] aWords, Action<T> aAction) where T : Selectable
+        {
+            if (aWords.Length < 2)
+                return "which one?";
+            T lControl = VisibleScreens().SelectMany(s => s.GetComponentsInChildren<T>())
+                .FirstOrDefault(c => string.Equals(c.name, aWords[1], StringComparison.OrdinalIgnoreCase));
+            if (lControl == null)
+                return "no " + aWords[1] + " on the screens";
+            if (!lControl.IsInteractable())
+                return aWords[1] + " can't be used now";
+            aAction(lControl);
+            return aWords[0] + " " + lControl.name;
+        }
+
+        public static string Screens()
+        {
+            var lText = new StringBuilder();
+            foreach (BaseScreen lScreen in VisibleScreens())
+            {
+                lText.AppendLine("[" + lScreen.Layer + "] " + lScreen.ScreenId);
+                var lLabels = new HashSet<Component>();
+                foreach (Button lButton in lScreen.GetComponentsInChildren<Button>())
+                {
+                    TMP_Text lLabel = lButton.GetComponentInChildren<TMP_Text>();
+                    lLabels.Add(lLabel);
+                    lText.AppendLine("  button " + lButton.name + (string.IsNullOrEmpty(lLabel?.text) ? "" : " \"" + lLabel.text + "\"") + (lButton.IsInteractable() ? "" : " (disabled)"));
+                }
+                foreach (Toggle lToggle in lScreen.GetComponentsInChildren<Toggle>())
+                    lText.AppendLine("  toggle " + lToggle.name + (lToggle.isOn ? " on" : " off"));
+                foreach (Slider lSlider in lScreen.GetComponentsInChildren<Slider>())
+                    lText.AppendLine("  slider " + lSlider.name + " = " + lSlider.value.ToString("0.##", CultureInfo.InvariantCulture));
+                foreach (TMP_Text lLabel in lScreen.GetComponentsInChildren<TMP_Text>().Where(t => !lLabels.Contains(t) && t.text.Length > 0))
+                    lText.AppendLine("  " + lLabel.name + ": " + lLabel.text);
+                foreach (Text lLabel in lScreen.GetComponentsInChildren<Text>().Where(t => t.text.Length > 0))
+                    lText.AppendLine("  " + lLabel.name + ": " + lLabel.text);
+            }
+            return lText.Length == 0 ? "(no screen)" : lText.ToString().TrimEnd();
+        }
+    }
+}

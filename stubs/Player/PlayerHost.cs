@@ -1,0 +1,173 @@
+// Stand-in for the Unity player and the game's scenes: TitleScene and MainScene built in code, the frames run here.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Core;
+using GarraRel.Save;
+using GarraRel.UI;
+using ToolkitEvent;
+using ToolkitUI.ScreenManagement;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+    public static partial class PlayerHost
+    {
+        public const float FRAME = 0.05f;
+
+        /// <summary>
+        /// What the scenes' ScreenManager maps: each screen id to its class and layer. An id whose
+        /// class the game does not have yet is left out.
+        /// </summary>
+        static readonly (EScreen Id, string Class, EScreenLayers Layer)[] SCREENS =
+        {
+            (EScreen.DefaultBackground, "DefaultBackgroundScreen", EScreenLayers.Background),
+            (EScreen.TopBar, "TopBarScreen", EScreenLayers.Hud),
+            (EScreen.MainMenu, "MainMenuScreen", EScreenLayers.Foreground),
+            (EScreen.Multiplayer, "MultiplayerScreen", EScreenLayers.Foreground),
+            (EScreen.Training, "TrainingScreen", EScreenLayers.Foreground),
+            (EScreen.Garage, "GarageScreen", EScreenLayers.Foreground),
+            (EScreen.Lobby, "LobbyScreen", EScreenLayers.Foreground),
+            (EScreen.Gameplay, "GameplayScreen", EScreenLayers.Foreground),
+            (EScreen.MultiplayerResult, "MultiplayerResultScreen", EScreenLayers.Foreground),
+            (EScreen.TrainingResult, "TrainingResultScreen", EScreenLayers.Foreground),
+            (EScreen.GameHistory, "GameHistoryScreen", EScreenLayers.Foreground),
+            (EScreen.Versus, "VersusScreen", EScreenLayers.Foreground),
+            (EScreen.Settings, "SettingsPopup", EScreenLayers.Popup),
+            (EScreen.AvatarSelection, "AvatarSelectionPopup", EScreenLayers.Popup),
+            (EScreen.Cheats, "ScreenDebugCheats", EScreenLayers.Debug),
+            (EScreen.Popup_AssemblyInstructions, "AssemblyInstructionsPopup", EScreenLayers.Popup),
+            (EScreen.Popup_RetryConnection, "RetryConnectionPopup", EScreenLayers.Popup),
+            (EScreen.Popup_VideoCinematic, "VideoClipPopup", EScreenLayers.Popup),
+            (EScreen.Popup_TrainingPreview, "TrainingPreviewPopup", EScreenLayers.Popup),
+            (EScreen.Popup_Information, "InformationPopup", EScreenLayers.Popup),
+        };
+
+        static readonly (EScreenLayers Layer, bool Multiple, bool BlockInput)[] LAYERS =
+        {
+            (EScreenLayers.Background, false, false),
+            (EScreenLayers.Foreground, false, false),
+            (EScreenLayers.Hud, true, false),
+            (EScreenLayers.Loading, false, true),
+            (EScreenLayers.Popup, true, true),
+            (EScreenLayers.Debug, true, false),
+        };
+
+        /// <summary>
+        /// The managers the game reaches through Instance, in the order they load.
+        /// </summary>
+        static readonly string[] MANAGERS =
+        {
+            "EventManager", "Dispatcher", "SaveManager", "InteractionManager", "ScreenManager",
+        };
+
+        /// <summary>
+        /// Starts the game afresh on that data folder: registers the scenes and loads the first.
+        /// </summary>
+        public static void Boot(string aDataPath)
+        {
+            Engine.Reset();
+            Application.persistentDataPath = aDataPath;
+            System.IO.Directory.CreateDirectory(aDataPath);
+            SceneManager.RegisterBuilder("MainScene", BuildMainScene);
+            RegisterTitleScene();
+            SceneManager.LoadScene(SceneManager.HasBuilder("TitleScene") ? "TitleScene" : "MainScene");
+        }
+
+        static partial void RegisterTitleScene();
+
+        /// <summary>
+        /// The Managers object with one prefab per manager, and the screens' camera.
+        /// </summary>
+        static void BuildMainScene()
+        {
+            var lObject = new GameObject("Managers");
+            lObject.SetActive(false);
+            Managers lManagers = lObject.AddComponent<Managers>();
+            var lPrefabs = new List<GameObject>();
+            foreach (string lName in MANAGERS)
+            {
+                Type lType = GameType(lName);
+                if (lType == null)
+                    continue;
+                Component lManager = Prefabs.Create(lType, lName);
+                if (lManager is ScreenManager lScreenManager)
+                    FillScreenManager(lScreenManager);
+                lPrefabs.Add(lManager.gameObject);
+            }
+            Prefabs.Set(lManagers, "m_ManagerPrefabs", lPrefabs.ToArray());
+            lObject.SetActive(true);
+        }
+
+        static void FillScreenManager(ScreenManager aScreenManager)
+        {
+            var lLayers = new ScreenLayerMap();
+            foreach (var lLayer in LAYERS)
+            {
+                lLayers.m_Entries.Add(new ScreenLayerMap.Entry
+                {
+                    m_Layer = lLayer.Layer,
+                    m_Data = new ScreenLayerData { m_MultipleScreens = lLayer.Multiple, m_BlockInput = lLayer.BlockInput, m_PlaneDistance = 100 - 10 * (int)lLayer.Layer },
+                });
+            }
+            var lScreens = new ScreenMap();
+            foreach (var lScreen in SCREENS.Concat(GenericPopups()))
+            {
+                Type lType = GameType(lScreen.Class);
+                if (lType == null)
+                    continue;
+                var lPrefab = (BaseScreen)Prefabs.Create(lType, lScreen.Id.ToString());
+                if (lPrefab is PopupGeneric)
+                    Prefabs.Set(lPrefab, "m_PopupButtonMap", PopupButtons());
+                lScreens.m_Entries.Add(new ScreenMap.Entry { m_ScreenId = lScreen.Id, m_Data = new ScreenData { m_Screen = lPrefab, m_DefaultLayer = lScreen.Layer } });
+            }
+            Prefabs.Set(aScreenManager, "m_LayerMap", lLayers);
+            Prefabs.Set(aScreenManager, "m_ScreenMap", lScreens);
+        }
+
+        /// <summary>
+        /// The generic popups: waiting ones, the loading one, and the plain one for the rest.
+        /// </summary>
+        static IEnumerable<(EScreen Id, string Class, EScreenLayers Layer)> GenericPopups()
+        {
+            foreach (EScreen lId in Enum.GetValues(typeof(EScreen)))
+            {
+                string lName = lId.ToString();
+                if (!lName.StartsWith("Popup_Generic_"))
+                    continue;
+                string lClass = lName.StartsWith("Popup_Generic_Waiting_") ? "PopupGenericWaiting" : lName.StartsWith("Popup_Generic_Loading_") ? "PopupGenericLoading" : "PopupGeneric";
+                yield return (lId, lClass, EScreenLayers.Popup);
+            }
+        }
+
+        /// <summary>
+        /// Where each standard button of a generic popup goes, what it answers and its label.
+        /// </summary>
+        static PopupButtonMap PopupButtons()
+        {
+            var lMap = new PopupButtonMap();
+            foreach (ECustomPopupButton lButton in Enum.GetValues(typeof(ECustomPopupButton)))
+            {
+                var lConfig = new PopupGeneric.CustomPopupButtonConfig
+                {
+                    m_PreferredLocation = lButton == ECustomPopupButton.Cancel || lButton == ECustomPopupButton.No ? PopupGeneric.EButtonLocation.Choice2 : PopupGeneric.EButtonLocation.Choice1,
+                    m_PopupResult = lButton == ECustomPopupButton.Cancel ? EPopupResult.Cancel : lButton == ECustomPopupButton.Yes ? EPopupResult.Yes : lButton == ECustomPopupButton.No ? EPopupResult.No : EPopupResult.Ok,
+                    m_TextLocId = "UI/POPUP/Button/" + lButton,
+                };
+                lMap.m_Entries.Add(new PopupButtonMap.Entry { m_Button = lButton, m_Config = lConfig });
+            }
+            return lMap;
+        }
+
+        static Type GameType(string aClassName)
+        {
+            return typeof(ScreenManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == aClassName);
+        }
+
+        public static void Run(float aSeconds)
+        {
+            Engine.Run(aSeconds, FRAME);
+        }
+    }
+}

@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using JalmeVia.Screens;
+using Player;
+using ToolkitUI.ScreenManagement;
+using UnityEngine;
+using Xunit;
+
+public class ScreenTests : IDisposable
+{
+    class TestScreen : BaseAppScreen
+    {
+    }
+
+    class StubbornScreen : BaseScreen
+    {
+        protected override bool OnHideRequested()
+        {
+            return false;
+        }
+    }
+
+    public void Dispose()
+    {
+        World.Clear();
+    }
+
+    static void Map(EScreen aScreenId, Type aType, EScreenLayers aLayer)
+    {
+        ScreenManager.Instance.ScreenMap.m_Entries.Add(new ScreenMap.Entry
+        {
+            m_ScreenId = aScreenId,
+            m_Data = new ScreenData { m_Screen = (BaseScreen)Prefabs.Create(aType, aScreenId.ToString()), m_DefaultLayer = aLayer },
+        });
+    }
+
+    static IBaseScreen Registered(EScreen aScreenId, EScreenHistory aHistory)
+    {
+        var lScreen = new GameObject(aScreenId.ToString()).AddComponent<TestScreen>();
+        lScreen.Init(aScreenId, aHistory, EScreenLayers.Foreground, aScreenId.ToString() + " parameters");
+        return lScreen;
+    }
+
+    [Fact]
+    public void HistoryKeepsWhatScreensRegister()
+    {
+        World.Clear();
+        var lHistory = new ScreenHistory();
+        IBaseScreen lMenu = Registered(EScreen.MainMenu, EScreenHistory.ClearAndRegister);
+
+        lHistory.Register(Registered(EScreen.Training, EScreenHistory.Register), null);
+        lHistory.Register(lMenu, lMenu.Parameters);
+        lHistory.Register(Registered(EScreen.TopBar, EScreenHistory.None), null);
+        lHistory.Register(Registered(EScreen.Multiplayer, EScreenHistory.Register), "m");
+        lHistory.Register(Registered(EScreen.Lobby, EScreenHistory.Register), "l");
+        Assert.Equal((EScreen.Lobby, (object)"l"), (lHistory.Back().mScreenId, lHistory.Back().mScreenParameters));
+
+        lHistory.PopUntil(EScreen.MainMenu);
+        Assert.Equal((EScreen.MainMenu, (object)"MainMenu parameters"), (lHistory.Back().mScreenId, lHistory.Back().mScreenParameters));
+        lHistory.Unregister();
+        Assert.False(lHistory.HaveHistory());
+
+        lHistory.Register(Registered(EScreen.Garage, EScreenHistory.Register), null);
+        lHistory.Register(Registered(EScreen.Settings, EScreenHistory.Clear), null);
+        Assert.False(lHistory.HaveHistory());
+        Assert.Equal(default(EScreen), lHistory.Back().mScreenId);
+    }
+
+    [Fact]
+    public void BackHidesTheTopScreenAndShowsThePreviousOneAgain()
+    {
+        World.Boot();
+        Map(EScreen.MainMenu, typeof(TestScreen), EScreenLayers.Foreground);
+        Map(EScreen.Garage, typeof(TestScreen), EScreenLayers.Foreground);
+        ScreenManager.Instance.Show(EScreen.TopBar);
+        ScreenManager.Instance.ShowWithParameter(EScreen.MainMenu, "menu", EScreenHistory.ClearAndRegister);
+        PlayerHost.Run(0.2f);
+        ScreenManager.Instance.Show(EScreen.Garage, EScreenHistory.Register);
+        PlayerHost.Run(0.2f);
+        Assert.False(ScreenManager.Instance.HaveScreen(EScreen.MainMenu));
+        Assert.Equal("[Hud] TopBar", Commands.Screens().Split('\n')[0]);
+
+        Commands.Execute("back");
+        PlayerHost.Run(0.2f);
+
+        Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Garage));
+        Assert.Equal("menu", ((IBaseScreen)ScreenManager.Instance.GetScreen<BaseScreen>(EScreen.MainMenu)).Parameters);
+        Assert.Single(ScreenManager.Instance.GetAllScreenFromLayer(EScreenLayers.Foreground));
+        Assert.True(ScreenManager.Instance.HaveScreen(EScreen.TopBar));
+    }
+
+    [Fact]
+    public void AScreenThatRefusesToHideKeepsItsLayer()
+    {
+        World.Boot();
+        Map(EScreen.Profile, typeof(StubbornScreen), EScreenLayers.Foreground);
+        Map(EScreen.Garage, typeof(TestScreen), EScreenLayers.Foreground);
+        ScreenManager.Instance.Show(EScreen.Profile);
+        PlayerHost.Run(0.2f);
+
+        Assert.False(ScreenManager.Instance.Hide(EScreen.Profile));
+        Assert.False(ScreenManager.Instance.Show(EScreen.Garage));
+        PlayerHost.Run(0.2f);
+        Assert.True(ScreenManager.Instance.HaveScreen(EScreen.Profile));
+        Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Garage));
+    }
+
+    [Fact]
+    public void APopupIsAnsweredByItsButtonInEnglish()
+    {
+        World.Boot();
+        var lResults = new List<int>();
+        PopupHelper.PromptGenericPopup<int>(EScreen.Popup_Generic_QuitMatch, new Dictionary<ECustomPopupButton, object>
+        {
+            { ECustomPopupButton.Cancel, 0 },
+            { ECustomPopupButton.Leave, 1 },
+        }, "UI/POPUP/QuitMatch/Title", "UI/POPUP/QuitMatch/Desc", lResults.Add);
+        PlayerHost.Run(0.2f);
+        string lShown = Commands.Screens();
+
+        Assert.Contains("TxtTitle: Leave the game", lShown);
+        Assert.Contains("button BtnChoice1 \"Leave\"", lShown);
+        Assert.DoesNotContain("UI/", lShown);
+
+        Commands.Execute("press BtnChoice1");
+        Assert.Equal(new[] { 1 }, lResults);
+        Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Popup_Generic_QuitMatch));
+    }
+
+    [Fact]
+    public void ReplaceClosesTheOpenPopupWhileEnqueueWaitsForIt()
+    {
+        World.Boot();
+        var lResults = new List<EPopupResult>();
+        PopupHelper.PromptGenericPopup(EScreen.Popup_Generic_RoomFull, EPopupButtons.OkOnly, "UI/POPUP/RoomFull/Title", "UI/POPUP/RoomFull/Desc", lResults.Add);
+        PopupHelper.PromptGenericPopup(EScreen.Popup_Generic_HostLeft, EPopupButtons.OkCancel, "UI/POPUP/QuitMatch/Title", "UI/POPUP/QuitMatch/Desc", lResults.Add, false, PopupHelper.PopupOpenBehaviour.Enqueue);
+        PlayerHost.Run(0.2f);
+        Assert.True(ScreenManager.Instance.HaveScreen(EScreen.Popup_Generic_RoomFull));
+        Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Popup_Generic_HostLeft));
+
+        Commands.Execute("back");
+        PlayerHost.Run(0.2f);
+        Assert.True(ScreenManager.Instance.HaveScreen(EScreen.Popup_Generic_HostLeft));
+
+        PopupHelper.PromptGenericPopup(EScreen.Popup_Generic_GameReset, EPopupButtons.OkOnly, "UI/POPUP/GameResume/Title", "UI/POPUP/GameResume/Desc");
+        PlayerHost.Run(0.2f);
+        Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Popup_Generic_HostLeft));
+        Assert.True(ScreenManager.Instance.HaveScreen(EScreen.Popup_Generic_GameReset));
+        Assert.Equal(new[] { EPopupResult.Cancel }, lResults);
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Core;
+using UnityEngine;
+
+/// <summary>
+/// A fresh world for a test: no object, no loaded manager, and the Player's scenes on a new data
+/// folder when asked.
+/// </summary>
+public static class World
+{
+    public static void Clear()
+    {
+        Engine.Reset();
+        foreach (FieldInfo lField in typeof(Managers).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+        {
+            if (lField.FieldType == typeof(bool) || lField.FieldType == typeof(Managers))
+                lField.SetValue(null, lField.FieldType == typeof(bool) ? (object)false : null);
+            else
+                lField.FieldType.GetMethod("Clear")?.Invoke(lField.GetValue(null), null);
+        }
+    }
+
+    /// <summary>
+    /// Boots the Player on a new data folder (or the one given) and loads the managers.
+    /// </summary>
+    public static string Boot(string aDataPath = null)
+    {
+        Clear();
+        aDataPath = aDataPath ?? Directory.CreateTempSubdirectory().FullName;
+        Player.PlayerHost.Boot(aDataPath);
+        Player.PlayerHost.Run(0.1f);
+        if (!Managers.IsLoaded())
+        {
+            AsyncManagersLoadInfo lLoad = Managers.LoadAsync(true);
+            for (int i = 0; i < 100 && !lLoad.IsDone; ++i)
+                Engine.Step(0.05f);
+        }
+        return aDataPath;
+    }
+}
