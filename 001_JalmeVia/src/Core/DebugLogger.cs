@@ -1,0 +1,12 @@
+namespace Core
+{
+    public static class DebugLogger
+    {
+        public enum ELogLevel
+        {
+            Info,
+            Warning,
+            Error
+        }
+    }
+}
