@@ -1,0 +1,313 @@
+// Stand-in for the Java side of the Bluetooth plug-in (com.garrarel.BluetoothBridge.NativeBridge): a
+// simulated adapter with a few simulated cars. It reads the commands the C# bridge writes to its command
+// buffer and answers through its response buffer and the DirectCallback proxy. Not Java, no radio.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using UnityEngine;
+
+namespace Outside.Java
+{
+    /// <summary>
+    /// A car as the adapter sees it, and what it answers to the packets it gets.
+    /// </summary>
+    public class SimulatedCar
+    {
+        public const string MAIN_SERVICE = "6e400001-b5a3-f393-e0a9-e50e24dcca9e";
+        public const string MAIN_WRITE = "6e400002-b5a3-f393-e0a9-e50e24dcca9e";
+        public const string MAIN_NOTIFY = "6e400003-b5a3-f393-e0a9-e50e24dcca9e";
+        public const string FACTORY_KEY = "6e400004-b5a3-f393-e0a9-e50e24dcca9e";
+        public const string SESSION_KEY = "6e400005-b5a3-f393-e0a9-e50e24dcca9e";
+
+        public string Address;
+        public string Name;
+        public int Rssi = -50;
+        public bool InRange = true;
+        public bool Connected;
+        public bool NotificationsOn;
+        public string FirmwareVersion = "1.0.0";
+
+        /// <summary>
+        /// From 0 to 100.
+        /// </summary>
+        public int Battery = 80;
+
+        /// <summary>
+        /// Every packet written to the car, oldest first.
+        /// </summary>
+        public readonly List<byte[]> Received = new List<byte[]>();
+
+        /// <summary>
+        /// The notifications a packet makes the car send.
+        /// </summary>
+        public virtual IEnumerable<byte[]> Handle(byte[] aPacket)
+        {
+            Received.Add(aPacket);
+            if (aPacket.Length == 1 && aPacket[0] == 'T')
+                yield return Encoding.ASCII.GetBytes("T" + FirmwareVersion);
+            else if (aPacket.Length == 5 && aPacket[0] == 'T')
+                yield return GameInfo();
+        }
+
+        /// <summary>
+        /// 'A', goals A and B, the time left in seconds (big-endian), the game state, the game
+        /// configuration byte and the battery from 0 to 100.
+        /// </summary>
+        public virtual byte[] GameInfo()
+        {
+            return new byte[] { (byte)'A', 0, 0, 0, 0, 0, 0, (byte)Battery };
+        }
+    }
+
+    [JavaClass("com.garrarel.BluetoothBridge.NativeBridge")]
+    public class BluetoothBridge
+    {
+        /// <summary>
+        /// The first byte of a command, and of an event, as the C# bridge writes and reads them.
+        /// </summary>
+        private enum Command : byte
+        {
+            START_SCAN = 1, STOP_SCAN, CONNECT, DISCONNECT, READ_CHARACTERISTIC, WRITE_CHARACTERISTIC, SET_NOTIFICATIONS, READ_RSSI, AUTHENTICATE, START_OTA
+        }
+
+        private enum Event : byte
+        {
+            ADAPTER_ON = 1, ADAPTER_OFF, SCAN_RESULT, SCAN_SERVICE, SCAN_ENDED, CONNECTED, DISCONNECTED, CHARACTERISTIC_FOUND,
+            DISCOVERY_ENDED, READ_ENDED, CHARACTERISTIC_CHANGED, NOTIFICATIONS_SET, RSSI_READ, AUTHENTICATION_ENDED, SESSION_REGISTERED
+        }
+        /// <summary>
+        /// The adapter's state and its cars, which the host sets.
+        /// </summary>
+        public static bool BluetoothOn = true;
+        public static readonly List<SimulatedCar> Cars = new List<SimulatedCar>();
+
+        public static BluetoothBridge mSingleton;
+
+        public FastBuffer mCommand = new FastBuffer(512, ByteOrder.BIG_ENDIAN);
+        public FastBuffer mBuffer = new FastBuffer(256, ByteOrder.BIG_ENDIAN);
+
+        private AndroidJavaProxy mCallback;
+        private int mReadIndex;
+
+        /// <summary>
+        /// Starts afresh with the cars given.
+        /// </summary>
+        public static void Reset(params SimulatedCar[] aCars)
+        {
+            BluetoothOn = true;
+            Cars.Clear();
+            Cars.AddRange(aCars);
+            mSingleton = null;
+        }
+
+        public static void Init(AndroidJavaProxy aCallback, bool aUseMcpp)
+        {
+            mSingleton = new BluetoothBridge { mCallback = aCallback };
+        }
+
+        public static bool IsBluetoothEnabled()
+        {
+            return BluetoothOn;
+        }
+
+        public static void EnableBluetooth(bool aEnable)
+        {
+            SetBluetooth(aEnable);
+        }
+
+        /// <summary>
+        /// The adapter goes on or off, as the phone's settings would; cars connected are lost.
+        /// </summary>
+        public static void SetBluetooth(bool aOn)
+        {
+            BluetoothOn = aOn;
+            if (!aOn)
+            {
+                foreach (SimulatedCar lCar in Cars.Where(c => c.Connected))
+                    LoseCar(lCar);
+            }
+            mSingleton?.Respond(aOn ? Event.ADAPTER_ON : Event.ADAPTER_OFF);
+        }
+
+        /// <summary>
+        /// The car drops the connection, as when switched off or out of range.
+        /// </summary>
+        public static void LoseCar(SimulatedCar aCar)
+        {
+            aCar.Connected = false;
+            aCar.NotificationsOn = false;
+            mSingleton?.Respond(Event.DISCONNECTED, aCar.Address);
+        }
+
+        /// <summary>
+        /// The car sends a notification, if the app listens to it.
+        /// </summary>
+        public static void Notify(SimulatedCar aCar, byte[] aPacket)
+        {
+            if (aCar.Connected && aCar.NotificationsOn)
+                mSingleton?.Respond(Event.CHARACTERISTIC_CHANGED, aCar.Address, SimulatedCar.MAIN_NOTIFY, aPacket);
+        }
+
+        public static void UploadOTAPackageBytes(string aAddress, byte[] aPayload, string aSigningKey, byte[] aSignature)
+        {
+        }
+
+        #region Commands
+
+        private byte ReadByte()
+        {
+            return Marshal.ReadByte(new IntPtr(mCommand.getDirectBufferAddress() + mReadIndex++));
+        }
+
+        private string ReadString()
+        {
+            var lBytes = new byte[ReadByte()];
+            for (int i = 0; i < lBytes.Length; ++i)
+                lBytes[i] = ReadByte();
+            return Encoding.UTF8.GetString(lBytes);
+        }
+
+        private byte[] ReadBytes()
+        {
+            var lBytes = new byte[(ReadByte() << 8) | ReadByte()];
+            for (int i = 0; i < lBytes.Length; ++i)
+                lBytes[i] = ReadByte();
+            return lBytes;
+        }
+
+        private SimulatedCar Car(string aAddress)
+        {
+            return Cars.FirstOrDefault(c => c.Address == aAddress);
+        }
+
+        /// <summary>
+        /// Reads one command from the command buffer and answers it.
+        /// </summary>
+        public static void ExecuteCommand()
+        {
+            mSingleton.Execute();
+        }
+
+        private void Execute()
+        {
+            mReadIndex = 0;
+            var lCommand = (Command)ReadByte();
+            SimulatedCar lCar;
+            switch (lCommand)
+            {
+                case Command.START_SCAN:
+                    ReadByte();
+                    string[] lFilter = ReadString().Split(new[] { '~' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (!BluetoothOn)
+                        break;
+                    foreach (SimulatedCar lFound in Cars.Where(c => c.InRange && (lFilter.Length == 0 || lFilter.Contains(SimulatedCar.MAIN_SERVICE))))
+                    {
+                        Respond(Event.SCAN_RESULT, lFound.Address, lFound.Name, (byte)(sbyte)lFound.Rssi, new byte[] { 0x47, 0x52 });
+                        Respond(Event.SCAN_SERVICE, lFound.Address, SimulatedCar.MAIN_SERVICE);
+                    }
+                    Respond(Event.SCAN_ENDED);
+                    break;
+                case Command.STOP_SCAN:
+                    break;
+                case Command.CONNECT:
+                    lCar = Car(ReadString());
+                    if (lCar == null || !lCar.InRange || !BluetoothOn)
+                        break;
+                    lCar.Connected = true;
+                    Respond(Event.CONNECTED, lCar.Address);
+                    foreach (string lUuid in new[] { SimulatedCar.MAIN_WRITE, SimulatedCar.MAIN_NOTIFY, SimulatedCar.FACTORY_KEY, SimulatedCar.SESSION_KEY })
+                        Respond(Event.CHARACTERISTIC_FOUND, lCar.Address, lUuid);
+                    Respond(Event.DISCOVERY_ENDED, lCar.Address);
+                    break;
+                case Command.DISCONNECT:
+                    lCar = Car(ReadString());
+                    if (lCar != null && lCar.Connected)
+                        LoseCar(lCar);
+                    break;
+                case Command.READ_CHARACTERISTIC:
+                    lCar = Car(ReadString());
+                    string lRead = ReadString();
+                    if (lCar != null && lCar.Connected)
+                        Respond(Event.READ_ENDED, lCar.Address, lRead, lRead == SimulatedCar.FACTORY_KEY ? Encoding.ASCII.GetBytes(lCar.Address.PadRight(16, '0')) : new byte[0]);
+                    break;
+                case Command.WRITE_CHARACTERISTIC:
+                    lCar = Car(ReadString());
+                    string lWritten = ReadString();
+                    byte[] lData = ReadBytes();
+                    if (lCar == null || !lCar.Connected)
+                        break;
+                    if (lWritten == SimulatedCar.SESSION_KEY)
+                        Respond(Event.SESSION_REGISTERED, lCar.Address, (byte)0);
+                    else if (lWritten == SimulatedCar.MAIN_WRITE)
+                    {
+                        foreach (byte[] lNotification in lCar.Handle(lData).ToList())
+                            Notify(lCar, lNotification);
+                    }
+                    break;
+                case Command.SET_NOTIFICATIONS:
+                    lCar = Car(ReadString());
+                    string lNotify = ReadString();
+                    bool lEnable = ReadByte() != 0;
+                    if (lCar == null || !lCar.Connected)
+                        break;
+                    lCar.NotificationsOn = lEnable;
+                    Respond(Event.NOTIFICATIONS_SET, lCar.Address, lNotify, (byte)(lEnable ? 1 : 0));
+                    if (lEnable)
+                        Notify(lCar, lCar.GameInfo());
+                    break;
+                case Command.READ_RSSI:
+                    lCar = Car(ReadString());
+                    if (lCar != null && lCar.Connected)
+                        Respond(Event.RSSI_READ, lCar.Address, (byte)(sbyte)lCar.Rssi);
+                    break;
+                case Command.AUTHENTICATE:
+                    lCar = Car(ReadString());
+                    ReadBytes();
+                    ReadBytes();
+                    if (lCar != null && lCar.Connected)
+                        Respond(Event.AUTHENTICATION_ENDED, lCar.Address, (byte)0, Encoding.ASCII.GetBytes(lCar.Name.PadRight(32, '0')));
+                    break;
+            }
+        }
+
+        #endregion
+
+        #region Responses
+
+        /// <summary>
+        /// Writes one event (its code, then strings, bytes and byte arrays in the bridge's layout)
+        /// after the length byte of the response buffer, and tells the C# side to read it.
+        /// </summary>
+        private void Respond(Event aEvent, params object[] aFields)
+        {
+            var lPayload = new List<byte> { (byte)aEvent };
+            foreach (object lField in aFields)
+            {
+                switch (lField)
+                {
+                    case string lText:
+                        byte[] lBytes = Encoding.UTF8.GetBytes(lText);
+                        lPayload.Add((byte)lBytes.Length);
+                        lPayload.AddRange(lBytes);
+                        break;
+                    case byte[] lData:
+                        lPayload.Add((byte)(lData.Length >> 8));
+                        lPayload.Add((byte)lData.Length);
+                        lPayload.AddRange(lData);
+                        break;
+                    default:
+                        lPayload.Add((byte)lField);
+                        break;
+                }
+            }
+            IntPtr lAddress = new IntPtr(mBuffer.getDirectBufferAddress());
+            Marshal.WriteByte(lAddress, (byte)lPayload.Count);
+            Marshal.Copy(lPayload.ToArray(), 0, lAddress + 1, lPayload.Count);
+            mCallback.Invoke("ReadCommand", new object[0]);
+        }
+
+        #endregion
+    }
+}
