@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using TMPro;
+using Outside.Java;
 using ToolkitUI.ScreenManagement;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -14,7 +15,8 @@ namespace Player
 {
     public static class Commands
     {
-        public const string HELP = "commands: screens | press NAME | toggle NAME | set NAME VALUE | back | wait SECONDS | quit";
+        public const string HELP = "commands: screens | press NAME | toggle NAME | set NAME VALUE | back | wait SECONDS"
+            + " | bluetooth on|off | location allow|deny | lose CAR | battery CAR PERCENT | quit";
 
         /// <summary>
         /// Runs one command line and a few frames after it; returns what to print.
@@ -41,6 +43,28 @@ namespace Player
                 case "back":
                     Input.PressKey(KeyCode.Escape);
                     lResult = "back";
+                    break;
+                case "bluetooth":
+                    BluetoothBridge.SetBluetooth(lWords.Length > 1 && lWords[1] == "on");
+                    lResult = "bluetooth " + (BluetoothBridge.BluetoothOn ? "on" : "off");
+                    break;
+                case "location":
+                    DeviceNative.PermissionAnswer = lWords.Length > 1 && lWords[1] == "deny" ? 0 : 1;
+                    lResult = "location permission " + (DeviceNative.PermissionAnswer == 0 ? "denied" : "allowed");
+                    break;
+                case "lose":
+                case "battery":
+                    SimulatedCar lCar = BluetoothBridge.Cars.FirstOrDefault(c => lWords.Length > 1 && (c.Name.Replace(" ", "") == lWords[1] || c.Address == lWords[1]));
+                    if (lCar == null)
+                        return "cars: " + string.Join(", ", BluetoothBridge.Cars.Select(c => c.Name.Replace(" ", "") + (c.Connected ? " (connected)" : "")));
+                    if (lWords[0] == "lose")
+                        BluetoothBridge.LoseCar(lCar);
+                    else
+                    {
+                        lCar.Battery = int.Parse(lWords[2], CultureInfo.InvariantCulture);
+                        BluetoothBridge.Notify(lCar, lCar.GameInfo());
+                    }
+                    lResult = lWords[0] + " " + lCar.Name;
                     break;
                 case "wait":
                     PlayerHost.Run(lWords.Length > 1 ? float.Parse(lWords[1], CultureInfo.InvariantCulture) : 1f);

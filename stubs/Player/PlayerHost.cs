@@ -3,8 +3,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Core;
-using GarraRel.Save;
+using GarraRel.Bluetooth.Device;
 using GarraRel.UI;
+using JalmeVia.GameManagement.Validations;
+using JalmeVia.GameManagement.Versionning;
+using Outside.Java;
 using ToolkitEvent;
 using ToolkitUI.ScreenManagement;
 using UnityEngine;
@@ -38,6 +41,7 @@ namespace Player
             (EScreen.AvatarSelection, "AvatarSelectionPopup", EScreenLayers.Popup),
             (EScreen.Cheats, "ScreenDebugCheats", EScreenLayers.Debug),
             (EScreen.Popup_AssemblyInstructions, "AssemblyInstructionsPopup", EScreenLayers.Popup),
+            (EScreen.Popup_CarConnectSelection, "CarConnectSelectionPopup", EScreenLayers.Popup),
             (EScreen.Popup_RetryConnection, "RetryConnectionPopup", EScreenLayers.Popup),
             (EScreen.Popup_VideoCinematic, "VideoClipPopup", EScreenLayers.Popup),
             (EScreen.Popup_TrainingPreview, "TrainingPreviewPopup", EScreenLayers.Popup),
@@ -60,6 +64,7 @@ namespace Player
         static readonly string[] MANAGERS =
         {
             "EventManager", "Dispatcher", "SaveManager", "InteractionManager", "ScreenManager",
+            "NativeBridge", "BluetoothManager", "DeviceManager", "GameManager",
         };
 
         /// <summary>
@@ -68,6 +73,11 @@ namespace Player
         public static void Boot(string aDataPath)
         {
             Engine.Reset();
+            BluetoothBridge.Reset(
+                new SimulatedCar { Address = "C0:01", Name = "Octane 01" },
+                new SimulatedCar { Address = "C0:02", Name = "Dominus 02", Rssi = -60 },
+                new SimulatedCar { Address = "C0:03", Name = "Octane 03", Rssi = -70 });
+            DeviceNative.Reset();
             Application.persistentDataPath = aDataPath;
             System.IO.Directory.CreateDirectory(aDataPath);
             SceneManager.RegisterBuilder("MainScene", BuildMainScene);
@@ -94,10 +104,23 @@ namespace Player
                 Component lManager = Prefabs.Create(lType, lName);
                 if (lManager is ScreenManager lScreenManager)
                     FillScreenManager(lScreenManager);
+                if (lManager is DeviceManager)
+                    FillDeviceManager(lManager.gameObject);
                 lPrefabs.Add(lManager.gameObject);
             }
             Prefabs.Set(lManagers, "m_ManagerPrefabs", lPrefabs.ToArray());
             lObject.SetActive(true);
+        }
+
+        /// <summary>
+        /// The device manager connects by itself only to the car picked last; beside it, the
+        /// firmware and battery checks, with the firmware version the game expects.
+        /// </summary>
+        static void FillDeviceManager(GameObject aDeviceManager)
+        {
+            Prefabs.Set(aDeviceManager.GetComponent<DeviceManager>(), "m_AutoConnectMode", EAutoConnectionMode.ConnectToAddress);
+            Prefabs.Set(aDeviceManager.AddComponent<FirmwareVersionValidator>(), "m_TargetVersion", "1.0.0");
+            aDeviceManager.AddComponent<DeviceBatteryValidator>();
         }
 
         static void FillScreenManager(ScreenManager aScreenManager)

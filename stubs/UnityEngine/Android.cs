@@ -218,7 +218,8 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A C# object that Java calls back; the stand-ins call its methods directly or through Invoke.
+    /// A C# object that Java calls back; the stand-ins call its methods through Invoke, their Java
+    /// objects wrapped as AndroidJavaObject.
     /// </summary>
     public class AndroidJavaProxy
     {
@@ -233,7 +234,9 @@ namespace UnityEngine
         {
             MethodInfo lMethod = GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .First(m => m.Name == aMethodName && m.GetParameters().Length == aArgs.Length);
-            object lResult = lMethod.Invoke(this, aArgs);
+            ParameterInfo[] lParameters = lMethod.GetParameters();
+            object[] lArgs = aArgs.Select((a, i) => a != null && lParameters[i].ParameterType == typeof(AndroidJavaObject) && !(a is AndroidJavaObject) ? new AndroidJavaObject(a) : a).ToArray();
+            object lResult = lMethod.Invoke(this, lArgs);
             return lResult == null ? null : JavaRouter.As<AndroidJavaObject>(lResult);
         }
     }

@@ -25,6 +25,11 @@ namespace JalmeVia
         public int AvatarId { get; set; }
         public int CelebrationMoveId { get; set; }
         public EControlSpeed ControlSpeed { get; set; } = EControlSpeed.Normal;
+
+        /// <summary>
+        /// The car picked last, which the game connects to by itself when it finds it again.
+        /// </summary>
+        public string LastCarAddress { get; set; }
         public StatisticsSave Statistics { get; private set; } = new StatisticsSave();
 
         #endregion
@@ -46,6 +51,7 @@ namespace JalmeVia
             lSave.AvatarId = aBinReader.ReadInt32();
             lSave.CelebrationMoveId = aBinReader.ReadInt32();
             lSave.ControlSpeed = (EControlSpeed)aBinReader.ReadInt32();
+            lSave.LastCarAddress = aBinReader.ReadBoolean() ? aBinReader.ReadString() : null;
             int lStatisticsVersion = aBinReader.ReadInt32();
             lSave.Statistics = lSave.Statistics.ReadBinary(aBinReader, lStatisticsVersion);
             return lSave;
@@ -62,6 +68,9 @@ namespace JalmeVia
             aBinWriter.Write(AvatarId);
             aBinWriter.Write(CelebrationMoveId);
             aBinWriter.Write((int)ControlSpeed);
+            aBinWriter.Write(LastCarAddress != null);
+            if (LastCarAddress != null)
+                aBinWriter.Write(LastCarAddress);
             aBinWriter.Write(Statistics.CurVersion);
             Statistics.WriteBinary(aBinWriter);
         }

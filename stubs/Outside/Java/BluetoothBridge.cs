@@ -30,6 +30,16 @@ namespace Outside.Java
         public string FirmwareVersion = "1.0.0";
 
         /// <summary>
+        /// The car authenticates through MCPP, which it advertises in its manufacturer data.
+        /// </summary>
+        public bool Mcpp = true;
+
+        public byte[] ManufacturerData
+        {
+            get { return new byte[] { (byte)'G', (byte)'R', (byte)(Mcpp ? 1 : 0) }; }
+        }
+
+        /// <summary>
         /// From 0 to 100.
         /// </summary>
         public int Battery = 80;
@@ -90,6 +100,20 @@ namespace Outside.Java
 
         private AndroidJavaProxy mCallback;
         private int mReadIndex;
+        private bool mScanning;
+        private float mScanEnd;
+        private float mNextAdvertising;
+
+        /// <summary>
+        /// The adapter's own clock: it runs the scan in game time.
+        /// </summary>
+        private class Clock : MonoBehaviour
+        {
+            private void Update()
+            {
+                mSingleton?.Tick();
+            }
+        }
 
         /// <summary>
         /// Starts afresh with the cars given.
@@ -105,6 +129,33 @@ namespace Outside.Java
         public static void Init(AndroidJavaProxy aCallback, bool aUseMcpp)
         {
             mSingleton = new BluetoothBridge { mCallback = aCallback };
+            var lClock = new GameObject("BluetoothBridgeClock");
+            UnityEngine.Object.DontDestroyOnLoad(lClock);
+            lClock.AddComponent<Clock>();
+        }
+
+        /// <summary>
+        /// While scanning, the cars in range advertise every second; a scan with a timeout ends
+        /// after it.
+        /// </summary>
+        private void Tick()
+        {
+            if (!mScanning || !BluetoothOn)
+                return;
+            if (Time.time >= mNextAdvertising)
+            {
+                mNextAdvertising = Time.time + 1f;
+                foreach (SimulatedCar lFound in Cars.Where(c => c.InRange && !c.Connected))
+                {
+                    Respond(Event.SCAN_RESULT, lFound.Address, lFound.Name, (byte)(sbyte)lFound.Rssi, lFound.ManufacturerData);
+                    Respond(Event.SCAN_SERVICE, lFound.Address, SimulatedCar.MAIN_SERVICE);
+                }
+            }
+            if (mScanEnd > 0f && Time.time >= mScanEnd)
+            {
+                mScanning = false;
+                Respond(Event.SCAN_ENDED);
+            }
         }
 
         public static bool IsBluetoothEnabled()
@@ -198,18 +249,14 @@ namespace Outside.Java
             switch (lCommand)
             {
                 case Command.START_SCAN:
-                    ReadByte();
-                    string[] lFilter = ReadString().Split(new[] { '~' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (!BluetoothOn)
-                        break;
-                    foreach (SimulatedCar lFound in Cars.Where(c => c.InRange && (lFilter.Length == 0 || lFilter.Contains(SimulatedCar.MAIN_SERVICE))))
-                    {
-                        Respond(Event.SCAN_RESULT, lFound.Address, lFound.Name, (byte)(sbyte)lFound.Rssi, new byte[] { 0x47, 0x52 });
-                        Respond(Event.SCAN_SERVICE, lFound.Address, SimulatedCar.MAIN_SERVICE);
-                    }
-                    Respond(Event.SCAN_ENDED);
+                    byte lTimeout = ReadByte();
+                    ReadString();
+                    mScanning = BluetoothOn;
+                    mScanEnd = lTimeout == 0 ? 0f : Time.time + lTimeout;
+                    mNextAdvertising = Time.time;
                     break;
                 case Command.STOP_SCAN:
+                    mScanning = false;
                     break;
                 case Command.CONNECT:
                     lCar = Car(ReadString());

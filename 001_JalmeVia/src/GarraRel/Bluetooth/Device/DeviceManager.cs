@@ -491,6 +491,9 @@ namespace GarraRel.Bluetooth.Device
 
 		protected override void Init()
 		{
+			// The validators are components beside the manager.
+			FirmwareVersionValidator = GetComponent<IFirmwareVersionValidator>();
+			DeviceBatteryValidator = GetComponent<IDeviceBatteryValidator>();
 			mStateMachine.Register(EState.Initializing, EStateAction.OnEnter, OnInitializingEnter);
 			mStateMachine.Register(EState.BluetoothDisabled, EStateAction.OnEnter, OnBluetoothDisabledEnter);
 			mStateMachine.Register(EState.Idle, EStateAction.Update, OnIdleUpdate);

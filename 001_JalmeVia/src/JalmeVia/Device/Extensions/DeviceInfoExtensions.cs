@@ -16,11 +16,12 @@ namespace JalmeVia.Device.Extensions
         }
 
         /// <summary>
-        /// The car authenticates and takes its releases through MCPP: it has the factory key.
+        /// The car authenticates and takes its releases through MCPP: it says so when it
+        /// advertises, in bit 0 of the third byte of its manufacturer data.
         /// </summary>
         public static bool IsMcppEnabled(this DeviceInfo aDevice)
         {
-            return aDevice.Characteristics.Contains(FirmwareInformation.FactoryKey_UUID);
+            return aDevice.ManufacturerData != null && aDevice.ManufacturerData.Length > 2 && (aDevice.ManufacturerData[2] & 1) != 0;
         }
 
         /// <summary>

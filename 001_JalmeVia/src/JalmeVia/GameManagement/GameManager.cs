@@ -1,0 +1,58 @@
+using System;
+using GarraRel.Bluetooth.Device;
+using GarraRel.Save;
+using JalmeVia.Platform;
+using JalmeVia.Screens;
+using ToolkitUI.ScreenManagement;
+
+namespace JalmeVia.GameManagement
+{
+    /// <summary>
+    /// Runs the game sessions with the connected car; here, finding the car to connect to.
+    /// </summary>
+    public class GameManager : MonoSingleton<GameManager>
+    {
+        private const byte SCAN_TIMEOUT = 10;
+
+        /// <summary>
+        /// Scans and lists the cars found. The car picked last connects by itself when found; the
+        /// callback gets the address of the car connected to, or null when none was picked. With
+        /// Bluetooth off, the player is asked to switch it on instead.
+        /// </summary>
+        public void ScanForCarToConnect(Action<string> aCallback = null)
+        {
+            if (DeviceManager.Instance.IsConnectingOrConnected)
+                return;
+            if (!DeviceManager.Instance.IsBluetoothEnabled())
+            {
+                PopupHelper.PromptEnableRequiredFeaturePopup(EPlatformFeature.Bluetooth, () => NativeBridge.Instance.OpenSystemSettings(ESystemSettingsSection.Bluetooth));
+                return;
+            }
+            DeviceManager.Instance.AutoConnectAddress = SaveManager.Instance.GetUserSave().LastCarAddress;
+            DeviceManager.Instance.ScanForDevices(SCAN_TIMEOUT);
+            OpenDeviceScanResults(true, aCallback);
+        }
+
+        /// <summary>
+        /// Shows the cars found so far and those found next. The car picked is connected to and
+        /// kept in the save as the one to connect to next time.
+        /// </summary>
+        public void OpenDeviceScanResults(bool aIsNewScan, Action<string> aCallback = null)
+        {
+            ScreenManager.Instance.ShowPopupWithParameter(EScreen.Popup_CarConnectSelection, new CarConnectSelectionPopup.SPopupConfig
+            {
+                mResultCallback = aAddress =>
+                {
+                    if (!string.IsNullOrEmpty(aAddress))
+                    {
+                        if (!DeviceManager.Instance.IsConnectingOrConnected)
+                            DeviceManager.Instance.ConnectTo(aAddress);
+                        SaveManager.Instance.GetUserSave().LastCarAddress = aAddress;
+                        SaveManager.Instance.Save();
+                    }
+                    aCallback?.Invoke(aAddress);
+                },
+            });
+        }
+    }
+}
