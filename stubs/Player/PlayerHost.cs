@@ -3,7 +3,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Core;
+using GarraRel;
 using GarraRel.Bluetooth.Device;
+using JalmeVia;
+using ToolkitAudio;
+using UnityEngine.Audio;
 using GarraRel.UI;
 using JalmeVia.GameManagement.Validations;
 using JalmeVia.GameManagement.Versionning;
@@ -15,7 +19,7 @@ using UnityEngine.SceneManagement;
 
 namespace Player
 {
-    public static partial class PlayerHost
+    public static class PlayerHost
     {
         public const float FRAME = 0.05f;
 
@@ -64,7 +68,8 @@ namespace Player
         static readonly string[] MANAGERS =
         {
             "EventManager", "Dispatcher", "SaveManager", "InteractionManager", "ScreenManager",
-            "NativeBridge", "BluetoothManager", "DeviceManager", "GameManager",
+            "NativeBridge", "BluetoothManager", "DeviceManager", "GameManager", "ProfileManager",
+            "SoundManager", "MainMenuMusicManager",
         };
 
         /// <summary>
@@ -80,12 +85,10 @@ namespace Player
             DeviceNative.Reset();
             Application.persistentDataPath = aDataPath;
             System.IO.Directory.CreateDirectory(aDataPath);
+            SceneManager.RegisterBuilder("TitleScene", () => new GameObject("Game").AddComponent<Game>());
             SceneManager.RegisterBuilder("MainScene", BuildMainScene);
-            RegisterTitleScene();
-            SceneManager.LoadScene(SceneManager.HasBuilder("TitleScene") ? "TitleScene" : "MainScene");
+            SceneManager.LoadScene("TitleScene");
         }
-
-        static partial void RegisterTitleScene();
 
         /// <summary>
         /// The Managers object with one prefab per manager, and the screens' camera.
@@ -106,6 +109,8 @@ namespace Player
                     FillScreenManager(lScreenManager);
                 if (lManager is DeviceManager)
                     FillDeviceManager(lManager.gameObject);
+                if (lManager is SoundManager lSoundManager)
+                    FillSoundManager(lSoundManager);
                 lPrefabs.Add(lManager.gameObject);
             }
             Prefabs.Set(lManagers, "m_ManagerPrefabs", lPrefabs.ToArray());
@@ -121,6 +126,24 @@ namespace Player
             Prefabs.Set(aDeviceManager.GetComponent<DeviceManager>(), "m_AutoConnectMode", EAutoConnectionMode.ConnectToAddress);
             Prefabs.Set(aDeviceManager.AddComponent<FirmwareVersionValidator>(), "m_TargetVersion", "1.0.0");
             aDeviceManager.AddComponent<DeviceBatteryValidator>();
+        }
+
+        /// <summary>
+        /// The mixer, with one group and one diffuser per audio type.
+        /// </summary>
+        static void FillSoundManager(SoundManager aSoundManager)
+        {
+            var lMixer = new AudioMixer { name = "Mixer" };
+            Prefabs.Set(aSoundManager, "m_Mixer", lMixer);
+            Prefabs.Set(aSoundManager, "m_SoundDiffuserList", Enum.GetValues(typeof(EAudioType)).Cast<EAudioType>().Where(t => t != EAudioType.None)
+                .Select(t => new SoundManager.SSoundDiffuserInfo
+                {
+                    m_Name = t.ToString(),
+                    m_NbAudioSource = 2,
+                    m_IsAutoIncrease = true,
+                    m_MixerGroup = new AudioMixerGroup { name = t.ToString(), audioMixer = lMixer },
+                    m_SubLayerMixerGroups = new AudioMixerGroup[0],
+                }).ToList());
         }
 
         static void FillScreenManager(ScreenManager aScreenManager)

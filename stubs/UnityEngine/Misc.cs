@@ -445,14 +445,6 @@ namespace UnityEngine.SceneManagement
             mBuilders[aSceneName] = aBuilder;
         }
 
-        /// <summary>
-        /// Stand-in only: whether a builder is registered for the scene.
-        /// </summary>
-        public static bool HasBuilder(string aSceneName)
-        {
-            return mBuilders.ContainsKey(aSceneName);
-        }
-
         public static bool IsLoaded(string aSceneName)
         {
             return mLoaded.Contains(aSceneName);

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using Allalor.Igloo.SaveGame.Serialization;
+using JalmeVia.GameManagement;
 
 namespace JalmeVia.Save
 {
@@ -26,6 +28,45 @@ namespace JalmeVia.Save
 
         #endregion
 
+        #region Training Results
+
+        /// <summary>
+        /// Per challenge and time limit: the games played, their goals in all and the best game.
+        /// </summary>
+        private struct STrainingScores
+        {
+            public int Games;
+            public int Goals;
+            public int Best;
+        }
+
+        private readonly Dictionary<(SOChallengeConfiguration.EChallenge, float), STrainingScores> mTrainingScores = new Dictionary<(SOChallengeConfiguration.EChallenge, float), STrainingScores>();
+
+        public void AddTrainingResult(SOChallengeConfiguration.EChallenge aChallenge, float aTimeLimit, int aGoals)
+        {
+            mTrainingScores.TryGetValue((aChallenge, aTimeLimit), out STrainingScores lScores);
+            lScores.Games++;
+            lScores.Goals += aGoals;
+            if (aGoals > lScores.Best)
+                lScores.Best = aGoals;
+            mTrainingScores[(aChallenge, aTimeLimit)] = lScores;
+        }
+
+        /// <summary>
+        /// 0 before any game of that challenge and time limit.
+        /// </summary>
+        public float GetAverageTrainingScore(SOChallengeConfiguration.EChallenge aChallenge, float aTimeLimit)
+        {
+            return mTrainingScores.TryGetValue((aChallenge, aTimeLimit), out STrainingScores lScores) ? (float)lScores.Goals / lScores.Games : 0f;
+        }
+
+        public int GetBestTrainingScore(SOChallengeConfiguration.EChallenge aChallenge, float aTimeLimit)
+        {
+            return mTrainingScores.TryGetValue((aChallenge, aTimeLimit), out STrainingScores lScores) ? lScores.Best : 0;
+        }
+
+        #endregion
+
         #region ISerializable
 
         public int CurVersion
@@ -35,7 +76,7 @@ namespace JalmeVia.Save
 
         public StatisticsSave ReadBinary(BinaryReader aBinReader, int aVersion)
         {
-            return new StatisticsSave
+            var lSave = new StatisticsSave
             {
                 TotalGoalsScored = aBinReader.ReadInt32(),
                 TotalMatchesPlayed = aBinReader.ReadInt32(),
@@ -46,6 +87,12 @@ namespace JalmeVia.Save
                 TotalCarOctaneUseCount = aBinReader.ReadInt32(),
                 TotalCarDominusUseCount = aBinReader.ReadInt32(),
             };
+            for (int i = aBinReader.ReadInt32(); i > 0; --i)
+            {
+                var lKey = ((SOChallengeConfiguration.EChallenge)aBinReader.ReadInt32(), aBinReader.ReadSingle());
+                lSave.mTrainingScores[lKey] = new STrainingScores { Games = aBinReader.ReadInt32(), Goals = aBinReader.ReadInt32(), Best = aBinReader.ReadInt32() };
+            }
+            return lSave;
         }
 
         public void WriteBinary(BinaryWriter aBinWriter)
@@ -58,6 +105,15 @@ namespace JalmeVia.Save
             aBinWriter.Write(TotalOrangeTeamUseCount);
             aBinWriter.Write(TotalCarOctaneUseCount);
             aBinWriter.Write(TotalCarDominusUseCount);
+            aBinWriter.Write(mTrainingScores.Count);
+            foreach (KeyValuePair<(SOChallengeConfiguration.EChallenge, float), STrainingScores> lPair in mTrainingScores)
+            {
+                aBinWriter.Write((int)lPair.Key.Item1);
+                aBinWriter.Write(lPair.Key.Item2);
+                aBinWriter.Write(lPair.Value.Games);
+                aBinWriter.Write(lPair.Value.Goals);
+                aBinWriter.Write(lPair.Value.Best);
+            }
         }
 
         #endregion

@@ -1,0 +1,45 @@
+using GarraRel.Bluetooth.Device;
+using GarraRel.Save;
+using GarraRel.Screens;
+using JalmeVia.Bluetooth.Commands;
+using ToolkitUI.ScreenManagement;
+
+namespace JalmeVia.ProfileManagement
+{
+    /// <summary>
+    /// The player's profile: the avatar, kept in the save and shown on the car.
+    /// </summary>
+    public class ProfileManager : MonoSingleton<ProfileManager>
+    {
+        public int AvatarId
+        {
+            get { return SaveManager.Instance.GetUserSave().AvatarId; }
+        }
+
+        /// <summary>
+        /// The first time, the choice can't be closed without picking.
+        /// </summary>
+        public void OpenAvatarSelection(bool aFirstTime)
+        {
+            ScreenManager.Instance.ShowPopupWithParameter(EScreen.AvatarSelection, new AvatarSelectionPopup.SPopupConfig
+            {
+                mResultCallback = (aResult, aAvatarId) =>
+                {
+                    if (aResult == EPopupResult.Ok && aAvatarId != -1)
+                        SetPlayerAvatarId(aAvatarId);
+                },
+                mDisableClose = aFirstTime,
+            });
+        }
+
+        /// <summary>
+        /// Saved, and sent to the car connected.
+        /// </summary>
+        public void SetPlayerAvatarId(int aAvatarId)
+        {
+            SaveManager.Instance.GetUserSave().AvatarId = aAvatarId;
+            SaveManager.Instance.Save();
+            DeviceManager.Instance.ConnectedDevice?.Robot?.SendCommand(new SetIconIdCommand_Packet1 { CarIconId = aAvatarId });
+        }
+    }
+}
