@@ -23,20 +23,15 @@ public static class World
     }
 
     /// <summary>
-    /// Boots the Player on a new data folder (or the one given) and loads the managers.
+    /// Boots the Player on a new data folder (or the one given) and runs the title until the game
+    /// has loaded its managers and its save.
     /// </summary>
     public static string Boot(string aDataPath = null)
     {
         Clear();
         aDataPath = aDataPath ?? Directory.CreateTempSubdirectory().FullName;
         Player.PlayerHost.Boot(aDataPath);
-        Player.PlayerHost.Run(0.1f);
-        if (!Managers.IsLoaded())
-        {
-            AsyncManagersLoadInfo lLoad = Managers.LoadAsync(true);
-            for (int i = 0; i < 100 && !lLoad.IsDone; ++i)
-                Engine.Step(0.05f);
-        }
+        Player.PlayerHost.Run(3f);
         return aDataPath;
     }
 }

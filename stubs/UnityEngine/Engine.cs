@@ -74,12 +74,16 @@ namespace UnityEngine
         /// </summary>
         public static void Reset()
         {
-            foreach (GameObject lObject in Objects.ToArray())
+            // Objects that an OnDestroy creates are destroyed in the next pass.
+            for (int lPass = 0; lPass < 10 && Objects.Count > 0; ++lPass)
             {
-                if (lObject.transform.parent == null)
-                    mPendingDestroys.Add(lObject);
+                foreach (GameObject lObject in Objects.ToArray())
+                {
+                    if (lObject.transform.parent == null)
+                        mPendingDestroys.Add(lObject);
+                }
+                DestroyPending();
             }
-            DestroyPending();
             Objects.Clear();
             Coroutines.Clear();
             Time.time = 0;
