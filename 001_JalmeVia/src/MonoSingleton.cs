@@ -1,8 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// One instance of T. Instance finds it, or creates it on an object of its own the first time it is
-/// asked for; IsInstantiated tells whether one lives without creating it.
+/// One instance of T. Instance finds it, or creates it on an object of its own, kept across scene
+/// loads, the first time it is asked for; IsInstantiated tells whether one lives without creating
+/// it.
 /// </summary>
 public abstract class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T>
 {
@@ -16,7 +17,11 @@ public abstract class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T
             {
                 mInstance = FindObjectOfType<T>();
                 if (mInstance == null)
-                    new GameObject(typeof(T).Name).AddComponent<T>();
+                {
+                    var lObject = new GameObject(typeof(T).Name);
+                    DontDestroyOnLoad(lObject);
+                    lObject.AddComponent<T>();
+                }
             }
             return mInstance;
         }
