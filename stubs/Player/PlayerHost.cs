@@ -5,7 +5,10 @@ using System.Linq;
 using Core;
 using GarraRel;
 using GarraRel.Bluetooth.Device;
+using System.IO;
 using JalmeVia;
+using JalmeVia.GameManagement;
+using JalmeVia.ProfileManagement;
 using ToolkitAudio;
 using UnityEngine.Audio;
 using GarraRel.UI;
@@ -111,6 +114,10 @@ namespace Player
                     FillDeviceManager(lManager.gameObject);
                 if (lManager is SoundManager lSoundManager)
                     FillSoundManager(lSoundManager);
+                if (lManager is GameManager)
+                    Prefabs.Set(lManager, "m_DefaultGameConfigurations", DefaultGameConfigurations());
+                if (lManager is ProfileManager)
+                    Prefabs.Set(lManager, "m_IconsConfiguration", Asset<SOIconsConfiguration>(File.ReadAllText(Data("Avatars.json"))));
                 lPrefabs.Add(lManager.gameObject);
             }
             Prefabs.Set(lManagers, "m_ManagerPrefabs", lPrefabs.ToArray());
@@ -126,6 +133,35 @@ namespace Player
             Prefabs.Set(aDeviceManager.GetComponent<DeviceManager>(), "m_AutoConnectMode", EAutoConnectionMode.ConnectToAddress);
             Prefabs.Set(aDeviceManager.AddComponent<FirmwareVersionValidator>(), "m_TargetVersion", "1.0.0");
             aDeviceManager.AddComponent<DeviceBatteryValidator>();
+        }
+
+        /// <summary>
+        /// A file of the data the game ships.
+        /// </summary>
+        static string Data(string aFileName)
+        {
+            return Path.Combine(AppContext.BaseDirectory, "Data", aFileName);
+        }
+
+        /// <summary>
+        /// An asset filled from its JSON, as the editor would load it; each icon a blank placeholder.
+        /// </summary>
+        static T Asset<T>(string aJson) where T : ScriptableObject
+        {
+            T lAsset = ScriptableObject.CreateInstance<T>();
+            JsonUtility.FromJsonOverwrite(aJson, lAsset);
+            if (lAsset is SOIconsConfiguration lIcons)
+            {
+                for (int i = 0; i < lIcons.GetAvatarIcons().Length; ++i)
+                    lIcons.GetAvatarIcons()[i].m_Icon = new Sprite(lIcons.GetAvatarIcons()[i].m_Name);
+            }
+            return lAsset;
+        }
+
+        static SODefaultGameConfiguration[] DefaultGameConfigurations()
+        {
+            using (var lDocument = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Data("GameConfigurations.json"))))
+                return lDocument.RootElement.EnumerateArray().Select(e => Asset<SODefaultGameConfiguration>(e.GetRawText())).ToArray();
         }
 
         /// <summary>

@@ -1,18 +1,44 @@
 using System;
 using GarraRel.Bluetooth.Device;
 using GarraRel.Save;
+using JalmeVia.Bluetooth.Commands;
 using JalmeVia.Platform;
 using JalmeVia.Screens;
 using ToolkitUI.ScreenManagement;
+using UnityEngine;
 
 namespace JalmeVia.GameManagement
 {
     /// <summary>
-    /// Runs the game sessions with the connected car; here, finding the car to connect to.
+    /// Runs the game sessions with the connected car: the car to connect to, the default
+    /// configurations, the car's game link.
     /// </summary>
     public class GameManager : MonoSingleton<GameManager>
     {
         private const byte SCAN_TIMEOUT = 10;
+
+        [SerializeField]
+        private SODefaultGameConfiguration[] m_DefaultGameConfigurations = new SODefaultGameConfiguration[0];
+
+        private bool mGameCommunicationsEnabled;
+
+        /// <summary>
+        /// The car's 2.4 GHz link to the goals and the other cars; setting it tells the car.
+        /// </summary>
+        public bool GameCommunicationsEnabled
+        {
+            get { return mGameCommunicationsEnabled; }
+            set
+            {
+                mGameCommunicationsEnabled = value;
+                DeviceManager.Instance.ConnectedDevice?.Robot?.SendCommand(new EnableRadioCommCommand_Packet14 { EnableRadioSystem = value });
+            }
+        }
+
+        public SODefaultGameConfiguration GetDefaultGameConfiguration(EGameMode aMode)
+        {
+            return Array.Find(m_DefaultGameConfigurations, c => c.Config.mMode == aMode);
+        }
 
         /// <summary>
         /// Scans and lists the cars found. The car picked last connects by itself when found; the

@@ -1,11 +1,73 @@
+using System;
+using UnityEngine;
+
 namespace JalmeVia.GameManagement
 {
     /// <summary>
-    /// How a game is played: its mode and options.
+    /// How a game is played: its mode and the options of that mode. A class, copied with its
+    /// copy constructor.
     /// </summary>
+    [Serializable]
     public class SGameConfiguration
     {
         public EGameMode mMode;
+        public SMultiplayerConfiguration mMultiplayerConfiguration = new SMultiplayerConfiguration();
+        public STrainingConfiguration mTrainingConfiguration = new STrainingConfiguration();
+
+        public SGameConfiguration()
+        {
+        }
+
+        public SGameConfiguration(SGameConfiguration aOther)
+        {
+            mMode = aOther.mMode;
+            mMultiplayerConfiguration = new SMultiplayerConfiguration
+            {
+                mMatchMode = aOther.mMultiplayerConfiguration.mMatchMode,
+                mTimedGameTime = aOther.mMultiplayerConfiguration.mTimedGameTime,
+                mGoalsToReach = aOther.mMultiplayerConfiguration.mGoalsToReach,
+            };
+            mTrainingConfiguration = new STrainingConfiguration
+            {
+                mTrainingMode = aOther.mTrainingConfiguration.mTrainingMode,
+                mTrainingTime = aOther.mTrainingConfiguration.mTrainingTime,
+            };
+        }
+    }
+
+    [Serializable]
+    public class SMultiplayerConfiguration
+    {
+        public EMatchMode mMatchMode;
+
+        /// <summary>
+        /// In seconds, for a timed game.
+        /// </summary>
+        public float mTimedGameTime;
+
+        /// <summary>
+        /// For a best-of game.
+        /// </summary>
+        public int mGoalsToReach;
+    }
+
+    [Serializable]
+    public class STrainingConfiguration
+    {
+        public ETrainingMode mTrainingMode;
+
+        /// <summary>
+        /// In seconds; 0 for no time limit.
+        /// </summary>
+        public float mTrainingTime;
+    }
+
+    /// <summary>
+    /// The configuration a mode starts with.
+    /// </summary>
+    public class SODefaultGameConfiguration : ScriptableObject
+    {
+        public SGameConfiguration Config = new SGameConfiguration();
     }
 
     /// <summary>

@@ -2,15 +2,26 @@ using GarraRel.Bluetooth.Device;
 using GarraRel.Save;
 using GarraRel.Screens;
 using JalmeVia.Bluetooth.Commands;
+using JalmeVia.GameManagement;
 using ToolkitUI.ScreenManagement;
+using UnityEngine;
 
 namespace JalmeVia.ProfileManagement
 {
     /// <summary>
-    /// The player's profile: the avatar, kept in the save and shown on the car.
+    /// The player's profile: the avatar, one of the configured icons, kept in the save and shown
+    /// on the car.
     /// </summary>
     public class ProfileManager : MonoSingleton<ProfileManager>
     {
+        [SerializeField]
+        private SOIconsConfiguration m_IconsConfiguration;
+
+        public SOIconsConfiguration.SAvatarIconConfig[] GetAvatarIconConfigs()
+        {
+            return m_IconsConfiguration.GetAvatarIcons();
+        }
+
         public int AvatarId
         {
             get { return SaveManager.Instance.GetUserSave().AvatarId; }
