@@ -48,26 +48,38 @@ public class DeviceTests : IDisposable
         Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Popup_CarConnectSelection));
     }
 
-    [Fact]
-    public void TheCarPickedLastReconnectsByItselfAfterARestartOrALoss()
+    static string CompletedSetup()
     {
         string lData = World.Boot();
-        PickCar("Car3", new List<string>());
-        int lDisconnections = 0;
+        GarraRel.Save.SaveManager.Instance.GetUserSave().SetupCompleted = true;
+        GarraRel.Save.SaveManager.Instance.Save();
+        return lData;
+    }
 
+    static string MainMenuButtons()
+    {
+        return string.Join(" ", Commands.Screens().Split('\n').Where(l => l.Contains("button BtnTraining") || l.Contains("button BtnMultiplayer")).Select(l => l.Trim()));
+    }
+
+    [Fact]
+    public void TheMainMenuFollowsTheCarWhichReconnectsByItself()
+    {
+        string lData = CompletedSetup();
         World.Boot(lData);
-        GarraRel.Save.SaveManager.Instance.Load();
-        EventManager.Instance.AddListener<DeviceInfo>(EGlobalEvent.OnDeviceDisconnected, d => lDisconnections++);
-        GameManager.Instance.ScanForCarToConnect();
-        PlayerHost.Run(6f);
-        Assert.Equal("C0:03", DeviceManager.Instance.ConnectedDevice?.Address);
-        Assert.True(DeviceManager.Instance.IsConnectedAndReady);
+        PlayerHost.Run(2f);
+        Commands.Execute("press Car3");
+        PlayerHost.Run(5f);
+        Assert.Equal("button BtnMultiplayer button BtnTraining", MainMenuButtons());
 
         Commands.Execute("lose Octane03");
-        Assert.False(DeviceManager.Instance.IsConnectedAndReady);
-        Assert.Equal(1, lDisconnections);
+        Assert.Equal("button BtnMultiplayer (disabled) button BtnTraining (disabled)", MainMenuButtons());
         PlayerHost.Run(10f);
-        Assert.True(DeviceManager.Instance.IsConnectedAndReady);
+        Assert.Equal("button BtnMultiplayer button BtnTraining", MainMenuButtons());
+
+        World.Boot(lData);
+        PlayerHost.Run(6f);
+        Assert.Equal("C0:03", DeviceManager.Instance.ConnectedDevice?.Address);
+        Assert.Equal("button BtnMultiplayer button BtnTraining", MainMenuButtons());
     }
 
     [Fact]

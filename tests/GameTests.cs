@@ -74,6 +74,7 @@ public class GameTests : IDisposable
         Assert.True(lMusic < lSfx);
         Assert.True(ScreenManager.Instance.HaveScreen(EScreen.DefaultBackground));
         Assert.True(ScreenManager.Instance.HaveScreen(EScreen.TopBar));
+        Assert.True(ScreenManager.Instance.HaveScreen(EScreen.MainMenu));
         Assert.True(ScreenManager.Instance.HaveScreen(EScreen.Popup_CarConnectSelection));
     }
 

@@ -60,8 +60,8 @@ namespace JalmeVia.GameManagement
         }
 
         /// <summary>
-        /// Shows the cars found so far and those found next. The car picked is connected to and
-        /// kept in the save as the one to connect to next time.
+        /// Shows the cars found so far and those found next. The car picked is connected to, and
+        /// is the one to connect to by itself when lost, and next time, as the save keeps it.
         /// </summary>
         public void OpenDeviceScanResults(bool aIsNewScan, Action<string> aCallback = null)
         {
@@ -73,6 +73,7 @@ namespace JalmeVia.GameManagement
                     {
                         if (!DeviceManager.Instance.IsConnectingOrConnected)
                             DeviceManager.Instance.ConnectTo(aAddress);
+                        DeviceManager.Instance.AutoConnectAddress = aAddress;
                         SaveManager.Instance.GetUserSave().LastCarAddress = aAddress;
                         SaveManager.Instance.Save();
                     }
