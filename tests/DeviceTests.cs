@@ -43,6 +43,7 @@ public class DeviceTests : IDisposable
         Assert.Contains("button Car1 \"Octane 01\"\n  button Car2 \"Dominus 02\"\n  button Car3 \"Octane 03\"", lShown.Replace("\r", ""));
         Assert.Equal(new[] { "C0:02" }, lPicked);
         Assert.True(DeviceManager.Instance.IsConnectedAndReady);
+        Assert.True(BluetoothBridge.Cars[1].Authenticated);
         Assert.Equal("1.0.0", DeviceManager.Instance.ConnectedDevice.Version);
         Assert.Equal(new[] { "T" }, BluetoothBridge.Cars[1].Received.Select(b => System.Text.Encoding.ASCII.GetString(b)));
         Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Popup_CarConnectSelection));
@@ -143,6 +144,7 @@ public class DeviceTests : IDisposable
             (new MasterSlaveSelectCommand_Packet2 { Hosting = MasterSlaveSelectCommand_Packet2.HostingType.Master, GameStartCountdown = 3.5f }, new byte[] { (byte)'X', (byte)'0', 1, 94 }.Concat(lDrive).ToArray()),
             (new GameInviteCommand_Packet4(), new byte[] { (byte)'I' }.Concat(lDrive).ToArray()),
             (new AcceptRejectSelectCommand_Packet6 { PlayerAccept = AcceptRejectSelectCommand_Packet6.PlayerJoinAccept.Reject }, new byte[] { (byte)'X', 51 }.Concat(lDrive).ToArray()),
+            (new SetGameConfigurationCommand_Packet3 { Configuration = GameManager.Instance.GetDefaultGameConfiguration(JalmeVia.GameManagement.EGameMode.Training).Config, RoomId = 2, CarSpeed = JalmeVia.Bluetooth.Controllers.EControlSpeed.Fast }, new byte[] { (byte)'G', 0b11, (byte)'2', (byte)'2' }.Concat(lDrive).ToArray()),
             (new GameActionCommand_Packet7 { Action = GameActionCommand_Packet7.GameAction.Pause }, new byte[] { (byte)'D', 3 }.Concat(lDrive).ToArray()),
             (new RequestTimeCommand_Packet8(), new byte[] { (byte)'T' }.Concat(lDrive).ToArray()),
             (new MessageCommand_Packet10 { TargetSlotId = JalmeVia.EPlayerSlotId.Orange1, MessageBytes = new byte[] { 1, 2 } }, new byte[] { (byte)'W', (byte)JalmeVia.EPlayerSlotId.Orange1, (byte)JalmeVia.EPlayerSlotId.Orange1, 1, 2, 0, 0, 0, 0, 0, 0 }),

@@ -40,7 +40,10 @@ public class GameTests : IDisposable
     {
         World.Clear();
         PlayerHost.Boot(System.IO.Directory.CreateTempSubdirectory().FullName);
+        var lProgress = new List<float>();
+        EventManager.Instance.AddListener<float>(EGlobalEvent.OnLoadingProgress, lProgress.Add);
         PlayerHost.Run(1.5f);
+        Assert.True(lProgress.Count > 2 && lProgress.Last() > lProgress.First());
         Assert.DoesNotContain("[Game] Entering Main", mLog);
 
         PlayerHost.Run(1.5f);

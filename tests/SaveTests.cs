@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using GarraRel.Save;
 using JalmeVia;
 using JalmeVia.Bluetooth.Controllers;
@@ -22,6 +23,9 @@ public class SaveTests : System.IDisposable
         lSave.VolumeMusic = 0.25f;
         lSave.ControlSpeed = EControlSpeed.Fast;
         lSave.Statistics.TotalMatchesWon = 3;
+        lSave.Statistics.AddTrainingResult(JalmeVia.GameManagement.SOChallengeConfiguration.EChallenge.Challenge1, 60, 4);
+        lSave.MatchHistory.AddMatchResult(new JalmeVia.GameManagement.MatchResult { PlayerScore = 1, PlayerTeam = JalmeVia.ETeam.Orange });
+        lSave.MatchHistory.AddMatchResult(new JalmeVia.GameManagement.MatchResult { PlayerScore = 5, IsWinner = true });
         SaveManager.Instance.Save();
 
         World.Boot(lData);
@@ -32,6 +36,10 @@ public class SaveTests : System.IDisposable
         Assert.Equal(("fr", 0.25f, 1f), (lLoaded.LanguageCode, lLoaded.VolumeMusic, lLoaded.VolumeSound));
         Assert.Equal(EControlSpeed.Fast, lLoaded.ControlSpeed);
         Assert.Equal(3, lLoaded.Statistics.TotalMatchesWon);
+        Assert.Equal(4, lLoaded.Statistics.GetBestTrainingScore(JalmeVia.GameManagement.SOChallengeConfiguration.EChallenge.Challenge1, 60));
+        Assert.Equal(new[] { (5, true), (1, false) }, lLoaded.MatchHistory.GetMatchResults(20).Select(r => (r.PlayerScore, r.IsWinner)));
+        Assert.Equal(JalmeVia.ETeam.Orange, lLoaded.MatchHistory.GetMatchResults(20)[1].PlayerTeam);
+        Assert.Single(lLoaded.MatchHistory.GetMatchResults(1));
     }
 
     [Fact]

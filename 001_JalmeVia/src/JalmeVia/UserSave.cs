@@ -31,6 +31,7 @@ namespace JalmeVia
         /// </summary>
         public string LastCarAddress { get; set; }
         public StatisticsSave Statistics { get; private set; } = new StatisticsSave();
+        public MatchHistorySave MatchHistory { get; private set; } = new MatchHistorySave();
 
         #endregion
 
@@ -54,6 +55,8 @@ namespace JalmeVia
             lSave.LastCarAddress = aBinReader.ReadBoolean() ? aBinReader.ReadString() : null;
             int lStatisticsVersion = aBinReader.ReadInt32();
             lSave.Statistics = lSave.Statistics.ReadBinary(aBinReader, lStatisticsVersion);
+            int lHistoryVersion = aBinReader.ReadInt32();
+            lSave.MatchHistory = lSave.MatchHistory.ReadBinary(aBinReader, lHistoryVersion);
             return lSave;
         }
 
@@ -73,6 +76,8 @@ namespace JalmeVia
                 aBinWriter.Write(LastCarAddress);
             aBinWriter.Write(Statistics.CurVersion);
             Statistics.WriteBinary(aBinWriter);
+            aBinWriter.Write(MatchHistory.CurVersion);
+            MatchHistory.WriteBinary(aBinWriter);
         }
 
         #endregion

@@ -27,6 +27,11 @@ namespace Outside.Java
         public bool InRange = true;
         public bool Connected;
         public bool NotificationsOn;
+
+        /// <summary>
+        /// The app registered its MCPP session with the car.
+        /// </summary>
+        public bool Authenticated;
         public string FirmwareVersion = "1.0.0";
 
         /// <summary>
@@ -188,6 +193,7 @@ namespace Outside.Java
         public static void LoseCar(SimulatedCar aCar)
         {
             aCar.Connected = false;
+            aCar.Authenticated = false;
             aCar.NotificationsOn = false;
             mSingleton?.Respond(Event.DISCONNECTED, aCar.Address);
         }
@@ -286,7 +292,10 @@ namespace Outside.Java
                     if (lCar == null || !lCar.Connected)
                         break;
                     if (lWritten == SimulatedCar.SESSION_KEY)
+                    {
+                        lCar.Authenticated = true;
                         Respond(Event.SESSION_REGISTERED, lCar.Address, (byte)0);
+                    }
                     else if (lWritten == SimulatedCar.MAIN_WRITE)
                     {
                         foreach (byte[] lNotification in lCar.Handle(lData).ToList())
