@@ -39,14 +39,7 @@ public static partial class PopupHelper
 
     public static void PromptGenericPopup<T>(EScreen aScreenId, EPopupButtons aButtons, string aTitleLocId, string aMessageLocId, Action<T> aResultCallback = null, bool aDisableDefaultClose = false, PopupOpenBehaviour aOpenBehaviour = PopupOpenBehaviour.Replace)
     {
-        Open(aScreenId, new PopupGeneric.SPopupConfig
-        {
-            mPopupButtons = aButtons,
-            mTitleLocId = aTitleLocId,
-            mMessageLocId = aMessageLocId,
-            mResultCallback = ToResultCallback(aResultCallback),
-            mDisableDefaultClose = aDisableDefaultClose,
-        }, aOpenBehaviour);
+        Open(aScreenId, Config(aTitleLocId, aMessageLocId, aResultCallback, aDisableDefaultClose, aButtons, null), aOpenBehaviour);
     }
 
     /// <summary>
@@ -54,14 +47,7 @@ public static partial class PopupHelper
     /// </summary>
     public static void PromptGenericPopup<T>(EScreen aScreenId, Dictionary<ECustomPopupButton, object> aButtons, string aTitleLocId, string aMessageLocId, Action<T> aResultCallback = null, bool aDisableDefaultClose = false, PopupOpenBehaviour aOpenBehaviour = PopupOpenBehaviour.Replace)
     {
-        Open(aScreenId, new PopupGeneric.SPopupConfig
-        {
-            mCustomButtonResultMap = aButtons,
-            mTitleLocId = aTitleLocId,
-            mMessageLocId = aMessageLocId,
-            mResultCallback = ToResultCallback(aResultCallback),
-            mDisableDefaultClose = aDisableDefaultClose,
-        }, aOpenBehaviour);
+        Open(aScreenId, Config(aTitleLocId, aMessageLocId, aResultCallback, aDisableDefaultClose, EPopupButtons.None, aButtons), aOpenBehaviour);
     }
 
     public static void PromptGenericLoadingPopup(EScreen aScreenId, string aTitleLocId, string aMessageLocId, PopupOpenBehaviour aOpenBehaviour = PopupOpenBehaviour.Replace)
@@ -148,6 +134,19 @@ public static partial class PopupHelper
     private static List<EScreen> OpenGenericPopups()
     {
         return Enum.GetValues(typeof(EScreen)).Cast<EScreen>().Where(id => IsGeneric(id) && ScreenManager.Instance.HaveScreen(id)).ToList();
+    }
+
+    private static PopupGeneric.SPopupConfig Config<T>(string aTitleLocId, string aMessageLocId, Action<T> aResultCallback, bool aDisableDefaultClose, EPopupButtons aButtons, Dictionary<ECustomPopupButton, object> aCustomButtons)
+    {
+        return new PopupGeneric.SPopupConfig
+        {
+            mPopupButtons = aButtons,
+            mCustomButtonResultMap = aCustomButtons,
+            mTitleLocId = aTitleLocId,
+            mMessageLocId = aMessageLocId,
+            mResultCallback = ToResultCallback(aResultCallback),
+            mDisableDefaultClose = aDisableDefaultClose,
+        };
     }
 
     /// <summary>
