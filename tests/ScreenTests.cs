@@ -149,3 +149,39 @@ public class ScreenTests : IDisposable
         Assert.Equal(new[] { EPopupResult.Cancel }, lResults);
     }
 }
+
+public class InformationPopupTests : IDisposable
+{
+    public void Dispose()
+    {
+        World.Clear();
+    }
+
+    [Fact]
+    public void AnInformationTextScrollsToItsAnchorsAndOpensItsLinks()
+    {
+        World.Boot();
+        var lText = ScriptableObject.CreateInstance<HtmlText>();
+        lText.m_Title = "Help";
+        lText.m_Paragraphs = new[]
+        {
+            new HtmlText.HtmlParagraph { content = "See <a href=#faq>the questions</a> or <a href=https://example.org/help>the site</a>." },
+            new HtmlText.HtmlParagraph { content = "Some words." },
+            new HtmlText.HtmlParagraph { content = "<a name=faq>Questions" },
+        };
+        ScreenManager.Instance.ShowWithParameter(EScreen.Popup_Information, lText);
+        PlayerHost.Run(0.2f);
+        Assert.Contains("TxtTitle: Help", Commands.Screens());
+        var lFirst = ScreenManager.Instance.GetScreen<BaseScreen>(EScreen.Popup_Information).GetComponentsInChildren<UnityEngine.UI.Extensions.TextPic>()[0];
+        var lScroller = ScreenManager.Instance.GetScreen<BaseScreen>(EScreen.Popup_Information).GetComponentInChildren<UnityEngine.UI.ScrollRect>();
+        Application.OpenedUrls.Clear();
+
+        lFirst.ClickLink(0);
+        Assert.True(lScroller.verticalNormalizedPosition < 1f);
+        lFirst.ClickLink(1);
+        Assert.Equal(new[] { "https://example.org/help" }, Application.OpenedUrls);
+
+        Commands.Execute("press BtnClose");
+        Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Popup_Information));
+    }
+}
