@@ -92,13 +92,22 @@ namespace Player
             if (aWords.Length < 2)
                 return "which one?";
             T lControl = VisibleScreens().SelectMany(s => s.GetComponentsInChildren<T>())
-                .FirstOrDefault(c => string.Equals(c.name, aWords[1], StringComparison.OrdinalIgnoreCase));
+                .FirstOrDefault(c => string.Equals(c.name, aWords[1], StringComparison.OrdinalIgnoreCase) || string.Equals(Label(c)?.Replace(" ", ""), aWords[1], StringComparison.OrdinalIgnoreCase));
             if (lControl == null)
                 return "no " + aWords[1] + " on the screens";
             if (!lControl.IsInteractable())
                 return aWords[1] + " can't be used now";
             aAction(lControl);
             return aWords[0] + " " + lControl.name;
+        }
+
+        /// <summary>
+        /// The text that names a control: its own label, or the one beside it in its parent.
+        /// </summary>
+        static string Label(Component aControl)
+        {
+            TMP_Text lLabel = aControl.GetComponentInChildren<TMP_Text>() ?? aControl.transform.parent?.GetComponentInChildren<TMP_Text>();
+            return string.IsNullOrEmpty(lLabel?.text) ? null : lLabel.text;
         }
 
         public static string Screens()
@@ -115,7 +124,11 @@ namespace Player
                     lText.AppendLine("  button " + lButton.name + (string.IsNullOrEmpty(lLabel?.text) ? "" : " \"" + lLabel.text + "\"") + (lButton.IsInteractable() ? "" : " (disabled)"));
                 }
                 foreach (Toggle lToggle in lScreen.GetComponentsInChildren<Toggle>())
-                    lText.AppendLine("  toggle " + lToggle.name + (lToggle.isOn ? " on" : " off"));
+                {
+                    TMP_Text lLabel = lToggle.transform.parent.GetComponentInChildren<TMP_Text>();
+                    lLabels.Add(lLabel);
+                    lText.AppendLine("  toggle " + lToggle.name + (Label(lToggle) == null ? "" : " \"" + Label(lToggle) + "\"") + (lToggle.isOn ? " on" : " off"));
+                }
                 foreach (Slider lSlider in lScreen.GetComponentsInChildren<Slider>())
                     lText.AppendLine("  slider " + lSlider.name + " = " + lSlider.value.ToString("0.##", CultureInfo.InvariantCulture));
                 foreach (TMP_Text lLabel in lScreen.GetComponentsInChildren<TMP_Text>().Where(t => !lLabels.Contains(t) && t.text.Length > 0))

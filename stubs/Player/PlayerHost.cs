@@ -7,7 +7,11 @@ using GarraRel;
 using GarraRel.Bluetooth.Device;
 using System.IO;
 using JalmeVia;
+using GarraRel.Screens;
 using JalmeVia.GameManagement;
+using JalmeVia.Screens;
+using UnityEngine.UI;
+using UnityEngine.Video;
 using JalmeVia.ProfileManagement;
 using ToolkitAudio;
 using UnityEngine.Audio;
@@ -86,6 +90,7 @@ namespace Player
                 new SimulatedCar { Address = "C0:02", Name = "Dominus 02", Rssi = -60 },
                 new SimulatedCar { Address = "C0:03", Name = "Octane 03", Rssi = -70 });
             DeviceNative.Reset();
+            Resources.Assets["Video/AssemblyInstructions/ArenaAssemblyInstructions"] = new VideoClip { name = "Video/AssemblyInstructions/ArenaAssemblyInstructions", frameCount = 480 };
             Application.persistentDataPath = aDataPath;
             System.IO.Directory.CreateDirectory(aDataPath);
             SceneManager.RegisterBuilder("TitleScene", () => new GameObject("Game").AddComponent<Game>());
@@ -202,10 +207,29 @@ namespace Player
                 var lPrefab = (BaseScreen)Prefabs.Create(lType, lScreen.Id.ToString());
                 if (lPrefab is PopupGeneric)
                     Prefabs.Set(lPrefab, "m_PopupButtonMap", PopupButtons());
+                if (lPrefab is AssemblyInstructionsPopup)
+                    Prefabs.Set(lPrefab, "m_AssemblyStepData", Asset<SOVideoInfo>(File.ReadAllText(Data("AssemblyInstructions.json"))));
+                if (lPrefab is AvatarSelectionPopup)
+                {
+                    Prefabs.Set(lPrefab, "m_IconsConfiguration", Asset<SOIconsConfiguration>(File.ReadAllText(Data("Avatars.json"))));
+                    ScrollList(lPrefab.transform.Find("ViewportContent"));
+                }
                 lScreens.m_Entries.Add(new ScreenMap.Entry { m_ScreenId = lScreen.Id, m_Data = new ScreenData { m_Screen = lPrefab, m_DefaultLayer = lScreen.Layer } });
             }
             Prefabs.Set(aScreenManager, "m_LayerMap", lLayers);
             Prefabs.Set(aScreenManager, "m_ScreenMap", lScreens);
+        }
+
+        /// <summary>
+        /// A list's content lays its items out in a scroll view and lets one of them be on.
+        /// </summary>
+        static void ScrollList(Transform aContent)
+        {
+            aContent.gameObject.AddComponent<ToggleGroup>();
+            aContent.gameObject.AddComponent<VerticalLayoutGroup>();
+            ScrollRect lScroll = aContent.parent.gameObject.AddComponent<ScrollRect>();
+            lScroll.content = (RectTransform)aContent;
+            lScroll.viewport = (RectTransform)aContent.parent;
         }
 
         /// <summary>

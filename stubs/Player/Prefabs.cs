@@ -11,8 +11,9 @@ namespace Player
 {
     /// <summary>
     /// A prefab is a root with one component; each serialized link to a component becomes a child
-    /// object named after the field (without "m_") that holds that component. A button gets a
-    /// label, a screen gets a canvas, art gets a blank placeholder.
+    /// object named after the field (without "m_") that holds that component, but a link named
+    /// ...Prefab, which becomes a prefab of its own. A button gets a label, a screen gets a
+    /// canvas, art gets a blank placeholder.
     /// </summary>
     public static class Prefabs
     {
@@ -62,6 +63,8 @@ namespace Player
                 return Child(aName, aOwner).gameObject;
             if (!typeof(Component).IsAssignableFrom(aType) || aType.IsAbstract || aDepth > 3)
                 return null;
+            if (aName.EndsWith("Prefab"))
+                return Create(aType, aName);
             if (aDepth > 0)
             {
                 Component lExisting = aRoot.GetComponentsInChildren<Component>().FirstOrDefault(c => c.GetType() == aType);

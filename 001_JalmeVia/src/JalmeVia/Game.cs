@@ -41,6 +41,8 @@ namespace JalmeVia
         protected override void Init()
         {
             DontDestroyOnLoad(gameObject);
+            // The analytics keys are not part of the game's code.
+            TD.TDAnalytics.Initialize(string.Empty, string.Empty, string.Empty);
             mStateMachine = new FSMAutomata();
         }
 
