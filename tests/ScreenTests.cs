@@ -67,24 +67,25 @@ public class ScreenTests : IDisposable
     }
 
     [Fact]
-    public void BackHidesTheTopScreenAndShowsThePreviousOneAgain()
+    public void BackLeavesAScreenForTheMainMenuAtTheRootOfTheHistory()
     {
-        World.Boot();
-        Map(EScreen.MainMenu, typeof(TestScreen), EScreenLayers.Foreground);
+        string lData = World.Boot();
+        GarraRel.Save.SaveManager.Instance.GetUserSave().SetupCompleted = true;
+        GarraRel.Save.SaveManager.Instance.Save();
+        World.Boot(lData);
+        ScreenManager.Instance.Hide(EScreen.Popup_CarConnectSelection);
         Map(EScreen.Garage, typeof(TestScreen), EScreenLayers.Foreground);
-        ScreenManager.Instance.Show(EScreen.TopBar);
-        ScreenManager.Instance.ShowWithParameter(EScreen.MainMenu, "menu", EScreenHistory.ClearAndRegister);
-        PlayerHost.Run(0.2f);
-        ScreenManager.Instance.Show(EScreen.Garage, EScreenHistory.Register);
+        ScreenManager.Instance.ShowWithParameter(EScreen.Garage, "garage", EScreenHistory.Register);
         PlayerHost.Run(0.2f);
         Assert.False(ScreenManager.Instance.HaveScreen(EScreen.MainMenu));
         Assert.Equal("[Hud] TopBar", Commands.Screens().Split('\n')[0]);
 
         Commands.Execute("back");
-        PlayerHost.Run(0.2f);
-
+        Assert.True(ScreenManager.Instance.HaveScreen(EScreen.MainMenu));
         Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Garage));
-        Assert.Equal("menu", ((IBaseScreen)ScreenManager.Instance.GetScreen<BaseScreen>(EScreen.MainMenu)).Parameters);
+        Commands.Execute("back");
+
+        Assert.True(ScreenManager.Instance.HaveScreen(EScreen.MainMenu));
         Assert.Single(ScreenManager.Instance.GetAllScreenFromLayer(EScreenLayers.Foreground));
         Assert.True(ScreenManager.Instance.HaveScreen(EScreen.TopBar));
     }
