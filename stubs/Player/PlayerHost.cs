@@ -41,6 +41,7 @@ namespace Player
             (EScreen.MainMenu, "MainMenuScreen", EScreenLayers.Foreground),
             (EScreen.Multiplayer, "MultiplayerScreen", EScreenLayers.Foreground),
             (EScreen.Training, "TrainingScreen", EScreenLayers.Foreground),
+            (EScreen.Profile, "ProfileScreen", EScreenLayers.Foreground),
             (EScreen.Garage, "GarageScreen", EScreenLayers.Foreground),
             (EScreen.Lobby, "LobbyScreen", EScreenLayers.Foreground),
             (EScreen.Gameplay, "GameplayScreen", EScreenLayers.Foreground),
