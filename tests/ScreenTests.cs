@@ -27,6 +27,7 @@ public class ScreenTests : IDisposable
 
     static void Map(EScreen aScreenId, Type aType, EScreenLayers aLayer)
     {
+        ScreenManager.Instance.ScreenMap.m_Entries.RemoveAll(e => e.m_ScreenId == aScreenId);
         ScreenManager.Instance.ScreenMap.m_Entries.Add(new ScreenMap.Entry
         {
             m_ScreenId = aScreenId,
