@@ -54,6 +54,7 @@ public class GameTests : IDisposable
         List<string> lLoaded = Enumerable.Range(0, lManagers.childCount).Select(i => lManagers.GetChild(i).name).ToList();
         Assert.True(lLoaded.IndexOf("SaveManager") < lLoaded.IndexOf("ScreenManager") && lLoaded.IndexOf("ScreenManager") < lLoaded.IndexOf("DeviceManager"));
         Assert.False(Game.Instance.IsSetupCompleted);
+        Assert.StartsWith("[Popup] Popup_AssemblyInstructions", Commands.Screens());
     }
 
     [Fact]
