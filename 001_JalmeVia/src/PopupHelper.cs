@@ -20,6 +20,8 @@ public static partial class PopupHelper
     #region Fields
 
     private static readonly Queue<Action> mQueuedPopups = new Queue<Action>();
+    private static readonly HashSet<EScreen> mShowing = new HashSet<EScreen>();
+    private static readonly HashSet<EScreen> mCloseWhenShown = new HashSet<EScreen>();
     private static readonly HashSet<EPermissionRequestCode> mPromptedRequests = new HashSet<EPermissionRequestCode>();
     private static ScreenManager mListenedScreenManager;
 
@@ -55,9 +57,15 @@ public static partial class PopupHelper
         Open(aScreenId, new PopupGenericLoading.SPopupConfig { mTitleLocId = aTitleLocId, mMessageLocId = aMessageLocId }, aOpenBehaviour);
     }
 
+    /// <summary>
+    /// A popup still on its way is closed as soon as it shows.
+    /// </summary>
     public static void CloseGenericPopup(EScreen aScreenId)
     {
-        ScreenManager.Instance.Hide(aScreenId);
+        if (mShowing.Contains(aScreenId) && ScreenManager.Instance.HaveScreen(aScreenId))
+            mCloseWhenShown.Add(aScreenId);
+        else
+            ScreenManager.Instance.Hide(aScreenId);
     }
 
     /// <summary>
@@ -67,7 +75,7 @@ public static partial class PopupHelper
     {
         mQueuedPopups.Clear();
         foreach (EScreen lScreenId in OpenGenericPopups())
-            ScreenManager.Instance.Hide(lScreenId);
+            CloseGenericPopup(lScreenId);
     }
 
     #endregion
@@ -165,19 +173,34 @@ public static partial class PopupHelper
 
     private static void Open(EScreen aScreenId, object aConfig, PopupOpenBehaviour aOpenBehaviour)
     {
+        if (mListenedScreenManager != ScreenManager.Instance)
+        {
+            mListenedScreenManager = ScreenManager.Instance;
+            mListenedScreenManager.ScreenShow += OnScreenShow;
+            mListenedScreenManager.ScreenHide += OnScreenHide;
+        }
         if (aOpenBehaviour == PopupOpenBehaviour.Replace)
             CloseAllGenericPopups();
         else if (OpenGenericPopups().Count > 0 || mQueuedPopups.Count > 0)
         {
-            if (mListenedScreenManager != ScreenManager.Instance)
-            {
-                mListenedScreenManager = ScreenManager.Instance;
-                mListenedScreenManager.ScreenHide += OnScreenHide;
-            }
-            mQueuedPopups.Enqueue(() => ScreenManager.Instance.ShowPopupWithParameter(aScreenId, aConfig));
+            mQueuedPopups.Enqueue(() => Show(aScreenId, aConfig));
             return;
         }
+        Show(aScreenId, aConfig);
+    }
+
+    private static void Show(EScreen aScreenId, object aConfig)
+    {
+        mShowing.Add(aScreenId);
+        mCloseWhenShown.Remove(aScreenId);
         ScreenManager.Instance.ShowPopupWithParameter(aScreenId, aConfig);
+    }
+
+    private static void OnScreenShow(BaseScreen aScreen)
+    {
+        mShowing.Remove(aScreen.ScreenId);
+        if (mCloseWhenShown.Remove(aScreen.ScreenId))
+            ScreenManager.Instance.Hide(aScreen.ScreenId);
     }
 
     /// <summary>

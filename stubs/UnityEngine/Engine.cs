@@ -282,7 +282,19 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone { get; internal set; }
+        private bool mDone;
+
+        /// <summary>
+        /// Stand-in only: the frame from which the operation counts as done.
+        /// </summary>
+        internal int mDoneAtFrame = int.MaxValue;
+
+        public bool isDone
+        {
+            get { return mDone || Engine.FrameCount >= mDoneAtFrame; }
+            internal set { mDone = value; }
+        }
+
         public float progress { get { return isDone ? 1f : 0f; } }
         public bool allowSceneActivation { get; set; } = true;
     }

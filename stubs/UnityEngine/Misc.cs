@@ -563,7 +563,7 @@ namespace UnityEngine.Networking
 
     /// <summary>
     /// There is no network here: a file URL (or a plain path) is read from the disk, anything else
-    /// fails as a network error.
+    /// fails as a network error. As in Unity, a request is done in the next frame at the soonest.
     /// </summary>
     public class UnityWebRequest : IDisposable
     {
@@ -610,7 +610,7 @@ namespace UnityEngine.Networking
                 isNetworkError = true;
                 error = lException.Message;
             }
-            return new UnityWebRequestAsyncOperation { isDone = true };
+            return new UnityWebRequestAsyncOperation { mDoneAtFrame = Engine.FrameCount + 1 };
         }
 
         public void Dispose() { }

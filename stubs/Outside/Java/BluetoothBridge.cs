@@ -3,6 +3,7 @@
 // buffer and answers through its response buffer and the DirectCallback proxy. Not Java, no radio.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -90,7 +91,8 @@ namespace Outside.Java
         private enum Event : byte
         {
             ADAPTER_ON = 1, ADAPTER_OFF, SCAN_RESULT, SCAN_SERVICE, SCAN_ENDED, CONNECTED, DISCONNECTED, CHARACTERISTIC_FOUND,
-            DISCOVERY_ENDED, READ_ENDED, CHARACTERISTIC_CHANGED, NOTIFICATIONS_SET, RSSI_READ, AUTHENTICATION_ENDED, SESSION_REGISTERED
+            DISCOVERY_ENDED, READ_ENDED, CHARACTERISTIC_CHANGED, NOTIFICATIONS_SET, RSSI_READ, AUTHENTICATION_ENDED, SESSION_REGISTERED,
+            CRYPTO_FAILED, OTA_PROGRESS, OTA_COMPLETED, OTA_ABORTED, OTA_FAILED
         }
         /// <summary>
         /// The adapter's state and its cars, which the host sets.
@@ -108,6 +110,11 @@ namespace Outside.Java
         private bool mScanning;
         private float mScanEnd;
         private float mNextAdvertising;
+        private float mNextGameInfo;
+        private SimulatedCar mUpdating;
+        private string mUpdateVersion;
+        private int mUpdateProgress;
+        private float mNextUpdateStep;
 
         /// <summary>
         /// The adapter's own clock: it runs the scan in game time.
@@ -141,13 +148,14 @@ namespace Outside.Java
 
         /// <summary>
         /// While scanning, the cars in range advertise every second; a scan with a timeout ends
-        /// after it.
+        /// after it. Connected cars send their game info every second. An update moves on by a
+        /// quarter every half second.
         /// </summary>
         private void Tick()
         {
-            if (!mScanning || !BluetoothOn)
+            if (!BluetoothOn)
                 return;
-            if (Time.time >= mNextAdvertising)
+            if (mScanning && Time.time >= mNextAdvertising)
             {
                 mNextAdvertising = Time.time + 1f;
                 foreach (SimulatedCar lFound in Cars.Where(c => c.InRange && !c.Connected))
@@ -156,11 +164,53 @@ namespace Outside.Java
                     Respond(Event.SCAN_SERVICE, lFound.Address, SimulatedCar.MAIN_SERVICE);
                 }
             }
-            if (mScanEnd > 0f && Time.time >= mScanEnd)
+            if (mScanning && mScanEnd > 0f && Time.time >= mScanEnd)
             {
                 mScanning = false;
                 Respond(Event.SCAN_ENDED);
             }
+            if (Time.time >= mNextGameInfo)
+            {
+                mNextGameInfo = Time.time + 1f;
+                foreach (SimulatedCar lCar in Cars.Where(c => c.Connected).ToList())
+                    Notify(lCar, lCar.GameInfo());
+            }
+            if (mUpdating != null && Time.time >= mNextUpdateStep && mUpdateVersion == null)
+            {
+                mUpdating = null;
+                Respond(Event.OTA_FAILED);
+            }
+            else if (mUpdating != null && Time.time >= mNextUpdateStep)
+            {
+                mNextUpdateStep = Time.time + 0.5f;
+                mUpdateProgress += 25;
+                Respond(Event.OTA_PROGRESS, (byte)mUpdateProgress);
+                if (mUpdateProgress >= 100)
+                {
+                    SimulatedCar lCar = mUpdating;
+                    mUpdating = null;
+                    lCar.FirmwareVersion = mUpdateVersion;
+                    Respond(Event.OTA_COMPLETED);
+                    LoseCar(lCar);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A firmware package is text that starts with "FIRMWARE " and the version it installs;
+        /// the car refuses anything else half a second later. It reboots into the new version
+        /// once done.
+        /// </summary>
+        private void StartUpdate(SimulatedCar aCar, byte[] aPackage)
+        {
+            string lText = aPackage == null ? "" : Encoding.ASCII.GetString(aPackage);
+            bool lValid = aCar != null && aCar.Connected && lText.StartsWith("FIRMWARE ");
+            mUpdating = aCar ?? new SimulatedCar();
+            mUpdateVersion = lValid ? lText.Substring(9).Split('\n')[0].Trim() : null;
+            mUpdateProgress = 0;
+            mNextUpdateStep = Time.time + 0.5f;
+            if (lValid)
+                Respond(Event.OTA_PROGRESS, (byte)0);
         }
 
         public static bool IsBluetoothEnabled()
@@ -209,6 +259,7 @@ namespace Outside.Java
 
         public static void UploadOTAPackageBytes(string aAddress, byte[] aPayload, string aSigningKey, byte[] aSignature)
         {
+            mSingleton.StartUpdate(Cars.FirstOrDefault(c => c.Address == aAddress), aPayload);
         }
 
         #region Commands
@@ -317,6 +368,11 @@ namespace Outside.Java
                     lCar = Car(ReadString());
                     if (lCar != null && lCar.Connected)
                         Respond(Event.RSSI_READ, lCar.Address, (byte)(sbyte)lCar.Rssi);
+                    break;
+                case Command.START_OTA:
+                    lCar = Car(ReadString());
+                    string lPackage = ReadString();
+                    StartUpdate(lCar, File.Exists(lPackage) ? File.ReadAllBytes(lPackage) : null);
                     break;
                 case Command.AUTHENTICATE:
                     lCar = Car(ReadString());

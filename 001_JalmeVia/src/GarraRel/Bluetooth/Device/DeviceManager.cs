@@ -887,6 +887,7 @@ namespace GarraRel.Bluetooth.Device
 			yield return www.SendWebRequest();
 			if (www.isNetworkError || www.isHttpError)
 			{
+				mOtaUpgradeStatus = EOtaUpgradeStatus.Failed;
 				yield break;
 			}
 			byte[] data = www.downloadHandler.data;
@@ -960,6 +961,7 @@ namespace GarraRel.Bluetooth.Device
 				}
 			}
 			mOtaUpgradeStatus = EOtaUpgradeStatus.None;
+			mFirstTimeOta = false;
 		}
 
 		private void OnOtaProgress(float aProgress)
@@ -1386,6 +1388,7 @@ namespace GarraRel.Bluetooth.Device
 			{
 				return false;
 			}
+			mFirstTimeOta = true;
 			this.FirstOtaUpdateStarted.SafeInvoke();
 			BLE.StartOtaUpdate(mConnectedDeviceAddress, filePathFromStreamingAssets);
 			return true;
