@@ -49,14 +49,6 @@ public class DeviceTests : IDisposable
         Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Popup_CarConnectSelection));
     }
 
-    static string CompletedSetup()
-    {
-        string lData = World.Boot();
-        GarraRel.Save.SaveManager.Instance.GetUserSave().SetupCompleted = true;
-        GarraRel.Save.SaveManager.Instance.Save();
-        return lData;
-    }
-
     static string MainMenuButtons()
     {
         return string.Join(" ", Commands.Screens().Split('\n').Where(l => l.Contains("button BtnTraining") || l.Contains("button BtnMultiplayer")).Select(l => l.Trim()));
@@ -65,7 +57,7 @@ public class DeviceTests : IDisposable
     [Fact]
     public void TheMainMenuFollowsTheCarWhichReconnectsByItself()
     {
-        string lData = CompletedSetup();
+        string lData = World.SetupDone();
         World.Boot(lData);
         PlayerHost.Run(2f);
         Commands.Execute("press Car3");

@@ -60,9 +60,8 @@ public class GameTests : IDisposable
     [Fact]
     public void ACompletedSetupLeadsToTheMainScreensWithTheSavedSettings()
     {
-        string lData = World.Boot();
+        string lData = World.SetupDone();
         UserSave lSave = SaveManager.Instance.GetUserSave();
-        lSave.SetupCompleted = true;
         lSave.VolumeMusic = 0.5f;
         lSave.LanguageCode = "fr";
         SaveManager.Instance.Save();

@@ -70,10 +70,7 @@ public class ScreenTests : IDisposable
     [Fact]
     public void BackLeavesAScreenForTheMainMenuAtTheRootOfTheHistory()
     {
-        string lData = World.Boot();
-        GarraRel.Save.SaveManager.Instance.GetUserSave().SetupCompleted = true;
-        GarraRel.Save.SaveManager.Instance.Save();
-        World.Boot(lData);
+        World.Boot(World.SetupDone());
         ScreenManager.Instance.Hide(EScreen.Popup_CarConnectSelection);
         Map(EScreen.Garage, typeof(TestScreen), EScreenLayers.Foreground);
         ScreenManager.Instance.ShowWithParameter(EScreen.Garage, "garage", EScreenHistory.Register);

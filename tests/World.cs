@@ -34,4 +34,15 @@ public static class World
         Player.PlayerHost.Run(3f);
         return aDataPath;
     }
+
+    /// <summary>
+    /// A data folder whose save says the setup is done, ready to boot on.
+    /// </summary>
+    public static string SetupDone()
+    {
+        string lData = Boot();
+        GarraRel.Save.SaveManager.Instance.GetUserSave().SetupCompleted = true;
+        GarraRel.Save.SaveManager.Instance.Save();
+        return lData;
+    }
 }
