@@ -26,6 +26,8 @@ namespace Player
             string[] lWords = aLine.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (lWords.Length == 0)
                 return "";
+            int lSettingsOpened = DeviceNative.SettingsOpened.Count;
+            int lUrlsOpened = Application.OpenedUrls.Count;
             string lResult;
             switch (lWords[0].ToLowerInvariant())
             {
@@ -73,6 +75,10 @@ namespace Player
                     return HELP;
             }
             PlayerHost.Run(0.2f);
+            foreach (string lPage in DeviceNative.SettingsOpened.Skip(lSettingsOpened))
+                lResult += "\n(the phone opens its settings: " + lPage + ")";
+            foreach (string lUrl in Application.OpenedUrls.Skip(lUrlsOpened))
+                lResult += "\n(the phone opens " + lUrl + ")";
             return lResult;
         }
 
