@@ -214,7 +214,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
-        public static float unscaledTime { get { return realtimeSinceStartup; } }
     }
 
     public class YieldInstruction
@@ -265,21 +264,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> mPredicate;
-
-        public WaitUntil(Func<bool> aPredicate)
-        {
-            mPredicate = aPredicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !mPredicate(); }
-        }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         private bool mDone;
@@ -295,8 +279,6 @@ namespace UnityEngine
             internal set { mDone = value; }
         }
 
-        public float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     /// <summary>

@@ -112,11 +112,6 @@ namespace UnityEngine
             return Pressed(aText);
         }
 
-        public static void Label(Rect aPosition, string aText)
-        {
-            Drawn.Add(aText);
-        }
-
         public static Rect Window(int aId, Rect aClientRect, WindowFunction aFunction, GUIContent aContent)
         {
             Windows[aId] = aClientRect;

@@ -72,18 +72,7 @@ namespace UnityEngine
         }
 
         public void SetInteger(string aName, int aValue) { mIntegers[StringToHash(aName)] = aValue; }
-        public int GetInteger(string aName) { return mIntegers.TryGetValue(StringToHash(aName), out int lValue) ? lValue : 0; }
         public void SetTrigger(int aId) { mTriggers.Add(aId); }
-        public void SetTrigger(string aName) { SetTrigger(StringToHash(aName)); }
-        public void ResetTrigger(int aId) { mTriggers.Remove(aId); }
-
-        /// <summary>
-        /// Stand-in only: whether the trigger is set and not yet consumed.
-        /// </summary>
-        public bool IsTriggerSet(string aName)
-        {
-            return mTriggers.Contains(StringToHash(aName));
-        }
     }
 
     /// <summary>
@@ -128,11 +117,6 @@ namespace UnityEngine
                     return false;
                 return loop || Time.time - mStartTime < clip.length;
             }
-        }
-
-        public float time
-        {
-            get { return mPlaying && clip != null ? (Time.time - mStartTime) % Math.Max(clip.length, 0.0001f) : 0f; }
         }
 
         public void Play()
@@ -228,7 +212,6 @@ namespace UnityEngine.Video
         public delegate void EventHandler(VideoPlayer aSource);
 
         public event EventHandler loopPointReached;
-        public event EventHandler prepareCompleted;
 
         bool mPreparing;
         double mFrame;
@@ -249,11 +232,6 @@ namespace UnityEngine.Video
         {
             get { return (long)mFrame; }
             set { mFrame = value; }
-        }
-
-        public ulong frameCount
-        {
-            get { return clip == null ? 0 : clip.frameCount; }
         }
 
         public void Prepare()
@@ -292,7 +270,6 @@ namespace UnityEngine.Video
             {
                 mPreparing = false;
                 isPrepared = true;
-                prepareCompleted?.Invoke(this);
             }
             if (!isPlaying || clip == null)
                 return;

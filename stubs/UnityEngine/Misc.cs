@@ -88,12 +88,9 @@ namespace UnityEngine
         }
 
         public static void Log(object aMessage) { Write(LogType.Log, aMessage); }
-        public static void LogWarning(object aMessage) { Write(LogType.Warning, aMessage); }
         public static void LogError(object aMessage) { Write(LogType.Error, aMessage); }
         public static void LogException(Exception aException) { Write(LogType.Exception, aException); }
         public static void LogFormat(string aFormat, params object[] aArgs) { Write(LogType.Log, string.Format(aFormat, aArgs)); }
-        public static void LogWarningFormat(string aFormat, params object[] aArgs) { Write(LogType.Warning, string.Format(aFormat, aArgs)); }
-        public static void LogErrorFormat(string aFormat, params object[] aArgs) { Write(LogType.Error, string.Format(aFormat, aArgs)); }
     }
 
     public enum RuntimePlatform
@@ -133,7 +130,6 @@ namespace UnityEngine
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "unity-persistent");
         public static string streamingAssetsPath { get; set; } = "jar:file:///android_asset";
         public static string identifier { get; set; } = "com.garrarel.jalmevia";
-        public static string version { get; set; } = "1.0.0";
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
@@ -153,15 +149,12 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static string deviceName { get; set; } = "Stand-in phone";
-        public static string deviceModel { get; set; } = "Stand-in";
         public static string operatingSystem { get; set; } = "Android OS 12 / API-31";
     }
 
     public static class Screen
     {
         public static int sleepTimeout { get; set; }
-        public static int width { get; set; } = 1920;
-        public static int height { get; set; } = 1080;
     }
 
     public static class SleepTimeout
@@ -214,26 +207,12 @@ namespace UnityEngine
 
     public struct Mathf
     {
-        public const float PI = (float)Math.PI;
-        public const float Epsilon = float.Epsilon;
-
         public static float Abs(float f) { return Math.Abs(f); }
-        public static int Abs(int i) { return Math.Abs(i); }
         public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
-        public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
         public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-        public static float InverseLerp(float a, float b, float v) { return a == b ? 0f : Clamp01((v - a) / (b - a)); }
         public static float Max(float a, float b) { return Math.Max(a, b); }
-        public static int Max(int a, int b) { return Math.Max(a, b); }
-        public static float Min(float a, float b) { return Math.Min(a, b); }
         public static int Min(int a, int b) { return Math.Min(a, b); }
-        public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
-        public static int FloorToInt(float f) { return (int)Math.Floor(f); }
-        public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
-        public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
-        public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
-        public static bool Approximately(float a, float b) { return Math.Abs(a - b) < 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b))); }
     }
 
     public static class Random
@@ -246,8 +225,6 @@ namespace UnityEngine
         /// The maximum is excluded, as in Unity.
         /// </summary>
         public static int Range(int aMin, int aMax) { return aMax <= aMin ? aMin : mRandom.Next(aMin, aMax); }
-
-        public static float value { get { return (float)mRandom.NextDouble(); } }
     }
 
     public struct Vector2
@@ -257,15 +234,8 @@ namespace UnityEngine
 
         public Vector2(float aX, float aY) { x = aX; y = aY; }
 
-        public static Vector2 zero { get { return new Vector2(0, 0); } }
-        public static Vector2 one { get { return new Vector2(1, 1); } }
-        public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
-
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
         public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-        public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
-        public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-        public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
         public override string ToString() { return "(" + x.ToString("F2") + ", " + y.ToString("F2") + ")"; }
     }
 
@@ -278,12 +248,8 @@ namespace UnityEngine
         public Vector3(float aX, float aY, float aZ) { x = aX; y = aY; z = aZ; }
         public Vector3(float aX, float aY) : this(aX, aY, 0) { }
 
-        public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
-        public static Vector3 one { get { return new Vector3(1, 1, 1); } }
-
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-        public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
         public override string ToString() { return "(" + x.ToString("F2") + ", " + y.ToString("F2") + ", " + z.ToString("F2") + ")"; }
     }
 
@@ -298,7 +264,6 @@ namespace UnityEngine
 
         public static Color clear { get { return new Color(0, 0, 0, 0); } }
         public static Color white { get { return new Color(1, 1, 1, 1); } }
-        public static Color black { get { return new Color(0, 0, 0, 1); } }
     }
 
     public struct Rect
@@ -320,7 +285,6 @@ namespace UnityEngine
         public float yMin { get { return y; } }
         public float xMax { get { return x + width; } }
         public float yMax { get { return y + height; } }
-        public bool Contains(Vector2 aPoint) { return aPoint.x >= x && aPoint.x < xMax && aPoint.y >= y && aPoint.y < yMax; }
         public override string ToString() { return "(x:" + x + ", y:" + y + ", width:" + width + ", height:" + height + ")"; }
     }
 
@@ -400,12 +364,6 @@ namespace UnityEngine
             return new ResourceRequest { asset = lAsset, isDone = true };
         }
 
-        public static T Load<T>(string aPath) where T : Object
-        {
-            Assets.TryGetValue(aPath, out Object lAsset);
-            return lAsset as T;
-        }
-
         public static AsyncOperation UnloadUnusedAssets()
         {
             return new AsyncOperation { isDone = true };
@@ -443,11 +401,6 @@ namespace UnityEngine.SceneManagement
         public static void RegisterBuilder(string aSceneName, Action aBuilder)
         {
             mBuilders[aSceneName] = aBuilder;
-        }
-
-        public static bool IsLoaded(string aSceneName)
-        {
-            return mLoaded.Contains(aSceneName);
         }
 
         public static void LoadScene(string aSceneName, LoadSceneMode aMode = LoadSceneMode.Single)
@@ -530,12 +483,6 @@ namespace UnityEngine.Assertions
             if (aValue == null)
                 Debug.LogError("Assertion failed. Value was Null");
         }
-
-        public static void IsTrue(bool aCondition)
-        {
-            if (!aCondition)
-                Debug.LogError("Assertion failed. Value was False");
-        }
     }
 }
 
@@ -553,7 +500,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler : IDisposable
     {
         public byte[] data { get; internal set; }
-        public string text { get { return data == null ? null : System.Text.Encoding.UTF8.GetString(data); } }
         public void Dispose() { }
     }
 

@@ -403,8 +403,6 @@ namespace UnityEngine
             set { localPosition = mParent == null ? value : value - mParent.position; }
         }
 
-        public Vector3 localScale { get; set; } = new Vector3(1, 1, 1);
-
         public Transform parent
         {
             get { return mParent; }
@@ -442,19 +440,6 @@ namespace UnityEngine
         public Transform GetChild(int aIndex)
         {
             return mChildren[aIndex];
-        }
-
-        public int GetSiblingIndex()
-        {
-            return mParent == null ? 0 : mParent.mChildren.IndexOf(this);
-        }
-
-        public void SetAsLastSibling()
-        {
-            if (mParent == null)
-                return;
-            mParent.mChildren.Remove(this);
-            mParent.mChildren.Add(this);
         }
 
         /// <summary>

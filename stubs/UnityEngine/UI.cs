@@ -191,7 +191,6 @@ namespace UnityEngine.UI
             set { m_Sprite = value; }
         }
 
-        public float fillAmount { get; set; } = 1f;
     }
 
     public class RawImage : MaskableGraphic
@@ -278,11 +277,6 @@ namespace UnityEngine.UI
         public bool allowSwitchOff { get; set; }
 
         internal readonly List<Toggle> mToggles = new List<Toggle>();
-
-        public bool AnyTogglesOn()
-        {
-            return mToggles.Any(t => t && t.isOn);
-        }
     }
 
     public class Toggle : Selectable
@@ -343,11 +337,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public void SetIsOnWithoutNotify(bool aValue)
-        {
-            m_IsOn = aValue;
-        }
-
         protected override void Awake()
         {
             if (m_Group != null && !m_Group.mToggles.Contains(this))
@@ -403,12 +392,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(lValue);
             }
         }
-
-        public float normalizedValue
-        {
-            get { return Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value); }
-            set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-        }
     }
 
     public class ScrollRect : UIBehaviour
@@ -430,7 +413,6 @@ namespace UnityEngine.UI
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
         public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
         public float verticalNormalizedPosition { get; set; } = 1f;
-        public float horizontalNormalizedPosition { get; set; }
     }
 
     public abstract class LayoutGroup : UIBehaviour
@@ -447,14 +429,9 @@ namespace UnityEngine.UI
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
-        public float spacing { get; set; }
     }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-    }
-
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
     }
 
@@ -514,9 +491,7 @@ namespace UnityEngine
 
     public sealed class CanvasGroup : Behaviour
     {
-        public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public sealed class Camera : Behaviour
