@@ -441,15 +441,7 @@ namespace ToolkitEvent
             }
             if (mNestedDispatchCount <= 0)
             {
-                if (mDeletedListener.Count > 0)
-                {
-                    //remove the listener delete in nested calls
-                    foreach (BaseListener item in mDeletedListener)
-                    {
-                        mListeners.Remove(item);
-                    }
-                    mDeletedListener.Clear();
-                }
+                CleanListener();
             }
         }
         /// <summary>
