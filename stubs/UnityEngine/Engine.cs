@@ -278,7 +278,6 @@ namespace UnityEngine
             get { return mDone || Engine.FrameCount >= mDoneAtFrame; }
             internal set { mDone = value; }
         }
-
     }
 
     /// <summary>

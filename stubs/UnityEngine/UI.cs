@@ -190,7 +190,6 @@ namespace UnityEngine.UI
             get { return m_Sprite; }
             set { m_Sprite = value; }
         }
-
     }
 
     public class RawImage : MaskableGraphic
