@@ -138,7 +138,7 @@ public class DeviceTests : IDisposable
             (new AcceptRejectSelectCommand_Packet6 { PlayerAccept = AcceptRejectSelectCommand_Packet6.PlayerJoinAccept.Reject }, new byte[] { (byte)'X', 51 }.Concat(lDrive).ToArray()),
             (new SetGameConfigurationCommand_Packet3 { Configuration = GameManager.Instance.GetDefaultGameConfiguration(JalmeVia.GameManagement.EGameMode.Training).Config, RoomId = 2, CarSpeed = JalmeVia.Bluetooth.Controllers.EControlSpeed.Fast }, new byte[] { (byte)'G', 0b11, (byte)'2', (byte)'2' }.Concat(lDrive).ToArray()),
             (new GameActionCommand_Packet7 { Action = GameActionCommand_Packet7.GameAction.Pause }, new byte[] { (byte)'D', 3 }.Concat(lDrive).ToArray()),
-            (new RequestTimeCommand_Packet8(), new byte[] { (byte)'T' }.Concat(lDrive).ToArray()),
+            (new RequestTimeCommand_Packet8 { TotalSeconds = 125 }, new byte[] { (byte)'T', 2, 5, 0, 0 }),
             (new MessageCommand_Packet10 { TargetSlotId = JalmeVia.EPlayerSlotId.Orange1, MessageBytes = new byte[] { 1, 2 } }, new byte[] { (byte)'W', (byte)JalmeVia.EPlayerSlotId.Orange1, (byte)JalmeVia.EPlayerSlotId.Orange1, 1, 2, 0, 0, 0, 0, 0, 0 }),
             (new EnableRadioCommCommand_Packet14 { EnableRadioSystem = true }, new byte[] { (byte)'E', (byte)'1' }.Concat(lDrive).ToArray()),
             (new StartCountdownCommand_Packet19(), new byte[] { (byte)'U' }),

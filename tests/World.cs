@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using Core;
+using JalmeVia.GameManagement.Statistics;
 using UnityEngine;
 
 /// <summary>
@@ -20,6 +21,9 @@ public static class World
             else
                 lField.FieldType.GetMethod("Clear")?.Invoke(lField.GetValue(null), null);
         }
+        // The statistics register once per run of the game.
+        ((System.Collections.IList)typeof(PlayerStat).GetField("mRegisteredStats", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        typeof(TrainingScoreStatListener).GetField("mIsInitialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
     }
 
     /// <summary>

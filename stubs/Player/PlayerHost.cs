@@ -121,7 +121,10 @@ namespace Player
                 if (lManager is SoundManager lSoundManager)
                     FillSoundManager(lSoundManager);
                 if (lManager is GameManager)
+                {
                     Prefabs.Set(lManager, "m_DefaultGameConfigurations", DefaultGameConfigurations());
+                    Prefabs.Set(lManager, "m_GameplayConfiguration", Asset<SOGameplayConfiguration>(File.ReadAllText(Data("GameplayConfiguration.json"))));
+                }
                 if (lManager is ProfileManager)
                     Prefabs.Set(lManager, "m_IconsConfiguration", Asset<SOIconsConfiguration>(File.ReadAllText(Data("Avatars.json"))));
                 lPrefabs.Add(lManager.gameObject);

@@ -56,6 +56,23 @@ namespace Outside.Java
         public readonly List<byte[]> Received = new List<byte[]>();
 
         /// <summary>
+        /// The car's part in a game, over its radio: the room it hosts or joins, whether another
+        /// car nearby hosts a game (and its configuration flags), the slots in the room (bits
+        /// Blue1 = 1 to Orange3 = 32; the host is Blue1), the goals' warnings, and the game's
+        /// state, goals and time as the host's packets set them.
+        /// </summary>
+        public bool OtherHost;
+        public byte OtherHostFlags;
+        public byte OwnSlot;
+        public byte RoomSlots;
+        public byte GoalWarnings;
+        public byte ConfigFlags;
+        public byte Speed = (byte)'1';
+        public byte State;
+        public int GoalsA, GoalsB, TimeLeft;
+        public readonly byte[] Icons = new byte[6];
+
+        /// <summary>
         /// The notifications a packet makes the car send.
         /// </summary>
         public virtual IEnumerable<byte[]> Handle(byte[] aPacket)
@@ -64,7 +81,77 @@ namespace Outside.Java
             if (aPacket.Length == 1 && aPacket[0] == 'T')
                 yield return Encoding.ASCII.GetBytes("T" + FirmwareVersion);
             else if (aPacket.Length == 5 && aPacket[0] == 'T')
+            {
+                TimeLeft = aPacket[1] * 60 + aPacket[2];
                 yield return GameInfo();
+            }
+            else if (aPacket.Length == 8 && aPacket[0] == 'X')
+                foreach (byte[] lAnswer in SelectHosting(aPacket[1] == '0'))
+                    yield return lAnswer;
+            else if (aPacket[0] == 'E' && aPacket[1] == '0')
+                OwnSlot = RoomSlots = State = 0;
+            else if (aPacket[0] == 'G')
+            {
+                ConfigFlags = aPacket[1];
+                Speed = aPacket[3];
+            }
+            else if (aPacket[0] == 'C' && OwnSlot != 0)
+                Icons[Array.IndexOf(new byte[] { 1, 2, 4, 8, 16, 32 }, OwnSlot)] = aPacket[1];
+            else if (aPacket[0] == 'D')
+                Act(aPacket[1]);
+        }
+
+        /// <summary>
+        /// Hosting is refused when another car hosts; joining when none does or its room has six.
+        /// A joiner takes the next free slot, orange and blue in turn, and is sent the game's
+        /// configuration and the players' icons.
+        /// </summary>
+        private IEnumerable<byte[]> SelectHosting(bool aMaster)
+        {
+            if (aMaster ? OtherHost : !OtherHost || (RoomSlots | 1) == 63)
+            {
+                yield return LobbyEvent(aMaster ? 2 : OtherHost ? 1 : 4);
+                if (OtherHost)
+                    yield return new byte[] { (byte)'G', OtherHostFlags, (byte)'0', Speed };
+                yield break;
+            }
+            OwnSlot = aMaster ? (byte)1 : new byte[] { 8, 2, 16, 4, 32 }.First(s => (RoomSlots & s) == 0);
+            RoomSlots |= (byte)(OwnSlot | 1);
+            yield return LobbyEvent(0);
+            if (!aMaster)
+            {
+                ConfigFlags = OtherHostFlags;
+                yield return new byte[] { (byte)'G', ConfigFlags, (byte)'0', Speed };
+                yield return new byte[] { (byte)'H' }.Concat(Icons).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// 'K': warnings, own slot, the room's slots.
+        /// </summary>
+        public byte[] LobbyEvent(int aWarnings)
+        {
+            return new byte[] { (byte)'K', (byte)(aWarnings | GoalWarnings), OwnSlot, RoomSlots };
+        }
+
+        /// <summary>
+        /// The game actions of the host: start (from no goal), stop, back to the lobby, pause,
+        /// resume, and a goal's score up or down.
+        /// </summary>
+        private void Act(byte aAction)
+        {
+            switch (aAction)
+            {
+                case 0: GoalsA = GoalsB = 0; State = 3; break;
+                case 1: State = 5; break;
+                case 2: State = 0; break;
+                case 3: State = 4; break;
+                case 6: State = 3; break;
+                case 4: GoalsA++; break;
+                case 5: GoalsA = Math.Max(0, GoalsA - 1); break;
+                case 7: GoalsB++; break;
+                case 8: GoalsB = Math.Max(0, GoalsB - 1); break;
+            }
         }
 
         /// <summary>
@@ -73,7 +160,7 @@ namespace Outside.Java
         /// </summary>
         public virtual byte[] GameInfo()
         {
-            return new byte[] { (byte)'A', 0, 0, 0, 0, 0, 0, (byte)Battery };
+            return new byte[] { (byte)'A', (byte)GoalsA, (byte)GoalsB, (byte)(TimeLeft >> 8), (byte)TimeLeft, State, ConfigFlags, (byte)Battery };
         }
     }
 

@@ -1,4 +1,7 @@
 using System;
+using JalmeVia.GameManagement.Communications;
+using JalmeVia.GameManagement.Extensions;
+using ToolkitEvent;
 using UnityEngine;
 
 namespace JalmeVia.GameManagement
@@ -71,28 +74,107 @@ namespace JalmeVia.GameManagement
     }
 
     /// <summary>
-    /// The players gathered for a game and the configuration they play.
-    /// </summary>
-    public class Lobby
-    {
-        public SGameConfiguration Configuration { get; private set; }
-
-        public Lobby(SGameConfiguration aConfiguration)
-        {
-            Configuration = aConfiguration;
-        }
-    }
-
-    /// <summary>
-    /// One game played by a lobby.
+    /// One game played by a lobby: None, Ready, Starting, Running and Paused in turn, then Ended.
+    /// The scores and, for a guest, the timers come from the car's game info.
     /// </summary>
     public class Match
     {
+        private EMatchState mState = EMatchState.Ready;
+        private bool mTimersUpdated;
+
         public Lobby Lobby { get; private set; }
+        public SGameTimers GameTimers { get; private set; } = new SGameTimers();
+
+        /// <summary>
+        /// Blue scores into goal B, orange into goal A.
+        /// </summary>
+        public int BlueScore { get; private set; }
+        public int OrangeScore { get; private set; }
+        public bool InOvertime { get; internal set; }
+        public bool IsGameplayReady { get; set; }
+        public bool ScoresEdited { get; set; }
 
         public Match(Lobby aLobby)
         {
             Lobby = aLobby;
+        }
+
+        public EMatchState GetState()
+        {
+            return mState;
+        }
+
+        internal void SetStarting()
+        {
+            mState = EMatchState.Starting;
+        }
+
+        public void Start()
+        {
+            if (mState == EMatchState.Ended)
+                return;
+            if (mState != EMatchState.Paused)
+                EventManager.Instance.Dispatch(EGlobalEvent.OnGameStarted);
+            mState = EMatchState.Running;
+        }
+
+        public void Pause()
+        {
+            if (mState != EMatchState.Ended)
+                mState = EMatchState.Paused;
+        }
+
+        /// <summary>
+        /// Ends once, finished or left, and says so with OnGameEnding.
+        /// </summary>
+        public void End(bool aFinished)
+        {
+            if (mState == EMatchState.Ended)
+                return;
+            mState = EMatchState.Ended;
+            EventManager.Instance.Dispatch(EGlobalEvent.OnGameEnding, this, aFinished);
+        }
+
+        public void UpdateFromGameInfo()
+        {
+            GameInfo lInfo = GameManager.Instance.CommunicationModule.LastReceivedGameInfo;
+            BlueScore = lInfo.ScoreB;
+            OrangeScore = lInfo.ScoreA;
+        }
+
+        /// <summary>
+        /// A guest takes the host's time from the car's game info.
+        /// </summary>
+        internal void SetTimeFromGameInfo(int aSeconds)
+        {
+            GameTimers.RemainingTime = aSeconds;
+            mTimersUpdated = true;
+        }
+
+        /// <summary>
+        /// True once after each time received.
+        /// </summary>
+        public bool ShouldSynchronizeGameTimers()
+        {
+            bool lUpdated = mTimersUpdated;
+            mTimersUpdated = false;
+            return lUpdated;
+        }
+
+        public bool AnyTeamHasReachedGoalsToWin()
+        {
+            SMultiplayerConfiguration lConfig = Lobby.Configuration.mMultiplayerConfiguration;
+            return Lobby.Configuration.IsMultiplayer() && lConfig.mMatchMode == EMatchMode.BestOf && Math.Max(BlueScore, OrangeScore) >= lConfig.mGoalsToReach;
+        }
+
+        public GameResult ToGameResult()
+        {
+            ETeam lTeam = GameManager.Instance.LocalPlayer.Team;
+            int lScore = lTeam == ETeam.Orange ? OrangeScore : BlueScore;
+            if (Lobby.Configuration.IsTraining())
+                return new TrainingResult { Goals = lScore, PlayerScore = lScore, GameConfiguration = Lobby.Configuration };
+            ETeam lWinner = BlueScore > OrangeScore ? ETeam.Blue : OrangeScore > BlueScore ? ETeam.Orange : ETeam.None;
+            return new MatchResult { PlayerScore = lScore, PlayerTeam = lTeam, WinnerTeam = lWinner, IsWinner = lWinner == lTeam, GameConfiguration = Lobby.Configuration };
         }
     }
 
@@ -102,11 +184,13 @@ namespace JalmeVia.GameManagement
     public class GameResult
     {
         public int PlayerScore { get; set; }
+        public SGameConfiguration GameConfiguration { get; set; }
     }
 
     public class MatchResult : GameResult
     {
         public ETeam PlayerTeam { get; set; }
+        public ETeam WinnerTeam { get; set; }
         public bool IsWinner { get; set; }
     }
 

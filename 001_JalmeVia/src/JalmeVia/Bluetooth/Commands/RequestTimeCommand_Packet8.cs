@@ -5,7 +5,7 @@ using UnityEngine;
 namespace JalmeVia.Bluetooth.Commands
 {
     /// <summary>
-    /// Packet 'T' of 5 bytes: the letter followed by the drive bytes.
+    /// Packet 'T' of 5 bytes: the letter, then the time left in minutes and seconds.
     /// </summary>
     public class RequestTimeCommand_Packet8 : RobotCommand
     {
@@ -15,7 +15,8 @@ namespace JalmeVia.Bluetooth.Commands
         {
             Array.Resize(ref aBuffer, 5);
             aBuffer[0] = (byte)'T';
-            Buffer.BlockCopy(DirectDriveCommand.CurrentBytes, 0, aBuffer, 1, 4);
+            aBuffer[1] = (byte)(TotalSeconds / 60);
+            aBuffer[2] = (byte)(TotalSeconds % 60);
 
 			Debug.LogFormat("SetTime Command: {0:00}:{1:00}", aBuffer[1], aBuffer[2]);
             return aBuffer;

@@ -8,10 +8,20 @@ namespace JalmeVia.Bluetooth.Notifications
     /// </summary>
     public class GameInfoNotification_Packet9
     {
+        public int GoalsA { get; private set; }
+        public int GoalsB { get; private set; }
+        public int TimeLeft { get; private set; }
+        public EMatchState State { get; private set; }
+        public byte GameConfigurationByte { get; private set; }
         public float VehicleBatteryLevel { get; private set; }
 
         public void Read(byte[] aBytes)
         {
+            GoalsA = aBytes[1];
+            GoalsB = aBytes[2];
+            TimeLeft = (aBytes[3] << 8) | aBytes[4];
+            State = (EMatchState)aBytes[5];
+            GameConfigurationByte = aBytes[6];
             VehicleBatteryLevel = aBytes[7] / 100f;
         }
     }

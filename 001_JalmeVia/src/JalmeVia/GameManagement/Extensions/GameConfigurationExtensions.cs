@@ -13,5 +13,57 @@ namespace JalmeVia.GameManagement.Extensions
                 return (byte)(0b01 | (aConfiguration.mTrainingConfiguration.mTrainingMode == ETrainingMode.MostGoalsInTime ? 0b10 : 0));
             return (byte)(aConfiguration.mMultiplayerConfiguration.mMatchMode == EMatchMode.BestOf ? 0b10 : 0);
         }
+
+        /// <summary>
+        /// Takes the mode from the flags the car passed on; times and goals stay.
+        /// </summary>
+        public static void SetConfigFlags(this SGameConfiguration aConfiguration, byte aFlags)
+        {
+            bool lForGoals = (aFlags & 0b10) != 0;
+            aConfiguration.mMode = (aFlags & 0b01) != 0 ? EGameMode.Training : EGameMode.Multiplayer;
+            if (aConfiguration.mMode == EGameMode.Training)
+                aConfiguration.mTrainingConfiguration.mTrainingMode = lForGoals ? ETrainingMode.MostGoalsInTime : ETrainingMode.OpenPlay;
+            else
+                aConfiguration.mMultiplayerConfiguration.mMatchMode = lForGoals ? EMatchMode.BestOf : EMatchMode.TimedGame;
+        }
+
+        public static bool IsTraining(this SGameConfiguration aConfiguration)
+        {
+            return aConfiguration.mMode == EGameMode.Training;
+        }
+
+        public static bool IsMultiplayer(this SGameConfiguration aConfiguration)
+        {
+            return aConfiguration.mMode == EGameMode.Multiplayer;
+        }
+
+        /// <summary>
+        /// Training with no time limit.
+        /// </summary>
+        public static bool IsOpenPlay(this SGameConfiguration aConfiguration)
+        {
+            return aConfiguration.IsTraining() && aConfiguration.mTrainingConfiguration.mTrainingMode == ETrainingMode.OpenPlay;
+        }
+
+        /// <summary>
+        /// The warnings that refuse a lobby: another host, no game to join, a full room.
+        /// </summary>
+        public static bool AnyOfLobbyCreationWarning(this ELobbyWarning aWarnings)
+        {
+            return (aWarnings & (ELobbyWarning.RoomFull | ELobbyWarning.AlreadyHaveHost | ELobbyWarning.NoGameCreated)) != 0;
+        }
+
+        /// <summary>
+        /// Blue1 is 0 to Orange3 5; -1 for no single slot.
+        /// </summary>
+        public static int ToIndex(this EPlayerSlotId aSlot)
+        {
+            for (int i = 0; i < 6; ++i)
+            {
+                if (aSlot == (EPlayerSlotId)(1 << i))
+                    return i;
+            }
+            return -1;
+        }
     }
 }
