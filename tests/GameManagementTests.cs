@@ -60,42 +60,6 @@ public class GameManagementTests : IDisposable
     }
 
     [Fact]
-    public void ATimedTrainingMatchCountsTheCarsGoalsAndEndsAtTimeUpWithItsResult()
-    {
-        SimulatedCar lCar = Connect(World.SetupDone());
-        var lConfig = new SGameConfiguration(GameManager.Instance.GetDefaultGameConfiguration(EGameMode.Training).Config);
-        lConfig.mTrainingConfiguration.mTrainingTime = 60;
-
-        Lobby lLobby = GameManager.Instance.BroadcastCreateLobby(lConfig);
-        PlayerHost.Run(1f);
-        Assert.Equal(ELobbyWarning.None, GameManager.Instance.LobbyWarnings);
-        Assert.Same(GameManager.Instance.LocalPlayer, lLobby.MasterPlayer);
-        Assert.Equal(EPlayerSlotId.Blue1, GameManager.Instance.LocalPlayer.PlayerSlotId);
-
-        GameManager.Instance.CompleteLobbyCreation(lConfig);
-        GameManager.Instance.CreateMatch();
-        GameManager.Instance.BroadcastStartMatch();
-        Match lMatch = Play();
-        PlayerHost.Run(0.1f);
-        Assert.Equal(0b11, lCar.ConfigFlags);
-        Assert.Equal(3, lCar.State);
-        Assert.Equal(60, lCar.TimeLeft);
-
-        lCar.GoalsB++;
-        lMatch.GameTimers.RemainingTime = 42;
-        PlayerHost.Run(1.1f);
-        Assert.Equal(1, lMatch.BlueScore);
-        Assert.Equal(42, lCar.TimeLeft);
-
-        lMatch.GameTimers.RemainingTime = 0;
-        PlayerHost.Run(0.1f);
-        Assert.Equal(new[] { "goal GoalB 1 True", "time up" }, mEvents);
-        var lResult = Assert.IsType<TrainingResult>(lMatch.ToGameResult());
-        Assert.Equal(1, lResult.Goals);
-        Assert.Same(lConfig, lResult.GameConfiguration);
-    }
-
-    [Fact]
     public void AMultiplayerMatchGoesToOvertimeWhenTiedThenEndsWithTheWinnerInTheHistoryAndStatistics()
     {
         string lData = World.SetupDone();

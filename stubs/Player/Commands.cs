@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using TMPro;
+using JalmeVia.RemoteControl.Controls;
 using Outside.Java;
 using ToolkitUI.ScreenManagement;
 using UnityEngine;
@@ -16,7 +17,8 @@ namespace Player
     public static class Commands
     {
         public const string HELP = "commands: screens | press NAME | toggle NAME | set NAME VALUE | back | wait SECONDS"
-            + " | bluetooth on|off | location allow|deny | lose CAR | battery CAR PERCENT | quit";
+            + " | bluetooth on|off | location allow|deny | lose CAR | battery CAR PERCENT"
+            + " | joystick X Y | hold NAME | release NAME | goal A|B | quit";
 
         /// <summary>
         /// Runs one command line and a few frames after it; returns what to print.
@@ -68,6 +70,33 @@ namespace Player
                     }
                     lResult = lWords[0] + " " + lCar.Name;
                     break;
+                case "joystick":
+                    JoystickInputControl lJoystick = VisibleScreens().SelectMany(s => s.GetComponentsInChildren<JoystickInputControl>()).FirstOrDefault();
+                    if (lJoystick == null || lWords.Length < 3)
+                        return "no joystick on the screens (usage: joystick X Y, each from -1 to 1)";
+                    lJoystick.Position = new Vector2(float.Parse(lWords[1], CultureInfo.InvariantCulture), float.Parse(lWords[2], CultureInfo.InvariantCulture));
+                    PlayerHost.Run(0.2f);
+                    return "joystick at " + lJoystick.Position.x + " " + lJoystick.Position.y + Drive();
+                case "hold":
+                case "release":
+                    ButtonInputControl lHeld = VisibleScreens().SelectMany(s => s.GetComponentsInChildren<ButtonInputControl>())
+                        .FirstOrDefault(b => lWords.Length > 1 && string.Equals(b.name, lWords[1], StringComparison.OrdinalIgnoreCase));
+                    if (lHeld == null)
+                        return "no such control button on the screens";
+                    lHeld.IsHeld = lWords[0] == "hold";
+                    PlayerHost.Run(0.2f);
+                    return lWords[0] + " " + lHeld.name + Drive();
+                case "goal":
+                    SimulatedCar lScoring = BluetoothBridge.Cars.FirstOrDefault(c => c.Connected);
+                    if (lScoring == null || lWords.Length < 2)
+                        return "usage: goal A|B, with a car connected";
+                    if (lWords[1].ToUpperInvariant() == "A")
+                        lScoring.GoalsA++;
+                    else
+                        lScoring.GoalsB++;
+                    lResult = "a ball in goal " + lWords[1].ToUpperInvariant();
+                    PlayerHost.Run(1f);
+                    break;
                 case "wait":
                     PlayerHost.Run(lWords.Length > 1 ? float.Parse(lWords[1], CultureInfo.InvariantCulture) : 1f);
                     return "waited";
@@ -80,6 +109,15 @@ namespace Player
             foreach (string lUrl in Application.OpenedUrls.Skip(lUrlsOpened))
                 lResult += "\n(the phone opens " + lUrl + ")";
             return lResult;
+        }
+
+        /// <summary>
+        /// The wheel powers the connected car was sent last, from -100 to 100.
+        /// </summary>
+        static string Drive()
+        {
+            byte[] lDrive = BluetoothBridge.Cars.FirstOrDefault(c => c.Connected)?.Received.LastOrDefault(p => p.Length == 4 && (p[0] == 'M' || p[0] == 'P'));
+            return lDrive == null ? "" : "\n(the car drives: left " + (lDrive[0] == 'P' ? -lDrive[1] : lDrive[1]) + ", right " + (lDrive[2] == 'Q' ? -lDrive[3] : lDrive[3]) + ")";
         }
 
         /// <summary>
@@ -98,7 +136,8 @@ namespace Player
             if (aWords.Length < 2)
                 return "which one?";
             T lControl = VisibleScreens().SelectMany(s => s.GetComponentsInChildren<T>())
-                .FirstOrDefault(c => string.Equals(c.name, aWords[1], StringComparison.OrdinalIgnoreCase) || string.Equals(Label(c)?.Replace(" ", ""), aWords[1], StringComparison.OrdinalIgnoreCase));
+                .FirstOrDefault(c => string.Equals(c.name, aWords[1], StringComparison.OrdinalIgnoreCase) || string.Equals(c.transform.parent?.name + "/" + c.name, aWords[1], StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(Label(c)?.Replace(" ", ""), aWords[1], StringComparison.OrdinalIgnoreCase));
             if (lControl == null)
                 return "no " + aWords[1] + " on the screens";
             if (!lControl.IsInteractable())
@@ -116,6 +155,15 @@ namespace Player
             return string.IsNullOrEmpty(lLabel?.text) ? null : lLabel.text;
         }
 
+        /// <summary>
+        /// A control's name, with its parent's when the screen has another of that name.
+        /// </summary>
+        static string Name<T>(T aControl, BaseScreen aScreen) where T : Component
+        {
+            bool lTwice = aScreen.GetComponentsInChildren<T>().Count(c => c.name == aControl.name) > 1;
+            return lTwice ? aControl.transform.parent.name + "/" + aControl.name : aControl.name;
+        }
+
         public static string Screens()
         {
             var lText = new StringBuilder();
@@ -127,7 +175,7 @@ namespace Player
                 {
                     TMP_Text lLabel = lButton.GetComponentInChildren<TMP_Text>();
                     lLabels.Add(lLabel);
-                    lText.AppendLine("  button " + lButton.name + (string.IsNullOrEmpty(lLabel?.text) ? "" : " \"" + lLabel.text + "\"") + (lButton.IsInteractable() ? "" : " (disabled)"));
+                    lText.AppendLine("  button " + Name(lButton, lScreen) + (string.IsNullOrEmpty(lLabel?.text) ? "" : " \"" + lLabel.text + "\"") + (lButton.IsInteractable() ? "" : " (disabled)"));
                 }
                 foreach (Toggle lToggle in lScreen.GetComponentsInChildren<Toggle>())
                 {
@@ -138,7 +186,7 @@ namespace Player
                 foreach (Slider lSlider in lScreen.GetComponentsInChildren<Slider>())
                     lText.AppendLine("  slider " + lSlider.name + " = " + lSlider.value.ToString("0.##", CultureInfo.InvariantCulture));
                 foreach (TMP_Text lLabel in lScreen.GetComponentsInChildren<TMP_Text>().Where(t => !lLabels.Contains(t) && t.text.Length > 0))
-                    lText.AppendLine("  " + lLabel.name + ": " + lLabel.text);
+                    lText.AppendLine("  " + Name(lLabel, lScreen) + ": " + lLabel.text);
                 foreach (Text lLabel in lScreen.GetComponentsInChildren<Text>().Where(t => t.text.Length > 0))
                     lText.AppendLine("  " + lLabel.name + ": " + lLabel.text);
             }

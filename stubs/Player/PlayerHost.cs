@@ -58,6 +58,7 @@ namespace Player
             (EScreen.Popup_VideoCinematic, "VideoClipPopup", EScreenLayers.Popup),
             (EScreen.Popup_TrainingPreview, "TrainingPreviewPopup", EScreenLayers.Popup),
             (EScreen.Popup_Information, "InformationPopup", EScreenLayers.Popup),
+            (EScreen.Popup_EditScore, "EditScorePopup", EScreenLayers.Popup),
         };
 
         static readonly (EScreenLayers Layer, bool Multiple, bool BlockInput)[] LAYERS =
@@ -126,7 +127,10 @@ namespace Player
                     Prefabs.Set(lManager, "m_GameplayConfiguration", Asset<SOGameplayConfiguration>(File.ReadAllText(Data("GameplayConfiguration.json"))));
                 }
                 if (lManager is ProfileManager)
+                {
                     Prefabs.Set(lManager, "m_IconsConfiguration", Asset<SOIconsConfiguration>(File.ReadAllText(Data("Avatars.json"))));
+                    Prefabs.Set(lManager, "m_CelebrationMoves", CelebrationMoves());
+                }
                 lPrefabs.Add(lManager.gameObject);
             }
             Prefabs.Set(lManagers, "m_ManagerPrefabs", lPrefabs.ToArray());
@@ -169,8 +173,38 @@ namespace Player
 
         static SODefaultGameConfiguration[] DefaultGameConfigurations()
         {
-            using (var lDocument = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Data("GameConfigurations.json"))))
-                return lDocument.RootElement.EnumerateArray().Select(e => Asset<SODefaultGameConfiguration>(e.GetRawText())).ToArray();
+            return Assets<SODefaultGameConfiguration>("GameConfigurations.json");
+        }
+
+        /// <summary>
+        /// The moves, each with a blank placeholder icon.
+        /// </summary>
+        static JalmeVia.CarMoves.SOCarMove[] CelebrationMoves()
+        {
+            JalmeVia.CarMoves.SOCarMove[] lMoves = Assets<JalmeVia.CarMoves.SOCarMove>("CelebrationMoves.json");
+            foreach (JalmeVia.CarMoves.SOCarMove lMove in lMoves)
+                lMove.m_Icon = new Sprite(lMove.m_Name);
+            return lMoves;
+        }
+
+        /// <summary>
+        /// The challenges, each with blank placeholder pictures.
+        /// </summary>
+        static SOChallengeConfiguration Challenges()
+        {
+            SOChallengeConfiguration lChallenges = Asset<SOChallengeConfiguration>(File.ReadAllText(Data("Challenges.json")));
+            for (int i = 0; i < lChallenges.GetChallengeConfigs().Length; ++i)
+            {
+                lChallenges.GetChallengeConfigs()[i].imageBlueCar = new Sprite(lChallenges.GetChallengeConfigs()[i].nameLocId + "/Blue");
+                lChallenges.GetChallengeConfigs()[i].imageOrangeCar = new Sprite(lChallenges.GetChallengeConfigs()[i].nameLocId + "/Orange");
+            }
+            return lChallenges;
+        }
+
+        static T[] Assets<T>(string aFileName) where T : ScriptableObject
+        {
+            using (var lDocument = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Data(aFileName))))
+                return lDocument.RootElement.EnumerateArray().Select(e => Asset<T>(e.GetRawText())).ToArray();
         }
 
         /// <summary>
@@ -211,6 +245,15 @@ namespace Player
                 var lPrefab = (BaseScreen)Prefabs.Create(lType, lScreen.Id.ToString());
                 if (lPrefab is PopupGeneric)
                     Prefabs.Set(lPrefab, "m_PopupButtonMap", PopupButtons());
+                if (lPrefab is GameplayScreen lGameplay)
+                    MatchPrefabs.FillGameplayScreen(lGameplay, Asset<JalmeVia.RemoteControl.Controls.SOCarControls>(File.ReadAllText(Data("CarControls.json"))), Asset<SOGameplayConfiguration>(File.ReadAllText(Data("GameplayConfiguration.json"))));
+                if (lPrefab is TrainingScreen)
+                {
+                    Prefabs.Set(lPrefab, "m_ChallengeConfiguration", Challenges());
+                    lPrefab.gameObject.AddComponent<VerticalLayoutGroup>();
+                }
+                if (lPrefab is VideoClipPopup)
+                    Prefabs.Set(lPrefab, "m_CinematicConfiguration", MatchPrefabs.Cinematics());
                 if (lPrefab is AssemblyInstructionsPopup)
                     Prefabs.Set(lPrefab, "m_AssemblyStepData", Asset<SOVideoInfo>(File.ReadAllText(Data("AssemblyInstructions.json"))));
                 if (lPrefab is AvatarSelectionPopup)

@@ -13,7 +13,7 @@ namespace Player
     /// A prefab is a root with one component; each serialized link to a component becomes a child
     /// object named after the field (without "m_") that holds that component, but a link named
     /// ...Prefab, which becomes a prefab of its own. A button gets a label, a screen gets a
-    /// canvas, art gets a blank placeholder.
+    /// canvas, art gets a blank placeholder. A part's own controls and texts are its own.
     /// </summary>
     public static class Prefabs
     {
@@ -61,11 +61,13 @@ namespace Player
                 return new Sprite(aName);
             if (aType == typeof(GameObject))
                 return Child(aName, aOwner).gameObject;
+            if (aType == typeof(TMP_Text))
+                aType = typeof(TextMeshProUGUI);
             if (!typeof(Component).IsAssignableFrom(aType) || aType.IsAbstract || aDepth > 3)
                 return null;
             if (aName.EndsWith("Prefab"))
                 return Create(aType, aName);
-            if (aDepth > 0)
+            if (aDepth > 0 && !typeof(Selectable).IsAssignableFrom(aType) && !typeof(TMP_Text).IsAssignableFrom(aType))
             {
                 Component lExisting = aRoot.GetComponentsInChildren<Component>().FirstOrDefault(c => c.GetType() == aType);
                 if (lExisting != null)

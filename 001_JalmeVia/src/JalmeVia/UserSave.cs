@@ -25,6 +25,7 @@ namespace JalmeVia
         public int AvatarId { get; set; }
         public int CelebrationMoveId { get; set; }
         public EControlSpeed ControlSpeed { get; set; } = EControlSpeed.Normal;
+        public Screens.GameplayScreen.EControlsLayout ControlsLayout { get; set; } = Screens.GameplayScreen.EControlsLayout.Joystick;
 
         /// <summary>
         /// The car picked last, which the game connects to by itself when it finds it again.
@@ -52,6 +53,7 @@ namespace JalmeVia
             lSave.AvatarId = aBinReader.ReadInt32();
             lSave.CelebrationMoveId = aBinReader.ReadInt32();
             lSave.ControlSpeed = (EControlSpeed)aBinReader.ReadInt32();
+            lSave.ControlsLayout = (Screens.GameplayScreen.EControlsLayout)aBinReader.ReadInt32();
             lSave.LastCarAddress = aBinReader.ReadBoolean() ? aBinReader.ReadString() : null;
             int lStatisticsVersion = aBinReader.ReadInt32();
             lSave.Statistics = lSave.Statistics.ReadBinary(aBinReader, lStatisticsVersion);
@@ -71,6 +73,7 @@ namespace JalmeVia
             aBinWriter.Write(AvatarId);
             aBinWriter.Write(CelebrationMoveId);
             aBinWriter.Write((int)ControlSpeed);
+            aBinWriter.Write((int)ControlsLayout);
             aBinWriter.Write(LastCarAddress != null);
             if (LastCarAddress != null)
                 aBinWriter.Write(LastCarAddress);

@@ -8,6 +8,7 @@ using GarraRel.Utility.Extensions;
 using JalmeVia.Bluetooth.Commands;
 using JalmeVia.Bluetooth.Controllers;
 using JalmeVia.Bluetooth.Notifications;
+using JalmeVia.CarMoves;
 using JalmeVia.GameManagement.Communications;
 using JalmeVia.GameManagement.Extensions;
 using JalmeVia.GameManagement.Utility;
@@ -58,6 +59,7 @@ namespace JalmeVia.GameManagement
         public bool LeavingLobby { get; private set; }
         public SOGameplayConfiguration GameplayConfiguration => m_GameplayConfiguration;
         public GameCommunicationModule CommunicationModule { get; } = new GameCommunicationModule();
+        public CarMoveRunner CarMoveRunner { get; private set; }
 
         /// <summary>
         /// The car's 2.4 GHz link to the goals and the other cars; setting it tells the car.
@@ -344,6 +346,7 @@ namespace JalmeVia.GameManagement
         protected override void Init()
         {
             base.Init();
+            CarMoveRunner = gameObject.AddComponent<CarMoveRunner>();
             EventManager.Instance.AddListener<bool, Match, GameResult>(EGlobalEvent.OnGameEnded, OnGameEnded);
             EventManager.Instance.AddListener<bool, bool>(EGlobalEvent.OnGamePaused, OnGamePaused);
             EventManager.Instance.AddListener<DeviceInfo>(EGlobalEvent.OnDeviceDisconnected, OnDeviceDisconnected);

@@ -2,6 +2,7 @@ using GarraRel.Bluetooth.Device;
 using GarraRel.Save;
 using GarraRel.Screens;
 using JalmeVia.Bluetooth.Commands;
+using JalmeVia.CarMoves;
 using JalmeVia.GameManagement;
 using ToolkitUI.ScreenManagement;
 using UnityEngine;
@@ -17,9 +18,25 @@ namespace JalmeVia.ProfileManagement
         [SerializeField]
         private SOIconsConfiguration m_IconsConfiguration;
 
+        [SerializeField]
+        private SOCarMove[] m_CelebrationMoves = new SOCarMove[0];
+
         public SOIconsConfiguration.SAvatarIconConfig[] GetAvatarIconConfigs()
         {
             return m_IconsConfiguration.GetAvatarIcons();
+        }
+
+        public SOCarMove GetCelebrationMove(int aId)
+        {
+            return System.Array.Find(m_CelebrationMoves, m => m.m_Id == aId);
+        }
+
+        /// <summary>
+        /// The move the car plays when the player's team scores.
+        /// </summary>
+        public SOCarMove GetPlayerCelebrationMove()
+        {
+            return GetCelebrationMove(SaveManager.Instance.GetUserSave().CelebrationMoveId);
         }
 
         public int AvatarId

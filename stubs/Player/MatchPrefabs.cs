@@ -1,0 +1,95 @@
+// Stand-in for the Unity editor's part in the match screens: the control layouts, the car controls and the cinematics, linked as the editor would.
+using System;
+using System.IO;
+using JalmeVia;
+using JalmeVia.GameManagement;
+using JalmeVia.RemoteControl.Controls;
+using JalmeVia.Screens;
+using JalmeVia.Screens.Components;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Video;
+
+namespace Player
+{
+    public static class MatchPrefabs
+    {
+        /// <summary>
+        /// The joystick layout (a joystick) and the buttons layout (forward, backward, left and
+        /// right), each on its panel with a boost button, and the same car controls for each car.
+        /// </summary>
+        public static void FillGameplayScreen(GameplayScreen aScreen, SOCarControls aControls, SOGameplayConfiguration aConfiguration)
+        {
+            Type lLayoutType = typeof(GameplayScreen).GetNestedType("SControlsLayout", System.Reflection.BindingFlags.NonPublic);
+            Type lCarType = typeof(GameplayScreen).GetNestedType("SCarControlsConfigs", System.Reflection.BindingFlags.NonPublic);
+            Array lCars = Array.CreateInstance(lCarType, 2);
+            lCars.SetValue(Struct(lCarType, ("m_CarModel", ECarModel.Octane), ("m_ControlsConfigurations", aControls)), 0);
+            lCars.SetValue(Struct(lCarType, ("m_CarModel", ECarModel.Dominus), ("m_ControlsConfigurations", aControls)), 1);
+            Transform lJoystickPanel = Child("JoystickPanel", aScreen.transform);
+            Transform lButtonsPanel = Child("ButtonsPanel", aScreen.transform);
+            BaseInputControl lJoystick = Child("Joystick", lJoystickPanel).gameObject.AddComponent<JoystickInputControl>();
+            BaseInputControl[] lButtons =
+            {
+                Hold("BtnForward", lButtonsPanel, EInputControlAction.Throttle, 1f), Hold("BtnBackward", lButtonsPanel, EInputControlAction.Throttle, -1f),
+                Hold("BtnLeft", lButtonsPanel, EInputControlAction.Steering, -1f), Hold("BtnRight", lButtonsPanel, EInputControlAction.Steering, 1f),
+            };
+            Array lLayouts = Array.CreateInstance(lLayoutType, 2);
+            lLayouts.SetValue(Layout(lLayoutType, GameplayScreen.EControlsLayout.Joystick, lJoystickPanel, JalmeVia.Bluetooth.Controllers.InputControllerLayoutMode.Single, new[] { lJoystick }, lCars), 0);
+            lLayouts.SetValue(Layout(lLayoutType, GameplayScreen.EControlsLayout.Buttons, lButtonsPanel, JalmeVia.Bluetooth.Controllers.InputControllerLayoutMode.DualAxis, lButtons, lCars), 1);
+            Prefabs.Set(aScreen, "m_ControlsLayouts", lLayouts);
+            Prefabs.Set(aScreen, "m_DefaultLayout", GameplayScreen.EControlsLayout.Joystick);
+            Prefabs.Set(aScreen, "m_GameplayConfiguration", aConfiguration);
+            aScreen.transform.Find("BtnEditScore").gameObject.SetActive(false);
+        }
+
+        /// <summary>
+        /// A blank placeholder clip of two seconds for each cinematic.
+        /// </summary>
+        public static SOCinematicConfiguration Cinematics()
+        {
+            var lCinematics = ScriptableObject.CreateInstance<SOCinematicConfiguration>();
+            lCinematics.m_Cinematics = Array.ConvertAll((EGameCinematic[])Enum.GetValues(typeof(EGameCinematic)),
+                c => new SOCinematicConfiguration.SCinematic { m_Cinematic = c, m_Clip = new VideoClip { name = "Cinematic/" + c, frameCount = 60 } });
+            return lCinematics;
+        }
+
+        static object Layout(Type aType, GameplayScreen.EControlsLayout aLayout, Transform aPanel, JalmeVia.Bluetooth.Controllers.InputControllerLayoutMode aMode, BaseInputControl[] aControls, Array aCars)
+        {
+            Button lBoost = Label(Child("BtnBoost", aPanel).gameObject.AddComponent<Button>(), "Boost");
+            BoostCooldownButton lCooldown = lBoost.gameObject.AddComponent<BoostCooldownButton>();
+            Prefabs.Set(lCooldown, "m_Button", lBoost);
+            return Struct(aType, ("m_Layout", aLayout), ("m_Panel", aPanel), ("m_BtnBoost", lBoost), ("m_BoostCooldown", lCooldown),
+                ("m_ControllerLayoutMode", aMode), ("m_Controls", aControls), ("m_CarControlsConfigurations", aCars));
+        }
+
+        static ButtonInputControl Hold(string aName, Transform aPanel, EInputControlAction aAction, float aValue)
+        {
+            ButtonInputControl lButton = Child(aName, aPanel).gameObject.AddComponent<ButtonInputControl>();
+            lButton.m_Action = aAction;
+            lButton.m_Value = aValue;
+            return lButton;
+        }
+
+        static Button Label(Button aButton, string aText)
+        {
+            Child("Label", aButton.transform).gameObject.AddComponent<TextMeshProUGUI>().text = aText;
+            return aButton;
+        }
+
+        static object Struct(Type aType, params (string Field, object Value)[] aFields)
+        {
+            object lValue = Activator.CreateInstance(aType);
+            foreach (var lField in aFields)
+                aType.GetField(lField.Field).SetValue(lValue, lField.Value);
+            return lValue;
+        }
+
+        static Transform Child(string aName, Transform aParent)
+        {
+            var lChild = new GameObject(aName, typeof(RectTransform));
+            lChild.transform.SetParent(aParent);
+            return lChild.transform;
+        }
+    }
+}
