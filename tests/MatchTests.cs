@@ -17,22 +17,6 @@ public class MatchTests : IDisposable
         World.Clear();
     }
 
-    static void ConnectAtMainMenu()
-    {
-        World.Boot(World.SetupDone());
-        PlayerHost.Run(2f);
-        Commands.Execute("press Car1");
-        PlayerHost.Run(5f);
-    }
-
-    /// <summary>
-    /// The screens' lines, trimmed.
-    /// </summary>
-    static string[] Shown()
-    {
-        return Commands.Screens().Replace("\r", "").Split('\n').Select(l => l.Trim()).ToArray();
-    }
-
     /// <summary>
     /// A one-minute challenge started, its countdown over.
     /// </summary>
@@ -46,56 +30,56 @@ public class MatchTests : IDisposable
     [Fact]
     public void ATimedChallengeRunsToItsResultAndItsScoresKeepPerTimeLimit()
     {
-        ConnectAtMainMenu();
+        World.ConnectAtMainMenu();
         Commands.Execute("press BtnTraining");
         StartOneMinuteChallenge();
-        Assert.Contains("[Foreground] Gameplay", Shown());
+        Assert.Contains("[Foreground] Gameplay", World.Shown());
 
         Commands.Execute("goal B");
-        Assert.Contains("[Popup] Popup_VideoCinematic", Shown());
-        Assert.Contains("TxtBlueScore: 1", Shown());
+        Assert.Contains("[Popup] Popup_VideoCinematic", World.Shown());
+        Assert.Contains("TxtBlueScore: 1", World.Shown());
         PlayerHost.Run(4f);
         Commands.Execute("press BtnChoice1");
         PlayerHost.Run(70f);
-        Assert.Contains("[Foreground] TrainingResult", Shown());
-        Assert.Contains("TxtCurrentScore: 1", Shown());
-        Assert.Contains("TxtHighScore: 1", Shown());
+        Assert.Contains("[Foreground] TrainingResult", World.Shown());
+        Assert.Contains("TxtCurrentScore: 1", World.Shown());
+        Assert.Contains("TxtHighScore: 1", World.Shown());
 
         Commands.Execute("press BtnRetry");
-        Assert.Contains("CurrentModeOption/TxtOption: 1 min", Shown());
-        Assert.Contains("TxtStatAverage: 1", Shown());
+        Assert.Contains("CurrentModeOption/TxtOption: 1 min", World.Shown());
+        Assert.Contains("TxtStatAverage: 1", World.Shown());
         Commands.Execute("press BtnStart");
         PlayerHost.Run(75f);
-        Assert.Contains("TxtCurrentScore: 0", Shown());
-        Assert.Contains("TxtHighScore: 1", Shown());
+        Assert.Contains("TxtCurrentScore: 0", World.Shown());
+        Assert.Contains("TxtHighScore: 1", World.Shown());
         Commands.Execute("press BtnRetry");
-        Assert.Contains("TxtStatAverage: 0.5", Shown());
+        Assert.Contains("TxtStatAverage: 0.5", World.Shown());
         Commands.Execute("press CurrentModeOption/BtnNext");
-        Assert.Contains("TxtStatAverage: 0", Shown());
+        Assert.Contains("TxtStatAverage: 0", World.Shown());
 
         Commands.Execute("back");
-        Assert.Contains("[Foreground] MainMenu", Shown());
+        Assert.Contains("[Foreground] MainMenu", World.Shown());
     }
 
     [Fact]
     public void OpenPlayHasNoClockAndRunsUntilLeft()
     {
-        ConnectAtMainMenu();
+        World.ConnectAtMainMenu();
         Commands.Execute("press BtnTraining");
         Commands.Execute("press GameModeOption/BtnNext");
         Commands.Execute("press BtnStart");
         PlayerHost.Run(120f);
-        Assert.Contains("[Foreground] Gameplay", Shown());
-        Assert.DoesNotContain(Shown(), l => l.StartsWith("TxtTime"));
+        Assert.Contains("[Foreground] Gameplay", World.Shown());
+        Assert.DoesNotContain(World.Shown(), l => l.StartsWith("TxtTime"));
 
         Commands.Execute("back");
-        Assert.Contains("[Foreground] Training", Shown());
+        Assert.Contains("[Foreground] Training", World.Shown());
     }
 
     [Fact]
     public void TheJoystickDrivesTheCarAtTheChosenSpeedAndTheBoostCoolsDown()
     {
-        ConnectAtMainMenu();
+        World.ConnectAtMainMenu();
         Commands.Execute("press BtnTraining");
         StartOneMinuteChallenge();
 
@@ -105,11 +89,11 @@ public class MatchTests : IDisposable
         Assert.EndsWith("(the car drives: left 80, right 80)", Commands.Execute("joystick 0 1"));
         Commands.Execute("press BtnBoost");
         Assert.EndsWith("(the car drives: left 100, right 100)", Commands.Execute("joystick 0 1"));
-        Assert.Contains("button BtnBoost \"Boost\" (disabled)", Shown());
+        Assert.Contains("button BtnBoost \"Boost\" (disabled)", World.Shown());
         PlayerHost.Run(3f);
         Assert.EndsWith("(the car drives: left 80, right 80)", Commands.Execute("joystick 0 1"));
         PlayerHost.Run(10f);
-        Assert.Contains("button BtnBoost \"Boost\"", Shown());
+        Assert.Contains("button BtnBoost \"Boost\"", World.Shown());
         Assert.EndsWith("(the car drives: left 0, right 0)", Commands.Execute("joystick 0 0.05"));
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Core;
 using JalmeVia.GameManagement.Statistics;
@@ -48,5 +49,26 @@ public static class World
         GarraRel.Save.SaveManager.Instance.GetUserSave().SetupCompleted = true;
         GarraRel.Save.SaveManager.Instance.Save();
         return lData;
+    }
+
+    /// <summary>
+    /// The setup done and the first car connected, at the main menu; returns the data folder.
+    /// </summary>
+    public static string ConnectAtMainMenu()
+    {
+        string lData = SetupDone();
+        Boot(lData);
+        Player.PlayerHost.Run(2f);
+        Player.Commands.Execute("press Car1");
+        Player.PlayerHost.Run(5f);
+        return lData;
+    }
+
+    /// <summary>
+    /// The screens' lines, trimmed.
+    /// </summary>
+    public static string[] Shown()
+    {
+        return Player.Commands.Screens().Replace("\r", "").Split('\n').Select(l => l.Trim()).ToArray();
     }
 }

@@ -18,7 +18,8 @@ namespace Player
     {
         public const string HELP = "commands: screens | press NAME | toggle NAME | set NAME VALUE | back | wait SECONDS"
             + " | bluetooth on|off | location allow|deny | lose CAR | battery CAR PERCENT"
-            + " | joystick X Y | hold NAME | release NAME | goal A|B | quit";
+            + " | joystick X Y | hold NAME | release NAME | goal A|B"
+            + " | player join|ready|leave|start|full|host [goals]|nohost | quit";
 
         /// <summary>
         /// Runs one command line and a few frames after it; returns what to print.
@@ -97,6 +98,12 @@ namespace Player
                     lResult = "a ball in goal " + lWords[1].ToUpperInvariant();
                     PlayerHost.Run(1f);
                     break;
+                case "player":
+                    SimulatedCar lRoom = BluetoothBridge.Cars.FirstOrDefault(c => c.Connected);
+                    if (lRoom == null || lWords.Length < 2)
+                        return "usage: player join|ready|leave|start|full|host [goals]|nohost, with a car connected";
+                    lResult = Simulate(lRoom, lWords);
+                    break;
                 case "wait":
                     PlayerHost.Run(lWords.Length > 1 ? float.Parse(lWords[1], CultureInfo.InvariantCulture) : 1f);
                     return "waited";
@@ -109,6 +116,53 @@ namespace Player
             foreach (string lUrl in Application.OpenedUrls.Skip(lUrlsOpened))
                 lResult += "\n(the phone opens " + lUrl + ")";
             return lResult;
+        }
+
+        /// <summary>
+        /// The other players nearby, as the car's radio hears them: one joins the room (the next
+        /// free slot, orange and blue in turn) and shows its icon, all of them get ready, the last
+        /// one leaves, the host starts the game, five others fill the room, another car hosts a
+        /// game (timed, or for goals) or none does.
+        /// </summary>
+        static string Simulate(SimulatedCar aCar, string[] aWords)
+        {
+            byte[] lSlots = { 8, 2, 16, 4, 32 };
+            byte lLast = lSlots.LastOrDefault(s => (aCar.RoomSlots & s) != 0 && s != aCar.OwnSlot);
+            switch (aWords[1])
+            {
+                case "join":
+                    byte lSlot = lSlots.FirstOrDefault(s => (aCar.RoomSlots & s) == 0);
+                    aCar.RoomSlots |= lSlot;
+                    aCar.Icons[Array.IndexOf(new byte[] { 1, 2, 4, 8, 16, 32 }, lSlot)] = (byte)(lSlot % 7 + 1);
+                    BluetoothBridge.Notify(aCar, aCar.LobbyEvent(0));
+                    BluetoothBridge.Notify(aCar, new byte[] { (byte)'H' }.Concat(aCar.Icons).ToArray());
+                    return "a player joins on slot " + lSlot;
+                case "ready":
+                    foreach (byte lReady in new byte[] { 1, 2, 4, 8, 16, 32 }.Where(s => (aCar.RoomSlots & s) != 0 && s != aCar.OwnSlot))
+                        BluetoothBridge.Notify(aCar, new byte[] { (byte)'W', lReady, 0, lReady });
+                    return "the other players are ready";
+                case "leave":
+                    aCar.RoomSlots &= (byte)~lLast;
+                    BluetoothBridge.Notify(aCar, aCar.LobbyEvent(0));
+                    return "the player on slot " + lLast + " leaves";
+                case "start":
+                    aCar.GoalsA = aCar.GoalsB = 0;
+                    aCar.TimeLeft = (aCar.ConfigFlags & 0b10) != 0 ? 0 : 300;
+                    aCar.State = 3;
+                    return "the host starts the game";
+                case "full":
+                    aCar.RoomSlots = 62;
+                    return "five players are in the room";
+                case "host":
+                    aCar.OtherHost = true;
+                    aCar.Icons[0] = 3;
+                    aCar.OtherHostFlags = (byte)(aWords.Length > 2 && aWords[2] == "goals" ? 0b10 : 0);
+                    return "another car hosts a game";
+                default:
+                    aCar.OtherHost = false;
+                    aCar.RoomSlots = 0;
+                    return "no other car hosts a game";
+            }
         }
 
         /// <summary>
@@ -189,6 +243,8 @@ namespace Player
                     lText.AppendLine("  " + Name(lLabel, lScreen) + ": " + lLabel.text);
                 foreach (Text lLabel in lScreen.GetComponentsInChildren<Text>().Where(t => t.text.Length > 0))
                     lText.AppendLine("  " + lLabel.name + ": " + lLabel.text);
+                foreach (Animator lAnimator in lScreen.GetComponentsInChildren<Animator>().Where(a => a.Integers.Count > 0))
+                    lText.AppendLine("  " + lAnimator.name + ": " + string.Join(", ", lAnimator.Integers.Select(p => p.Key + "=" + p.Value)));
             }
             return lText.Length == 0 ? "(no screen)" : lText.ToString().TrimEnd();
         }

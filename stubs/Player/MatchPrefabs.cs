@@ -41,6 +41,50 @@ namespace Player
             Prefabs.Set(aScreen, "m_DefaultLayout", GameplayScreen.EControlsLayout.Joystick);
             Prefabs.Set(aScreen, "m_GameplayConfiguration", aConfiguration);
             aScreen.transform.Find("BtnEditScore").gameObject.SetActive(false);
+            Transform lBanner = aScreen.transform.Find("OvertimePanel");
+            lBanner.gameObject.SetActive(false);
+            var lTrigger = ScriptableObject.CreateInstance<GarraRel.Utility.Unity.Animation.AnimatorStateTrigger>();
+            Prefabs.Set(lTrigger, "tag", "overtime");
+            lBanner.gameObject.AddComponent<Animator>().Behaviours.Add(lTrigger);
+            lBanner.gameObject.AddComponent<BannerAnimation>();
+        }
+
+        /// <summary>
+        /// The overtime banner's animation: shown for two seconds, then in its Hidden state.
+        /// </summary>
+        class BannerAnimation : MonoBehaviour
+        {
+            float mShownAt = -1f;
+
+            void Update()
+            {
+                if (mShownAt < 0f)
+                    mShownAt = Time.time;
+                else if (Time.time >= mShownAt + 2f)
+                {
+                    mShownAt = -1f;
+                    GetComponent<Animator>().Play("Hidden");
+                }
+            }
+        }
+
+        /// <summary>
+        /// A place for each slot, Blue1 to Orange3, filled as the editor fills one; the places shown
+        /// while the lobby is empty in the same layout.
+        /// </summary>
+        public static void FillLobbyScreen(LobbyScreen aScreen)
+        {
+            Transform lPlayers = Child("Players", aScreen.transform);
+            var lControllers = new LobbyPlayerController[6];
+            for (int i = 0; i < 6; ++i)
+            {
+                lControllers[i] = Child(((JalmeVia.EPlayerSlotId)(1 << i)).ToString(), lPlayers).gameObject.AddComponent<LobbyPlayerController>();
+                Prefabs.Fill(lControllers[i], lControllers[i].gameObject, 0);
+            }
+            Prefabs.Set(aScreen, "m_LobbyPlayerControllers", lControllers);
+            Transform lFakes = Child("Fakes", lPlayers);
+            aScreen.transform.Find("LobbyPlayerControllerFakeBlue").SetParent(lFakes);
+            aScreen.transform.Find("LobbyPlayerControllerFakeOrange").SetParent(lFakes);
         }
 
         /// <summary>

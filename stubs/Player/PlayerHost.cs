@@ -247,6 +247,12 @@ namespace Player
                     Prefabs.Set(lPrefab, "m_PopupButtonMap", PopupButtons());
                 if (lPrefab is GameplayScreen lGameplay)
                     MatchPrefabs.FillGameplayScreen(lGameplay, Asset<JalmeVia.RemoteControl.Controls.SOCarControls>(File.ReadAllText(Data("CarControls.json"))), Asset<SOGameplayConfiguration>(File.ReadAllText(Data("GameplayConfiguration.json"))));
+                if (lPrefab is MultiplayerScreen)
+                    Prefabs.Set(lPrefab, "m_GameplayConfiguration", Asset<SOGameplayConfiguration>(File.ReadAllText(Data("GameplayConfiguration.json"))));
+                if (lPrefab is LobbyScreen lLobby)
+                    MatchPrefabs.FillLobbyScreen(lLobby);
+                if (lPrefab is VersusScreen)
+                    Prefabs.Set(lPrefab, "m_Timeout", 3f);
                 if (lPrefab is TrainingScreen)
                 {
                     Prefabs.Set(lPrefab, "m_ChallengeConfiguration", Challenges());

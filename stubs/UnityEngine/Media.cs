@@ -71,7 +71,29 @@ namespace UnityEngine
             }
         }
 
-        public void SetInteger(string aName, int aValue) { mIntegers[StringToHash(aName)] = aValue; }
+        /// <summary>
+        /// Stand-in only: the integers set, by name, which a host shows in place of the states they lead to.
+        /// </summary>
+        public readonly SortedDictionary<string, int> Integers = new SortedDictionary<string, int>();
+
+        /// <summary>
+        /// Stand-in only: the behaviours on the controller's states, each told of every state entered.
+        /// </summary>
+        public List<StateMachineBehaviour> Behaviours
+        {
+            get { return m_Behaviours; }
+        }
+
+        [SerializeField]
+        List<StateMachineBehaviour> m_Behaviours = new List<StateMachineBehaviour>();
+
+        public void SetInteger(string aName, int aValue) { mIntegers[StringToHash(aName)] = aValue; Integers[aName] = aValue; }
+
+        public void Play(string aStateName)
+        {
+            foreach (StateMachineBehaviour lBehaviour in Behaviours)
+                lBehaviour.OnStateEnter(this, new AnimatorStateInfo { shortNameHash = StringToHash(aStateName) }, 0);
+        }
         public void SetTrigger(int aId) { mTriggers.Add(aId); }
     }
 

@@ -127,6 +127,16 @@ namespace Outside.Java
         }
 
         /// <summary>
+        /// The game another car hosts runs on that host's clock, a second a second: down for a
+        /// timed game, up for one played for goals.
+        /// </summary>
+        public void RunOtherHostsClock()
+        {
+            if (OtherHost && OwnSlot != 1 && State == 3)
+                TimeLeft = Math.Max(0, TimeLeft + ((ConfigFlags & 0b10) != 0 ? 1 : -1));
+        }
+
+        /// <summary>
         /// 'K': warnings, own slot, the room's slots.
         /// </summary>
         public byte[] LobbyEvent(int aWarnings)
@@ -260,7 +270,10 @@ namespace Outside.Java
             {
                 mNextGameInfo = Time.time + 1f;
                 foreach (SimulatedCar lCar in Cars.Where(c => c.Connected).ToList())
+                {
+                    lCar.RunOtherHostsClock();
                     Notify(lCar, lCar.GameInfo());
+                }
             }
             if (mUpdating != null && Time.time >= mNextUpdateStep && mUpdateVersion == null)
             {

@@ -275,6 +275,8 @@ namespace JalmeVia.GameManagement
             DestroyMatch();
             LobbyUtility.ResetPlayersReadyState(Lobby);
             LocalPlayer.IsReady = Lobby.MasterPlayer.IsLocal();
+            ScreenManager.Instance.PopHistoryUntil(EScreen.Lobby);
+            ScreenManager.Instance.ShowWithParameter(EScreen.Lobby, new LobbyScreen.SScreenConfig { mLobby = Lobby });
         }
 
         /// <summary>

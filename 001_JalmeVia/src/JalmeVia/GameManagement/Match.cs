@@ -174,7 +174,7 @@ namespace JalmeVia.GameManagement
             if (Lobby.Configuration.IsTraining())
                 return new TrainingResult { Goals = lScore, PlayerScore = lScore, GameConfiguration = Lobby.Configuration };
             ETeam lWinner = BlueScore > OrangeScore ? ETeam.Blue : OrangeScore > BlueScore ? ETeam.Orange : ETeam.None;
-            return new MatchResult { PlayerScore = lScore, PlayerTeam = lTeam, WinnerTeam = lWinner, IsWinner = lWinner == lTeam, GameConfiguration = Lobby.Configuration };
+            return new MatchResult { PlayerScore = lScore, BlueScore = BlueScore, OrangeScore = OrangeScore, PlayerTeam = lTeam, WinnerTeam = lWinner, IsWinner = lWinner == lTeam, GameConfiguration = Lobby.Configuration };
         }
     }
 
@@ -191,6 +191,8 @@ namespace JalmeVia.GameManagement
     {
         public ETeam PlayerTeam { get; set; }
         public ETeam WinnerTeam { get; set; }
+        public int BlueScore { get; set; }
+        public int OrangeScore { get; set; }
         public bool IsWinner { get; set; }
     }
 

@@ -26,6 +26,14 @@ namespace JalmeVia.ProfileManagement
             return m_IconsConfiguration.GetAvatarIcons();
         }
 
+        /// <summary>
+        /// The avatar of that id; an empty one for an unknown id.
+        /// </summary>
+        public SOIconsConfiguration.SAvatarIconConfig GetAvatarIconConfig(int aId)
+        {
+            return System.Array.Find(GetAvatarIconConfigs(), c => c.m_Id == aId);
+        }
+
         public SOCarMove GetCelebrationMove(int aId)
         {
             return System.Array.Find(m_CelebrationMoves, m => m.m_Id == aId);

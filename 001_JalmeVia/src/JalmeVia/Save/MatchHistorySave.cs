@@ -34,7 +34,7 @@ namespace JalmeVia.Save
         {
             var lHistory = new MatchHistorySave();
             for (int i = aBinReader.ReadInt32(); i > 0; --i)
-                lHistory.mResults.Add(new MatchResult { PlayerScore = aBinReader.ReadInt32(), PlayerTeam = (ETeam)aBinReader.ReadInt32(), WinnerTeam = (ETeam)aBinReader.ReadInt32(), IsWinner = aBinReader.ReadBoolean() });
+                lHistory.mResults.Add(new MatchResult { PlayerScore = aBinReader.ReadInt32(), PlayerTeam = (ETeam)aBinReader.ReadInt32(), WinnerTeam = (ETeam)aBinReader.ReadInt32(), BlueScore = aBinReader.ReadInt32(), OrangeScore = aBinReader.ReadInt32(), IsWinner = aBinReader.ReadBoolean() });
             return lHistory;
         }
 
@@ -46,6 +46,8 @@ namespace JalmeVia.Save
                 aBinWriter.Write(lResult.PlayerScore);
                 aBinWriter.Write((int)lResult.PlayerTeam);
                 aBinWriter.Write((int)lResult.WinnerTeam);
+                aBinWriter.Write(lResult.BlueScore);
+                aBinWriter.Write(lResult.OrangeScore);
                 aBinWriter.Write(lResult.IsWinner);
             }
         }

@@ -22,7 +22,7 @@ namespace JalmeVia.Screens
         protected override void OnBeforeShow()
         {
             base.OnBeforeShow();
-            m_TxtAvatar.text = ProfileManager.Instance.GetAvatarIconConfigs().FirstOrDefault(a => a.m_Id == ProfileManager.Instance.AvatarId).m_Name;
+            m_TxtAvatar.text = ProfileManager.Instance.GetAvatarIconConfig(ProfileManager.Instance.AvatarId).m_Name;
             PlayerStat.UpdateValues();
             m_TxtStats.text = string.Join("\n", PlayerStat.Statistics.Where(s => s.VisibleInProfileStats)
                 .Select(s => ScriptLocalization.Get(s.NameLocId) + ": " + Format(s)));

@@ -27,6 +27,28 @@ namespace JalmeVia.GameManagement.Extensions
                 aConfiguration.mMultiplayerConfiguration.mMatchMode = lForGoals ? EMatchMode.BestOf : EMatchMode.TimedGame;
         }
 
+        public static string GetGameModeLabel(this SMultiplayerConfiguration aConfiguration)
+        {
+            return I2.Loc.ScriptLocalization.Get(aConfiguration.mMatchMode == EMatchMode.BestOf ? "CONTENT/LOBBY/Options/ModeGoals" : "CONTENT/LOBBY/Options/ModeTime");
+        }
+
+        /// <summary>
+        /// The minutes of a timed game, the goals to win of a best-of.
+        /// </summary>
+        public static string GetGameOptionLabel(this SMultiplayerConfiguration aConfiguration)
+        {
+            return aConfiguration.mMatchMode == EMatchMode.BestOf
+                ? string.Format(I2.Loc.ScriptLocalization.Get("CONTENT/LOBBY/Options/GoalsFormat"), aConfiguration.mGoalsToReach)
+                : string.Format(I2.Loc.ScriptLocalization.Get("CONTENT/LOBBY/Options/TimeFormatMin"), (int)aConfiguration.mTimedGameTime / 60);
+        }
+
+        public static string GetGameDescriptionLabel(this SMultiplayerConfiguration aConfiguration)
+        {
+            return aConfiguration.mMatchMode == EMatchMode.BestOf
+                ? string.Format(I2.Loc.ScriptLocalization.Get("CONTENT/VERSUS/DescGoals"), aConfiguration.mGoalsToReach)
+                : I2.Loc.ScriptLocalization.Get("CONTENT/VERSUS/DescTime");
+        }
+
         public static bool IsTraining(this SGameConfiguration aConfiguration)
         {
             return aConfiguration.mMode == EGameMode.Training;
