@@ -45,7 +45,7 @@ public class DeviceTests : IDisposable
         Assert.True(DeviceManager.Instance.IsConnectedAndReady);
         Assert.True(BluetoothBridge.Cars[1].Authenticated);
         Assert.Equal("1.0.0", DeviceManager.Instance.ConnectedDevice.Version);
-        Assert.Equal(new[] { "T" }, BluetoothBridge.Cars[1].Received.Select(b => System.Text.Encoding.ASCII.GetString(b)));
+        Assert.Equal("T", System.Text.Encoding.ASCII.GetString(BluetoothBridge.Cars[1].Received[0]));
         Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Popup_CarConnectSelection));
     }
 

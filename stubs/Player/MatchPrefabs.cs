@@ -1,4 +1,4 @@
-// Stand-in for the Unity editor's part in the match screens: the control layouts, the car controls and the cinematics, linked as the editor would.
+// Stand-in for the Unity editor's part in the screens made of nested parts: the match screen's control layouts, car controls and cinematics, the lobby's places, the garage's sections, linked as the editor would.
 using System;
 using System.IO;
 using JalmeVia;
@@ -85,6 +85,29 @@ namespace Player
             Transform lFakes = Child("Fakes", lPlayers);
             aScreen.transform.Find("LobbyPlayerControllerFakeBlue").SetParent(lFakes);
             aScreen.transform.Find("LobbyPlayerControllerFakeOrange").SetParent(lFakes);
+        }
+
+        /// <summary>
+        /// A tab, a panel and a scrolled list of items for the avatars and for the celebration
+        /// moves.
+        /// </summary>
+        public static void FillGarageScreen(GarageScreen aScreen)
+        {
+            Type lSectionType = typeof(GarageScreen).GetNestedType("SSection", System.Reflection.BindingFlags.NonPublic);
+            Array lSections = Array.CreateInstance(lSectionType, 2);
+            GarageScreen.SectionTab[] lTabs = { GarageScreen.SectionTab.Avatars, GarageScreen.SectionTab.CelebrationMoves };
+            for (int i = 0; i < 2; ++i)
+            {
+                var lToggle = Child("Tab" + lTabs[i], aScreen.transform).gameObject.AddComponent<GarraRel.UI.SmartToggle>();
+                Child("Label", lToggle.transform).gameObject.AddComponent<TextMeshProUGUI>().text = lTabs[i].ToString();
+                Transform lPanel = Child(lTabs[i] + "Panel", aScreen.transform);
+                Transform lContent = Child("ViewportContent", Child("Viewport", lPanel));
+                PlayerHost.ScrollList(lContent);
+                SelectionItem lItem = Prefabs.Create<SelectionItem>(lTabs[i] + "Item");
+                lSections.SetValue(Struct(lSectionType, ("m_Section", lTabs[i]), ("m_TabToggle", lToggle), ("m_PanelView", lPanel),
+                    ("m_ViewportContent", lContent), ("m_SelectionItemPrefab", lItem)), i);
+            }
+            Prefabs.Set(aScreen, "m_Sections", lSections);
         }
 
         /// <summary>

@@ -251,6 +251,8 @@ namespace Player
                     Prefabs.Set(lPrefab, "m_GameplayConfiguration", Asset<SOGameplayConfiguration>(File.ReadAllText(Data("GameplayConfiguration.json"))));
                 if (lPrefab is LobbyScreen lLobby)
                     MatchPrefabs.FillLobbyScreen(lLobby);
+                if (lPrefab is GarageScreen lGarage)
+                    MatchPrefabs.FillGarageScreen(lGarage);
                 if (lPrefab is VersusScreen)
                     Prefabs.Set(lPrefab, "m_Timeout", 3f);
                 if (lPrefab is TrainingScreen)
@@ -276,7 +278,7 @@ namespace Player
         /// <summary>
         /// A list's content lays its items out in a scroll view and lets one of them be on.
         /// </summary>
-        static void ScrollList(Transform aContent)
+        internal static void ScrollList(Transform aContent)
         {
             aContent.gameObject.AddComponent<ToggleGroup>();
             aContent.gameObject.AddComponent<VerticalLayoutGroup>();

@@ -26,6 +26,7 @@ namespace JalmeVia
         public int CelebrationMoveId { get; set; }
         public EControlSpeed ControlSpeed { get; set; } = EControlSpeed.Normal;
         public Screens.GameplayScreen.EControlsLayout ControlsLayout { get; set; } = Screens.GameplayScreen.EControlsLayout.Joystick;
+        public Screens.GarageScreen.SectionTab GarageTab { get; set; } = Screens.GarageScreen.SectionTab.Avatars;
 
         /// <summary>
         /// The car picked last, which the game connects to by itself when it finds it again.
@@ -54,6 +55,7 @@ namespace JalmeVia
             lSave.CelebrationMoveId = aBinReader.ReadInt32();
             lSave.ControlSpeed = (EControlSpeed)aBinReader.ReadInt32();
             lSave.ControlsLayout = (Screens.GameplayScreen.EControlsLayout)aBinReader.ReadInt32();
+            lSave.GarageTab = (Screens.GarageScreen.SectionTab)aBinReader.ReadInt32();
             lSave.LastCarAddress = aBinReader.ReadBoolean() ? aBinReader.ReadString() : null;
             int lStatisticsVersion = aBinReader.ReadInt32();
             lSave.Statistics = lSave.Statistics.ReadBinary(aBinReader, lStatisticsVersion);
@@ -74,6 +76,7 @@ namespace JalmeVia
             aBinWriter.Write(CelebrationMoveId);
             aBinWriter.Write((int)ControlSpeed);
             aBinWriter.Write((int)ControlsLayout);
+            aBinWriter.Write((int)GarageTab);
             aBinWriter.Write(LastCarAddress != null);
             if (LastCarAddress != null)
                 aBinWriter.Write(LastCarAddress);

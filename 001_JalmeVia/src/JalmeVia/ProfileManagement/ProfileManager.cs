@@ -1,9 +1,12 @@
+using System.Collections.Generic;
+using System.Linq;
 using GarraRel.Bluetooth.Device;
 using GarraRel.Save;
 using GarraRel.Screens;
 using JalmeVia.Bluetooth.Commands;
 using JalmeVia.CarMoves;
 using JalmeVia.GameManagement;
+using ToolkitEvent;
 using ToolkitUI.ScreenManagement;
 using UnityEngine;
 
@@ -20,6 +23,20 @@ namespace JalmeVia.ProfileManagement
 
         [SerializeField]
         private SOCarMove[] m_CelebrationMoves = new SOCarMove[0];
+
+        /// <summary>
+        /// A car connected shows the player's avatar.
+        /// </summary>
+        protected override void Init()
+        {
+            base.Init();
+            EventManager.Instance.AddListener<DeviceInfo>(EGlobalEvent.OnDeviceConnected, aDevice => SendAvatarId());
+        }
+
+        private void SendAvatarId()
+        {
+            DeviceManager.Instance.ConnectedDevice?.Robot?.SendCommand(new SetIconIdCommand_Packet1 { CarIconId = AvatarId });
+        }
 
         public SOIconsConfiguration.SAvatarIconConfig[] GetAvatarIconConfigs()
         {
@@ -40,11 +57,32 @@ namespace JalmeVia.ProfileManagement
         }
 
         /// <summary>
+        /// The moves, in their id order when asked.
+        /// </summary>
+        public IList<SOCarMove> GetCelebrationMoves(bool aSortedById)
+        {
+            return aSortedById ? m_CelebrationMoves.OrderBy(m => m.m_Id).ToList() : m_CelebrationMoves;
+        }
+
+        public int CelebrationMoveId => SaveManager.Instance.GetUserSave().CelebrationMoveId;
+
+        public int GetPlayerCelebrationMoveId()
+        {
+            return CelebrationMoveId;
+        }
+
+        /// <summary>
         /// The move the car plays when the player's team scores.
         /// </summary>
         public SOCarMove GetPlayerCelebrationMove()
         {
-            return GetCelebrationMove(SaveManager.Instance.GetUserSave().CelebrationMoveId);
+            return GetCelebrationMove(CelebrationMoveId);
+        }
+
+        public void SetPlayerCelebrationMoveId(int aMoveId)
+        {
+            SaveManager.Instance.GetUserSave().CelebrationMoveId = aMoveId;
+            SaveManager.Instance.Save();
         }
 
         public int AvatarId
@@ -75,7 +113,7 @@ namespace JalmeVia.ProfileManagement
         {
             SaveManager.Instance.GetUserSave().AvatarId = aAvatarId;
             SaveManager.Instance.Save();
-            DeviceManager.Instance.ConnectedDevice?.Robot?.SendCommand(new SetIconIdCommand_Packet1 { CarIconId = aAvatarId });
+            SendAvatarId();
         }
     }
 }
