@@ -19,7 +19,7 @@ namespace Player
         public const string HELP = "commands: screens | press NAME | toggle NAME | set NAME VALUE | back | wait SECONDS"
             + " | bluetooth on|off | location allow|deny | lose CAR | battery CAR PERCENT"
             + " | joystick X Y | hold NAME | release NAME | goal A|B"
-            + " | player join|ready|leave|start|full|host [goals]|nohost | quit";
+            + " | player join|ready|leave|start|full|host [goals]|nohost | sounds | quit";
 
         /// <summary>
         /// Runs one command line and a few frames after it; returns what to print.
@@ -98,6 +98,8 @@ namespace Player
                     lResult = "a ball in goal " + lWords[1].ToUpperInvariant();
                     PlayerHost.Run(1f);
                     break;
+                case "sounds":
+                    return Sounds();
                 case "player":
                     SimulatedCar lRoom = BluetoothBridge.Cars.FirstOrDefault(c => c.Connected);
                     if (lRoom == null || lWords.Length < 2)
@@ -163,6 +165,19 @@ namespace Player
                     aCar.RoomSlots = 0;
                     return "no other car hosts a game";
             }
+        }
+
+        /// <summary>
+        /// The sounds playing and the mixer's volumes.
+        /// </summary>
+        static string Sounds()
+        {
+            if (!ToolkitAudio.SoundManager.IsInstantiated)
+                return "(no sound)";
+            IEnumerable<string> lPlaying = ToolkitAudio.SoundManager.Instance.GetComponentsInChildren<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name);
+            UnityEngine.Audio.AudioMixer lMixer = ToolkitAudio.SoundManager.Instance.GetComponentsInChildren<AudioSource>().Select(a => a.outputAudioMixerGroup?.audioMixer).FirstOrDefault(m => m != null);
+            IEnumerable<string> lVolumes = new[] { "Sfx", "Music" }.Select(t => t + "Volume " + (lMixer != null && lMixer.GetFloat(t + "Volume", out float lValue) ? lValue.ToString("0.#", CultureInfo.InvariantCulture) + " dB" : "-"));
+            return "playing: " + string.Join(", ", lPlaying) + "\n" + string.Join(", ", lVolumes);
         }
 
         /// <summary>

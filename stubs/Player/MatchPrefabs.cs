@@ -1,4 +1,4 @@
-// Stand-in for the Unity editor's part in the screens made of nested parts: the match screen's control layouts, car controls and cinematics, the lobby's places, the garage's sections, linked as the editor would.
+// Stand-in for the Unity editor's part in the screens made of nested parts: the match screen's control layouts, car controls and cinematics, the lobby's places, the garage's sections, the settings' sliders and help texts, linked as the editor would.
 using System;
 using System.IO;
 using JalmeVia;
@@ -108,6 +108,26 @@ namespace Player
                     ("m_ViewportContent", lContent), ("m_SelectionItemPrefab", lItem)), i);
             }
             Prefabs.Set(aScreen, "m_Sections", lSections);
+        }
+
+        /// <summary>
+        /// The sound slider sets the sound effects, voices and stingers, the music slider the
+        /// music; the help texts are the game's own, the same on each platform.
+        /// </summary>
+        public static void FillSettingsPopup(SettingsPopup aPopup, HtmlText[] aHelpTexts)
+        {
+            Type lSliderType = typeof(SettingsPopup).GetNestedType("SSlider", System.Reflection.BindingFlags.NonPublic);
+            foreach (var lSlider in new[] { ("Sound", GarraRel.EAudioType.Sfx | GarraRel.EAudioType.VoiceOver | GarraRel.EAudioType.Stinger), ("Music", GarraRel.EAudioType.Music) })
+            {
+                Slider lControl = Child("Slider" + lSlider.Item1, aPopup.transform).gameObject.AddComponent<Slider>();
+                TextMeshProUGUI lValue = Child("Txt" + lSlider.Item1, lControl.transform).gameObject.AddComponent<TextMeshProUGUI>();
+                Prefabs.Set(aPopup, "m_Slider" + lSlider.Item1, Struct(lSliderType, ("m_Slider", lControl), ("m_TxtValue", lValue), ("m_Type", lSlider.Item2)));
+            }
+            foreach (var lText in new[] { ("Eula", 0), ("Faq", 1), ("PrivacyPolicy", 2) })
+            {
+                Prefabs.Set(aPopup, "m_" + lText.Item1 + "Android", aHelpTexts[lText.Item2]);
+                Prefabs.Set(aPopup, "m_" + lText.Item1 + "IOS", aHelpTexts[lText.Item2]);
+            }
         }
 
         /// <summary>

@@ -94,6 +94,7 @@ namespace Player
             DeviceNative.Reset();
             Resources.Assets["Video/AssemblyInstructions/ArenaAssemblyInstructions"] = new VideoClip { name = "Video/AssemblyInstructions/ArenaAssemblyInstructions", frameCount = 480 };
             Application.persistentDataPath = aDataPath;
+            Application.version = "1.0.0";
             System.IO.Directory.CreateDirectory(aDataPath);
             SceneManager.RegisterBuilder("TitleScene", () => new GameObject("Game").AddComponent<Game>());
             SceneManager.RegisterBuilder("MainScene", BuildMainScene);
@@ -208,12 +209,25 @@ namespace Player
         }
 
         /// <summary>
-        /// The mixer, with one group and one diffuser per audio type.
+        /// The mixer, with one group and one diffuser per audio type, its music on and off
+        /// snapshots, and the sound bank: a blank placeholder clip of its length for each sound.
         /// </summary>
         static void FillSoundManager(SoundManager aSoundManager)
         {
             var lMixer = new AudioMixer { name = "Mixer" };
             Prefabs.Set(aSoundManager, "m_Mixer", lMixer);
+            Prefabs.Set(aSoundManager, "m_SnapshotList", new[] { "MusicOn", "MusicOff" }.Select(n => new SoundManager.SSnapshot
+                { m_Name = n, m_Snapshot = new AudioMixerSnapshot { name = n, audioMixer = lMixer } }).ToList());
+            var lBank = ScriptableObject.CreateInstance<SOAudioBank>();
+            using (var lDocument = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Data("Sounds.json"))))
+                Prefabs.Set(lBank, "m_Sounds", lDocument.RootElement.EnumerateArray().Select(e => new SoundInfo
+                {
+                    name = e.GetProperty("name").GetString(),
+                    m_Clip = AudioClip.Create(e.GetProperty("name").GetString(), e.GetProperty("seconds").GetInt32() * 44100, 1, 44100, false),
+                    m_Type = (EAudioType)e.GetProperty("m_Type").GetInt32(),
+                    m_Volume = 1f,
+                }).ToList());
+            Prefabs.Set(aSoundManager, "m_Banks", new List<SOAudioBank> { lBank });
             Prefabs.Set(aSoundManager, "m_SoundDiffuserList", Enum.GetValues(typeof(EAudioType)).Cast<EAudioType>().Where(t => t != EAudioType.None)
                 .Select(t => new SoundManager.SSoundDiffuserInfo
                 {
@@ -251,6 +265,8 @@ namespace Player
                     Prefabs.Set(lPrefab, "m_GameplayConfiguration", Asset<SOGameplayConfiguration>(File.ReadAllText(Data("GameplayConfiguration.json"))));
                 if (lPrefab is LobbyScreen lLobby)
                     MatchPrefabs.FillLobbyScreen(lLobby);
+                if (lPrefab is SettingsPopup lSettings)
+                    MatchPrefabs.FillSettingsPopup(lSettings, Assets<HtmlText>("HelpTexts.json"));
                 if (lPrefab is GarageScreen lGarage)
                     MatchPrefabs.FillGarageScreen(lGarage);
                 if (lPrefab is VersusScreen)

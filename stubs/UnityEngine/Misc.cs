@@ -121,6 +121,19 @@ namespace UnityEngine
         ChineseSimplified, ChineseTraditional, Unknown
     }
 
+    /// <summary>
+    /// Counts the vibrations asked for.
+    /// </summary>
+    public static class Handheld
+    {
+        public static int Vibrations { get; private set; }
+
+        public static void Vibrate()
+        {
+            Vibrations++;
+        }
+    }
+
     public static class Application
     {
         /// <summary>
@@ -130,6 +143,11 @@ namespace UnityEngine
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "unity-persistent");
         public static string streamingAssetsPath { get; set; } = "jar:file:///android_asset";
         public static string identifier { get; set; } = "com.garrarel.jalmevia";
+
+        /// <summary>
+        /// The host sets it, as the player settings would.
+        /// </summary>
+        public static string version { get; set; } = "";
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;

@@ -111,6 +111,7 @@ namespace ToolkitAudio
                 // we shouldn't encounter that case in theory, but if we do, because of some crash or others circonstances
                 // we still want to free the source.
                 UnregisterAudioSource(aSource);
+                mPlayingAudioSource.Remove(aSource);
                 return;
             }
 

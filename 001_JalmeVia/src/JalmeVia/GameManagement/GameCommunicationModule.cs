@@ -49,7 +49,7 @@ namespace JalmeVia.GameManagement
             else
                 LastReceivedGameInfo.ScoreB = aScore;
             Match lMatch = GameManager.Instance.Match;
-            if (aScore == lPrevious || lMatch == null)
+            if (aScore == lPrevious || lMatch.GetState() == EMatchState.None)
                 return;
             lMatch.UpdateFromGameInfo();
             EventManager.Instance.Dispatch(EGlobalEvent.OnGoalScored, aGoal, aScore, GameManager.Instance.LocalPlayer.GetTeamScoringGoal() == aGoal);

@@ -49,7 +49,13 @@ namespace JalmeVia.GameManagement
         private float mNextScoreCommandTime;
 
         public Lobby Lobby { get; private set; }
-        public Match Match { get; private set; }
+        private Match mMatch;
+        private readonly Match mNoMatch = new Match(null);
+
+        /// <summary>
+        /// The match being played; out of a match, one in the None state.
+        /// </summary>
+        public Match Match => mMatch ?? mNoMatch;
         public LocalPlayer LocalPlayer { get; private set; } = new LocalPlayer();
         public ELobbyWarning LobbyWarnings { get; private set; }
 
@@ -219,7 +225,7 @@ namespace JalmeVia.GameManagement
         /// </summary>
         public void CreateMatch(bool aUseTrainingCountdown = true)
         {
-            Match = new Match(Lobby);
+            mMatch = new Match(Lobby);
             mTimeUpRaised = false;
             CommunicationModule.ResetScores();
             SGameConfiguration lConfig = Lobby.Configuration;
@@ -232,8 +238,8 @@ namespace JalmeVia.GameManagement
         /// </summary>
         public void DestroyMatch(bool aFinished = true)
         {
-            Match?.End(aFinished);
-            Match = null;
+            mMatch?.End(aFinished);
+            mMatch = null;
         }
 
         /// <summary>
@@ -280,13 +286,15 @@ namespace JalmeVia.GameManagement
         }
 
         /// <summary>
-        /// Leaves the match and its lobby for the main menu; the car is told unless it is lost.
+        /// Leaves the match and its lobby, and the popups over it, for the main menu; the car is told
+        /// unless it is lost.
         /// </summary>
         public void BroadcastLeaveMatch(bool aNotifyCar = true)
         {
             LeavingLobby = true;
             DestroyMatch(false);
             BroadcastLeaveLobby(aNotifyCar);
+            ScreenManager.Instance.HideInstantAllScreenFromLayer(EScreenLayers.Popup);
             ScreenManager.Instance.PopHistoryUntil(EScreen.MainMenu);
             ScreenManager.Instance.Show(EScreen.MainMenu);
         }
@@ -361,7 +369,7 @@ namespace JalmeVia.GameManagement
         /// </summary>
         private void Update()
         {
-            if (Match == null || Match.GetState() != EMatchState.Running)
+            if (Match.GetState() != EMatchState.Running)
                 return;
             if (Lobby.MasterPlayer.IsLocal() && Time.time >= mNextTimeBroadcast)
                 SendTime();
@@ -409,7 +417,7 @@ namespace JalmeVia.GameManagement
         /// </summary>
         private void OnGamePaused(bool aIsPaused, bool aLocalOnly)
         {
-            if (aLocalOnly || Match == null || Match.GetState() == EMatchState.Ended || !Lobby.MasterPlayer.IsLocal())
+            if (aLocalOnly || mMatch == null || Match.GetState() == EMatchState.Ended || !Lobby.MasterPlayer.IsLocal())
                 return;
             if (aIsPaused)
                 Match.Pause();
@@ -420,7 +428,7 @@ namespace JalmeVia.GameManagement
 
         private void OnDeviceDisconnected(DeviceInfo aDevice)
         {
-            if (Match != null && Match.GetState() != EMatchState.Ended)
+            if (mMatch != null && Match.GetState() != EMatchState.Ended)
                 ScreenManager.Instance.ShowPopupWithParameter(EScreen.Popup_RetryConnection, new RetryConnectionPopup.SPopupConfig { AddressToReconnect = aDevice?.Address });
         }
 
@@ -459,26 +467,26 @@ namespace JalmeVia.GameManagement
             CommunicationModule.Read(lPacket);
             if (Lobby == null || Lobby.MasterPlayer.IsLocal())
                 return;
-            Match?.SetTimeFromGameInfo(lPacket.TimeLeft);
+            mMatch?.SetTimeFromGameInfo(lPacket.TimeLeft);
             if (lPacket.State == lPrevious)
                 return;
-            if (Match == null && lPacket.State == EMatchState.Running)
+            if (mMatch == null && lPacket.State == EMatchState.Running)
             {
                 CreateMatch(false);
                 ShowMatch();
             }
-            else if (Match != null && lPacket.State == EMatchState.Paused)
+            else if (mMatch != null && lPacket.State == EMatchState.Paused)
             {
                 Match.Pause();
                 Game.Instance.SetPause(true, false);
             }
-            else if (Match != null && lPacket.State == EMatchState.Running)
+            else if (mMatch != null && lPacket.State == EMatchState.Running)
             {
                 Match.Start();
                 Game.Instance.IsPauseLocked = false;
                 Game.Instance.SetPause(false, false);
             }
-            else if (Match != null && lPacket.State == EMatchState.None)
+            else if (mMatch != null && lPacket.State == EMatchState.None)
             {
                 ReturnToLobby();
             }

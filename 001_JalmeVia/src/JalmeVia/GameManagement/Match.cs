@@ -79,7 +79,7 @@ namespace JalmeVia.GameManagement
     /// </summary>
     public class Match
     {
-        private EMatchState mState = EMatchState.Ready;
+        private EMatchState mState;
         private bool mTimersUpdated;
 
         public Lobby Lobby { get; private set; }
@@ -94,9 +94,13 @@ namespace JalmeVia.GameManagement
         public bool IsGameplayReady { get; set; }
         public bool ScoresEdited { get; set; }
 
+        /// <summary>
+        /// Ready to play; without a lobby, the None state of no match.
+        /// </summary>
         public Match(Lobby aLobby)
         {
             Lobby = aLobby;
+            mState = aLobby == null ? EMatchState.None : EMatchState.Ready;
         }
 
         public EMatchState GetState()

@@ -5,6 +5,14 @@ namespace GarraRel.Utility.Extensions
 	public static class EnumExtensions
 	{
 		/// <summary>
+		/// The value's name, as analytics record it.
+		/// </summary>
+		public static string GetName(this Enum aEnum)
+		{
+			return aEnum.ToString();
+		}
+
+		/// <summary>
 		/// Uses object.Equals, so values must be of aEnum's own type; a boxed int never matches.
 		/// </summary>
 		public static bool AnyOf<T>(this Enum aEnum, params T[] aValues)
