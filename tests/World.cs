@@ -25,6 +25,8 @@ public static class World
         // The statistics register once per run of the game.
         ((System.Collections.IList)typeof(PlayerStat).GetField("mRegisteredStats", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         typeof(TrainingScoreStatListener).GetField("mIsInitialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        foreach (FieldInfo lCheat in typeof(JalmeVia.Debugging.Cheats).GetFields())
+            lCheat.SetValue(null, false);
     }
 
     /// <summary>

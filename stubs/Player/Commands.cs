@@ -37,6 +37,13 @@ namespace Player
                 case "screens":
                     return Screens();
                 case "press":
+                    string lGuiLabel = string.Join(" ", lWords.Skip(1));
+                    if (GUI.Drawn.Contains("[" + lGuiLabel + "]"))
+                    {
+                        GUI.PendingPress = lGuiLabel;
+                        lResult = "press " + lGuiLabel;
+                        break;
+                    }
                     lResult = Act<Button>(lWords, b => { var e = new PointerEventData(); b.OnPointerDown(e); b.OnPointerClick(e); b.OnPointerUp(e); });
                     break;
                 case "toggle":
@@ -221,7 +228,8 @@ namespace Player
         static string Label(Component aControl)
         {
             TMP_Text lLabel = aControl.GetComponentInChildren<TMP_Text>() ?? aControl.transform.parent?.GetComponentInChildren<TMP_Text>();
-            return string.IsNullOrEmpty(lLabel?.text) ? null : lLabel.text;
+            string lText = lLabel?.text ?? aControl.GetComponentInChildren<Text>()?.text;
+            return string.IsNullOrEmpty(lText) ? null : lText;
         }
 
         /// <summary>
@@ -244,7 +252,8 @@ namespace Player
                 {
                     TMP_Text lLabel = lButton.GetComponentInChildren<TMP_Text>();
                     lLabels.Add(lLabel);
-                    lText.AppendLine("  button " + Name(lButton, lScreen) + (string.IsNullOrEmpty(lLabel?.text) ? "" : " \"" + lLabel.text + "\"") + (lButton.IsInteractable() ? "" : " (disabled)"));
+                    string lCaption = lLabel?.text ?? lButton.GetComponentInChildren<Text>()?.text;
+                    lText.AppendLine("  button " + Name(lButton, lScreen) + (string.IsNullOrEmpty(lCaption) ? "" : " \"" + lCaption + "\"") + (lButton.IsInteractable() ? "" : " (disabled)"));
                 }
                 foreach (Toggle lToggle in lScreen.GetComponentsInChildren<Toggle>())
                 {
@@ -256,11 +265,13 @@ namespace Player
                     lText.AppendLine("  slider " + lSlider.name + " = " + lSlider.value.ToString("0.##", CultureInfo.InvariantCulture));
                 foreach (TMP_Text lLabel in lScreen.GetComponentsInChildren<TMP_Text>().Where(t => !lLabels.Contains(t) && t.text.Length > 0))
                     lText.AppendLine("  " + Name(lLabel, lScreen) + ": " + lLabel.text);
-                foreach (Text lLabel in lScreen.GetComponentsInChildren<Text>().Where(t => t.text.Length > 0))
+                foreach (Text lLabel in lScreen.GetComponentsInChildren<Text>().Where(t => t.text.Length > 0 && t.GetComponentInParent<Button>() == null))
                     lText.AppendLine("  " + lLabel.name + ": " + lLabel.text);
                 foreach (Animator lAnimator in lScreen.GetComponentsInChildren<Animator>().Where(a => a.Integers.Count > 0))
                     lText.AppendLine("  " + lAnimator.name + ": " + string.Join(", ", lAnimator.Integers.Select(p => p.Key + "=" + p.Value)));
             }
+            if (GUI.Drawn.Count > 0)
+                lText.AppendLine("[debug GUI] " + string.Join(" ", GUI.Drawn));
             return lText.Length == 0 ? "(no screen)" : lText.ToString().TrimEnd();
         }
     }

@@ -59,6 +59,7 @@ namespace Player
             (EScreen.Popup_TrainingPreview, "TrainingPreviewPopup", EScreenLayers.Popup),
             (EScreen.Popup_Information, "InformationPopup", EScreenLayers.Popup),
             (EScreen.Popup_EditScore, "EditScorePopup", EScreenLayers.Popup),
+            (EScreen.CarUnitTesting, "CarUnitTestingScreen", EScreenLayers.Foreground),
         };
 
         static readonly (EScreenLayers Layer, bool Multiple, bool BlockInput)[] LAYERS =
@@ -147,6 +148,7 @@ namespace Player
             Prefabs.Set(aDeviceManager.GetComponent<DeviceManager>(), "m_AutoConnectMode", EAutoConnectionMode.ConnectToAddress);
             Prefabs.Set(aDeviceManager.AddComponent<FirmwareVersionValidator>(), "m_TargetVersion", "1.0.0");
             aDeviceManager.AddComponent<DeviceBatteryValidator>();
+            aDeviceManager.AddComponent<JalmeVia.Bluetooth.Debugging.DeviceMonitor>().LogFilePath = "DeviceMonitor.log";
         }
 
         /// <summary>
@@ -267,6 +269,14 @@ namespace Player
                     MatchPrefabs.FillLobbyScreen(lLobby);
                 if (lPrefab is SettingsPopup lSettings)
                     MatchPrefabs.FillSettingsPopup(lSettings, Assets<HtmlText>("HelpTexts.json"));
+                if (lPrefab is Brareno.Screens.Debug.ScreenDebugCheats)
+                {
+                    Button lCheat = Prefabs.Create<Button>("BtnCheatPrefab");
+                    var lLabel = new GameObject("Label", typeof(RectTransform));
+                    lLabel.transform.SetParent(lCheat.transform);
+                    lLabel.AddComponent<Text>();
+                    Prefabs.Set(lPrefab, "m_BtnCheatPrefab", lCheat);
+                }
                 if (lPrefab is GarageScreen lGarage)
                     MatchPrefabs.FillGarageScreen(lGarage);
                 if (lPrefab is VersusScreen)

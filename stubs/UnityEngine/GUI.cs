@@ -81,11 +81,12 @@ namespace UnityEngine
         public static GUISkin skin { get; set; } = ScriptableObject.CreateInstance<GUISkin>();
 
         /// <summary>
-        /// Stand-in only: the labels of the buttons and texts drawn in the last GUI pass, and the
-        /// windows' rectangles by id.
+        /// Stand-in only: the labels of the buttons and texts drawn in the last GUI pass, the
+        /// windows' rectangles by id and the placed buttons' by label.
         /// </summary>
         public static readonly List<string> Drawn = new List<string>();
         public static readonly Dictionary<int, Rect> Windows = new Dictionary<int, Rect>();
+        public static readonly Dictionary<string, Rect> ButtonRects = new Dictionary<string, Rect>();
 
         /// <summary>
         /// Stand-in only: the label of the button that the next GUI pass reports as pressed.
@@ -105,10 +106,12 @@ namespace UnityEngine
         {
             Drawn.Clear();
             Windows.Clear();
+            ButtonRects.Clear();
         }
 
         public static bool Button(Rect aPosition, string aText, GUIStyle aStyle)
         {
+            ButtonRects[aText] = aPosition;
             return Pressed(aText);
         }
 

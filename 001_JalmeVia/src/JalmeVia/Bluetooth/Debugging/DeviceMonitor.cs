@@ -111,6 +111,12 @@ namespace JalmeVia.Bluetooth.Debugging
             }
         }
 
+        private void OnGUI()
+        {
+            if (m_DisplayDebugGUI)
+                m_DebugWindowRect = DebugWindow.Draw(m_DebugWindowId, m_DebugWindowRect, OnDebugGUI, m_DebugTitle, aDisplay => m_DisplayDebugGUI = aDisplay);
+        }
+
         private void OnDebugGUI()
         {
             using (new GUILayout.HorizontalScope())

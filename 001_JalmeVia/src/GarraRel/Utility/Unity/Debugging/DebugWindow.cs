@@ -52,9 +52,9 @@ namespace GarraRel.Utility.Unity.Debugging
 
             float lCurWidth = aWindowRect.width;
 
-            // Buttons are laid out right to left from the window's right edge. With a width of 300
-            // and 45-wide buttons, X sits at x = 257.
-            lCurWidth -= lWindowButtonStyle.fixedWidth - 2f;
+            // Buttons are laid out right to left from the window's right edge, 2 pixels in. With a
+            // width of 300 and 45-wide buttons, X sits at x = 253.
+            lCurWidth -= lWindowButtonStyle.fixedWidth + 2f;
             var lCloseButtonRect = new Rect(lCurWidth, 2, lWindowButtonStyle.fixedWidth, lWindowButtonStyle.fixedHeight);
             if (GUI.Button(lCloseButtonRect, "X", lWindowButtonStyle))
             {
@@ -72,9 +72,8 @@ namespace GarraRel.Utility.Unity.Debugging
                 };
                 foreach (var lWindowButtonAction in aWindowButtons)
                 {
-                    // Each 80-wide button moves 78 further left, so neighbours overlap by 2
-                    // pixels.
-                    lCurWidth -= lWindowButtonStyle.fixedWidth - 2f;
+                    // Each 80-wide button moves 82 further left, so neighbours are 2 pixels apart.
+                    lCurWidth -= lWindowButtonStyle.fixedWidth + 2f;
                     var lButtonRect = new Rect(lCurWidth, 2, lWindowButtonStyle.fixedWidth, lWindowButtonStyle.fixedHeight);
                     if (GUI.Button(lButtonRect, lWindowButtonAction.Key, lWindowButtonStyle))
                     {
