@@ -31,7 +31,11 @@ public class MatchTests : IDisposable
     public void ATimedChallengeRunsToItsResultAndItsScoresKeepPerTimeLimit()
     {
         World.ConnectAtMainMenu();
+        SimulatedCar lCar = BluetoothBridge.Cars[0];
         Commands.Execute("press BtnTraining");
+        Commands.Execute("press BtnHelp");
+        Assert.Contains("DescTxt: Score as many goals as you can before the time runs out.", World.Shown());
+        Commands.Execute("press BtnClose");
         StartOneMinuteChallenge();
         Assert.Contains("[Foreground] Gameplay", World.Shown());
 
@@ -40,6 +44,7 @@ public class MatchTests : IDisposable
         Assert.Contains("TxtBlueScore: 1", World.Shown());
         PlayerHost.Run(4f);
         Commands.Execute("press BtnChoice1");
+        Assert.Equal(new byte[] { 0, 3, 6 }, lCar.Received.Where(p => p[0] == 'D').Select(p => p[1]));
         PlayerHost.Run(70f);
         Assert.Contains("[Foreground] TrainingResult", World.Shown());
         Assert.Contains("TxtCurrentScore: 1", World.Shown());
@@ -52,13 +57,13 @@ public class MatchTests : IDisposable
         PlayerHost.Run(75f);
         Assert.Contains("TxtCurrentScore: 0", World.Shown());
         Assert.Contains("TxtHighScore: 1", World.Shown());
-        Commands.Execute("press BtnRetry");
+        Commands.Execute("press BtnQuit");
+        Assert.Contains("[Foreground] MainMenu", World.Shown());
+        Commands.Execute("press BtnTraining");
+        Assert.Contains("CurrentModeOption/TxtOption: 1 min", World.Shown());
         Assert.Contains("TxtStatAverage: 0.5", World.Shown());
         Commands.Execute("press CurrentModeOption/BtnNext");
         Assert.Contains("TxtStatAverage: 0", World.Shown());
-
-        Commands.Execute("back");
-        Assert.Contains("[Foreground] MainMenu", World.Shown());
     }
 
     [Fact]

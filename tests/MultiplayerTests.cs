@@ -116,6 +116,7 @@ public class MultiplayerTests : IDisposable
         PlayerHost.Run(4f);
         Commands.Execute("player join");
         Commands.Execute("player ready");
+        Commands.Execute("press GameModeOption/BtnNext");
         Commands.Execute("press BtnStart");
         PlayerHost.Run(10f);
 
@@ -128,6 +129,14 @@ public class MultiplayerTests : IDisposable
         Assert.Equal(new byte[] { 7, 7, 4 }, Car.Received.Where(p => p[0] == 'D' && p[1] > 3).Select(p => p[1]));
         Assert.Contains("TxtBlueScore: 2", World.Shown());
         Assert.Contains("TxtOrangeScore: 1", World.Shown());
+
+        Commands.Execute("press BtnChoice1");
+        PlayerHost.Run(4f);
+        Commands.Execute("goal B");
+        PlayerHost.Run(12f);
+        Assert.Contains("TxtScore: 3 - 1", World.Shown());
+        Commands.Execute("press BtnQuit");
+        Assert.Contains("[Foreground] Multiplayer", World.Shown());
     }
 
     [Fact]
