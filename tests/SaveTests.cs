@@ -25,7 +25,8 @@ public class SaveTests : System.IDisposable
         lSave.Statistics.TotalMatchesWon = 3;
         lSave.Statistics.AddTrainingResult(JalmeVia.GameManagement.SOChallengeConfiguration.EChallenge.Challenge1, 60, 4);
         lSave.MatchHistory.AddMatchResult(new JalmeVia.GameManagement.MatchResult { PlayerScore = 1, PlayerTeam = JalmeVia.ETeam.Orange });
-        lSave.MatchHistory.AddMatchResult(new JalmeVia.GameManagement.MatchResult { PlayerScore = 5, IsWinner = true });
+        lSave.MatchHistory.AddMatchResult(new JalmeVia.GameManagement.MatchResult { PlayerScore = 5, IsWinner = true, WinnerTeam = JalmeVia.ETeam.Blue, BlueScore = 5, OrangeScore = 2 });
+        lSave.ControlsLayout = JalmeVia.Screens.GameplayScreen.EControlsLayout.Buttons;
         SaveManager.Instance.Save();
 
         World.Boot(lData);
@@ -40,6 +41,42 @@ public class SaveTests : System.IDisposable
         Assert.Equal(new[] { (5, true), (1, false) }, lLoaded.MatchHistory.GetMatchResults(20).Select(r => (r.PlayerScore, r.IsWinner)));
         Assert.Equal(JalmeVia.ETeam.Orange, lLoaded.MatchHistory.GetMatchResults(20)[1].PlayerTeam);
         Assert.Single(lLoaded.MatchHistory.GetMatchResults(1));
+        Assert.Equal((JalmeVia.ETeam.Blue, 5, 2), (lLoaded.MatchHistory.GetMatchResults(1)[0].WinnerTeam, lLoaded.MatchHistory.GetMatchResults(1)[0].BlueScore, lLoaded.MatchHistory.GetMatchResults(1)[0].OrangeScore));
+        Assert.Equal(JalmeVia.Screens.GameplayScreen.EControlsLayout.Buttons, lLoaded.ControlsLayout);
+    }
+
+    [Fact]
+    public void AFirstVersionSaveIsReadWithTheLaterFieldsAtTheirDefaults()
+    {
+        string lData = World.Boot();
+        using (var lWriter = new BinaryWriter(File.Create(SaveManager.FilePath)))
+        {
+            lWriter.Write(1);
+            lWriter.Write(true);
+            lWriter.Write(false);
+            lWriter.Write(0.5f);
+            lWriter.Write(0.5f);
+            lWriter.Write(2);
+            lWriter.Write(1);
+            lWriter.Write((int)EControlSpeed.Slow);
+            lWriter.Write(false);
+            lWriter.Write(1);
+            for (int i = 0; i < 9; ++i)
+                lWriter.Write(0);
+            lWriter.Write(1);
+            lWriter.Write(1);
+            lWriter.Write(3);
+            lWriter.Write((int)JalmeVia.ETeam.Orange);
+            lWriter.Write(true);
+        }
+
+        World.Boot(lData);
+        UserSave lLoaded = SaveManager.Instance.GetUserSave();
+
+        Assert.Equal((2, EControlSpeed.Slow), (lLoaded.AvatarId, lLoaded.ControlSpeed));
+        Assert.Equal(JalmeVia.Screens.GameplayScreen.EControlsLayout.Joystick, lLoaded.ControlsLayout);
+        JalmeVia.GameManagement.MatchResult lResult = Assert.Single(lLoaded.MatchHistory.GetMatchResults(20));
+        Assert.Equal((3, true, JalmeVia.ETeam.None), (lResult.PlayerScore, lResult.IsWinner, lResult.WinnerTeam));
     }
 
     [Fact]

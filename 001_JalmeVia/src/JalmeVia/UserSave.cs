@@ -39,9 +39,12 @@ namespace JalmeVia
 
         #region ISerializable
 
+        /// <summary>
+        /// 2 brought the controls layout and the garage tab.
+        /// </summary>
         public int CurVersion
         {
-            get { return 1; }
+            get { return 2; }
         }
 
         public UserSave ReadBinary(BinaryReader aBinReader, int aVersion)
@@ -54,13 +57,16 @@ namespace JalmeVia
             lSave.AvatarId = aBinReader.ReadInt32();
             lSave.CelebrationMoveId = aBinReader.ReadInt32();
             lSave.ControlSpeed = (EControlSpeed)aBinReader.ReadInt32();
-            lSave.ControlsLayout = (Screens.GameplayScreen.EControlsLayout)aBinReader.ReadInt32();
-            lSave.GarageTab = (Screens.GarageScreen.SectionTab)aBinReader.ReadInt32();
             lSave.LastCarAddress = aBinReader.ReadBoolean() ? aBinReader.ReadString() : null;
             int lStatisticsVersion = aBinReader.ReadInt32();
             lSave.Statistics = lSave.Statistics.ReadBinary(aBinReader, lStatisticsVersion);
             int lHistoryVersion = aBinReader.ReadInt32();
             lSave.MatchHistory = lSave.MatchHistory.ReadBinary(aBinReader, lHistoryVersion);
+            if (aVersion >= 2)
+            {
+                lSave.ControlsLayout = (Screens.GameplayScreen.EControlsLayout)aBinReader.ReadInt32();
+                lSave.GarageTab = (Screens.GarageScreen.SectionTab)aBinReader.ReadInt32();
+            }
             return lSave;
         }
 
@@ -75,8 +81,6 @@ namespace JalmeVia
             aBinWriter.Write(AvatarId);
             aBinWriter.Write(CelebrationMoveId);
             aBinWriter.Write((int)ControlSpeed);
-            aBinWriter.Write((int)ControlsLayout);
-            aBinWriter.Write((int)GarageTab);
             aBinWriter.Write(LastCarAddress != null);
             if (LastCarAddress != null)
                 aBinWriter.Write(LastCarAddress);
@@ -84,6 +88,8 @@ namespace JalmeVia
             Statistics.WriteBinary(aBinWriter);
             aBinWriter.Write(MatchHistory.CurVersion);
             MatchHistory.WriteBinary(aBinWriter);
+            aBinWriter.Write((int)ControlsLayout);
+            aBinWriter.Write((int)GarageTab);
         }
 
         #endregion

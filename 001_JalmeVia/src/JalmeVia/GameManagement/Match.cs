@@ -194,7 +194,7 @@ namespace JalmeVia.GameManagement
     public class MatchResult : GameResult
     {
         public ETeam PlayerTeam { get; set; }
-        public ETeam WinnerTeam { get; set; }
+        public ETeam WinnerTeam { get; set; } = ETeam.None;
         public int BlueScore { get; set; }
         public int OrangeScore { get; set; }
         public bool IsWinner { get; set; }

@@ -25,16 +25,28 @@ namespace JalmeVia.Save
             return mResults.GetRange(0, System.Math.Min(aMaxCount, mResults.Count));
         }
 
+        /// <summary>
+        /// 2 brought each match's winner and scores.
+        /// </summary>
         public int CurVersion
         {
-            get { return 1; }
+            get { return 2; }
         }
 
         public MatchHistorySave ReadBinary(BinaryReader aBinReader, int aVersion)
         {
             var lHistory = new MatchHistorySave();
             for (int i = aBinReader.ReadInt32(); i > 0; --i)
-                lHistory.mResults.Add(new MatchResult { PlayerScore = aBinReader.ReadInt32(), PlayerTeam = (ETeam)aBinReader.ReadInt32(), WinnerTeam = (ETeam)aBinReader.ReadInt32(), BlueScore = aBinReader.ReadInt32(), OrangeScore = aBinReader.ReadInt32(), IsWinner = aBinReader.ReadBoolean() });
+            {
+                var lResult = new MatchResult { PlayerScore = aBinReader.ReadInt32(), PlayerTeam = (ETeam)aBinReader.ReadInt32(), IsWinner = aBinReader.ReadBoolean() };
+                if (aVersion >= 2)
+                {
+                    lResult.WinnerTeam = (ETeam)aBinReader.ReadInt32();
+                    lResult.BlueScore = aBinReader.ReadInt32();
+                    lResult.OrangeScore = aBinReader.ReadInt32();
+                }
+                lHistory.mResults.Add(lResult);
+            }
             return lHistory;
         }
 
@@ -45,10 +57,10 @@ namespace JalmeVia.Save
             {
                 aBinWriter.Write(lResult.PlayerScore);
                 aBinWriter.Write((int)lResult.PlayerTeam);
+                aBinWriter.Write(lResult.IsWinner);
                 aBinWriter.Write((int)lResult.WinnerTeam);
                 aBinWriter.Write(lResult.BlueScore);
                 aBinWriter.Write(lResult.OrangeScore);
-                aBinWriter.Write(lResult.IsWinner);
             }
         }
     }
