@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using GarraRel.Save;
 using JalmeVia;
+using JalmeVia.GameManagement;
 using Outside.Java;
 using Player;
 using Xunit;
@@ -154,5 +155,24 @@ public class MultiplayerTests : IDisposable
         Assert.DoesNotContain("[Popup] Popup_RetryConnection", World.Shown());
         Assert.Contains("[Foreground] Gameplay", World.Shown());
         Assert.True(Car.Connected);
+    }
+
+    [Fact]
+    public void ScoreEditsReachTheCarOneIntervalApart()
+    {
+        World.ConnectAtMainMenu();
+        GameManager.Instance.BroadcastCreateLobby(EGameMode.Multiplayer);
+        PlayerHost.Run(0.1f);
+        Car.Received.Clear();
+
+        GameManager.Instance.BroadcastGoalIncrementScore(EGoal.GoalA, 0.4f);
+        GameManager.Instance.BroadcastGoalIncrementScore(EGoal.GoalA, 0.4f);
+        GameManager.Instance.BroadcastGoalDecrementScore(EGoal.GoalB, 0.4f);
+        PlayerHost.Run(0.2f);
+        Assert.Equal(1, Car.GoalsA);
+        PlayerHost.Run(0.4f);
+        Assert.Equal(2, Car.GoalsA);
+        PlayerHost.Run(0.4f);
+        Assert.Equal(new byte[] { 4, 4, 8 }, Car.Received.Where(p => p[0] == 'D').Select(p => p[1]));
     }
 }
