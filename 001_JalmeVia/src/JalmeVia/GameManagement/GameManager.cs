@@ -13,6 +13,7 @@ using JalmeVia.GameManagement.Communications;
 using JalmeVia.GameManagement.Extensions;
 using JalmeVia.GameManagement.Utility;
 using JalmeVia.Platform;
+using JalmeVia.ProfileManagement;
 using JalmeVia.Screens;
 using ToolkitEvent;
 using ToolkitUI.ScreenManagement;
@@ -129,6 +130,7 @@ namespace JalmeVia.GameManagement
         {
             LeavingLobby = false;
             LobbyWarnings &= ~CREATION_WARNINGS;
+            LocalPlayer.AvatarId = ProfileManager.Instance.AvatarId;
             Lobby = aLobby;
             Lobby.ConfigurationChanged.AddListener(aConfiguration => SendConfiguration());
             Lobby.CarSpeedChanged.AddListener(OnLobbyCarSpeedChanged);
