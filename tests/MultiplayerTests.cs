@@ -45,6 +45,7 @@ public class MultiplayerTests : IDisposable
         PlayerHost.Run(12f);
         Assert.Contains("TxtOutcome: Victory", World.Shown());
         Assert.Contains("TxtScore: 1 - 0", World.Shown());
+        Assert.Equal((byte)EMatchState.Ended, Car.State);
 
         Commands.Execute("press BtnNewMatch");
         Assert.Contains("Orange1/TxtReady: Not ready", World.Shown());
@@ -62,7 +63,7 @@ public class MultiplayerTests : IDisposable
     }
 
     [Fact]
-    public void AGuestJoinsTheHostsGameGetsReadyAndFollowsItsStartAndPause()
+    public void AGuestJoinsTheHostsGameGetsReadyAndFollowsItsStartPauseEndAndReturn()
     {
         World.ConnectAtMainMenu();
         Commands.Execute("player host goals");
@@ -83,6 +84,13 @@ public class MultiplayerTests : IDisposable
         PlayerHost.Run(1f);
         Assert.Contains("[Popup] Popup_Generic_Waiting_GamePaused", World.Shown());
         Assert.True(Game.Instance.IsPaused);
+
+        Commands.Execute("player end");
+        PlayerHost.Run(6f);
+        Assert.Contains("[Foreground] MultiplayerResult", World.Shown());
+        Commands.Execute("player lobby");
+        PlayerHost.Run(1f);
+        Assert.Contains("Orange1/TxtReady: Not ready", World.Shown());
     }
 
     [Fact]

@@ -19,7 +19,7 @@ namespace Player
         public const string HELP = "commands: screens | press NAME | toggle NAME | set NAME VALUE | back | wait SECONDS"
             + " | bluetooth on|off | location allow|deny | lose CAR | battery CAR PERCENT"
             + " | joystick X Y | hold NAME | release NAME | goal A|B"
-            + " | player join|ready|leave|start|full|host [goals]|nohost | sounds | quit";
+            + " | player join|ready|leave|start|end|lobby|full|host [goals]|nohost | sounds | quit";
 
         /// <summary>
         /// Runs one command line and a few frames after it; returns what to print.
@@ -110,7 +110,7 @@ namespace Player
                 case "player":
                     SimulatedCar lRoom = BluetoothBridge.Cars.FirstOrDefault(c => c.Connected);
                     if (lRoom == null || lWords.Length < 2)
-                        return "usage: player join|ready|leave|start|full|host [goals]|nohost, with a car connected";
+                        return "usage: player join|ready|leave|start|end|lobby|full|host [goals]|nohost, with a car connected";
                     lResult = Simulate(lRoom, lWords);
                     break;
                 case "wait":
@@ -130,8 +130,8 @@ namespace Player
         /// <summary>
         /// The other players nearby, as the car's radio hears them: one joins the room (the next
         /// free slot, orange and blue in turn) and shows its icon, all of them get ready, the last
-        /// one leaves, the host starts the game, five others fill the room, another car hosts a
-        /// game (timed, or for goals) or none does.
+        /// one leaves, the host starts the game, ends it or goes back to the lobby, five others
+        /// fill the room, another car hosts a game (timed, or for goals) or none does.
         /// </summary>
         static string Simulate(SimulatedCar aCar, string[] aWords)
         {
@@ -159,6 +159,12 @@ namespace Player
                     aCar.TimeLeft = (aCar.ConfigFlags & 0b10) != 0 ? 0 : 300;
                     aCar.State = 3;
                     return "the host starts the game";
+                case "end":
+                    aCar.State = 5;
+                    return "the host's game ends";
+                case "lobby":
+                    aCar.State = 0;
+                    return "the host goes back to the lobby";
                 case "full":
                     aCar.RoomSlots = 62;
                     return "five players are in the room";

@@ -145,15 +145,15 @@ namespace Outside.Java
         }
 
         /// <summary>
-        /// The game actions of the host: start (from no goal), stop, back to the lobby, pause,
-        /// resume, and a goal's score up or down.
+        /// The game actions of the host: start (from no goal), stop (a game running or paused),
+        /// back to the lobby, pause, resume, and a goal's score up or down.
         /// </summary>
         private void Act(byte aAction)
         {
             switch (aAction)
             {
                 case 0: GoalsA = GoalsB = 0; State = 3; break;
-                case 1: State = 5; break;
+                case 1: State = State == 3 || State == 4 ? (byte)5 : State; break;
                 case 2: State = 0; break;
                 case 3: State = 4; break;
                 case 6: State = 3; break;

@@ -114,15 +114,15 @@ namespace JalmeVia.GameManagement
         }
 
         /// <summary>
-        /// Joins the game hosted nearby; the lobby takes the host's configuration when the car
-        /// passes it on, and counts as joined unless the car answers with a warning (no game, room
-        /// full).
+        /// Joins the game hosted nearby; the lobby starts from the multiplayer defaults and takes
+        /// the host's mode and speed when the car passes them on, and counts as joined unless the
+        /// car answers with a warning (no game, room full).
         /// </summary>
         public Lobby BroadcastJoinLobby(EPlayerCharacteristicsCompat aCompatibility)
         {
             LocalPlayer.IsReady = false;
             var lHost = new Player(ETeam.Blue) { PlayerSlotId = EPlayerSlotId.Blue1 };
-            OpenLobby(new Lobby(new SGameConfiguration(CommunicationModule.LastReceivedGameConfiguration), SaveManager.Instance.GetUserSave().ControlSpeed, lHost), MasterSlaveSelectCommand_Packet2.HostingType.Slave);
+            OpenLobby(new Lobby(new SGameConfiguration(GetDefaultGameConfiguration(EGameMode.Multiplayer).Config), SaveManager.Instance.GetUserSave().ControlSpeed, lHost), MasterSlaveSelectCommand_Packet2.HostingType.Slave);
             return Lobby;
         }
 
@@ -361,6 +361,7 @@ namespace JalmeVia.GameManagement
             CarMoveRunner = gameObject.AddComponent<CarMoveRunner>();
             EventManager.Instance.AddListener<bool, Match, GameResult>(EGlobalEvent.OnGameEnded, OnGameEnded);
             EventManager.Instance.AddListener<bool, bool>(EGlobalEvent.OnGamePaused, OnGamePaused);
+            EventManager.Instance.AddListener<Match, bool>(EGlobalEvent.OnGameEnding, OnGameEnding);
             EventManager.Instance.AddListener<DeviceInfo>(EGlobalEvent.OnDeviceDisconnected, OnDeviceDisconnected);
             DeviceManager.Instance.NotificationReceived += OnNotification;
         }
@@ -415,6 +416,15 @@ namespace JalmeVia.GameManagement
         }
 
         /// <summary>
+        /// The end of the host's match reaches the car, and so the other players.
+        /// </summary>
+        private void OnGameEnding(Match aMatch, bool aFinished)
+        {
+            if (aFinished && Lobby != null && Lobby.MasterPlayer.IsLocal())
+                BroadcastStopGame();
+        }
+
+        /// <summary>
         /// The host's pauses and resumes reach the car, and so the other players.
         /// </summary>
         private void OnGamePaused(bool aIsPaused, bool aLocalOnly)
@@ -458,8 +468,8 @@ namespace JalmeVia.GameManagement
         }
 
         /// <summary>
-        /// A guest follows the host: the match starts when the host's does, and pauses and
-        /// resumes with it; its time is the host's.
+        /// A guest follows the host: the match starts when the host's does, pauses, resumes and
+        /// ends with it, and goes back to the lobby with it; its time is the host's.
         /// </summary>
         private void OnGameInfo(byte[] aBytes)
         {
@@ -487,6 +497,10 @@ namespace JalmeVia.GameManagement
                 Match.Start();
                 Game.Instance.IsPauseLocked = false;
                 Game.Instance.SetPause(false, false);
+            }
+            else if (mMatch != null && lPacket.State == EMatchState.Ended)
+            {
+                mMatch.End(true);
             }
             else if (mMatch != null && lPacket.State == EMatchState.None)
             {
