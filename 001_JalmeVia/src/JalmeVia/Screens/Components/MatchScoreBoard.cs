@@ -6,7 +6,7 @@ namespace JalmeVia.Screens.Components
 {
     /// <summary>
     /// The match's scores and clock: a countdown of the time left, or a timer counting up (best-of
-    /// and overtime). The scores follow the goals as they are scored.
+    /// and overtime). The scores follow the goals as they are scored; the player's team colours it.
     /// </summary>
     public class MatchScoreBoard : MonoBehaviour
     {
@@ -20,13 +20,13 @@ namespace JalmeVia.Screens.Components
         [SerializeField] private TMPro.TextMeshProUGUI m_TxtBlueScore;
         [SerializeField] private TMPro.TextMeshProUGUI m_TxtOrangeScore;
         [SerializeField] private GameObject m_Overtime;
+        [SerializeField] private Animator m_Animator;
 
         private TimerType mTimerType;
         private float mTime;
         private bool mRunning;
 
         public float RemainingTime => mTime;
-        public ETeam PlayerTeam { get; private set; }
 
         private void Awake()
         {
@@ -54,7 +54,7 @@ namespace JalmeVia.Screens.Components
 
         public void SetPlayerTeam(ETeam aTeam)
         {
-            PlayerTeam = aTeam;
+            m_Animator.SetInteger("TeamColor", (int)aTeam);
         }
 
         public void SetTime(float aTime)
