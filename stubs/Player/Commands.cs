@@ -135,19 +135,18 @@ namespace Player
         /// </summary>
         static string Simulate(SimulatedCar aCar, string[] aWords)
         {
-            byte[] lSlots = { 8, 2, 16, 4, 32 };
-            byte lLast = lSlots.LastOrDefault(s => (aCar.RoomSlots & s) != 0 && s != aCar.OwnSlot);
+            byte lLast = new byte[] { 8, 2, 16, 4, 32 }.LastOrDefault(s => (aCar.RoomSlots & s) != 0 && s != aCar.OwnSlot);
             switch (aWords[1])
             {
                 case "join":
-                    byte lSlot = lSlots.FirstOrDefault(s => (aCar.RoomSlots & s) == 0);
+                    byte lSlot = aCar.NextFreeSlot();
                     aCar.RoomSlots |= lSlot;
-                    aCar.Icons[Array.IndexOf(new byte[] { 1, 2, 4, 8, 16, 32 }, lSlot)] = (byte)(lSlot % 7 + 1);
+                    aCar.Icons[Array.IndexOf(SimulatedCar.SLOTS, lSlot)] = (byte)(lSlot % 7 + 1);
                     BluetoothBridge.Notify(aCar, aCar.LobbyEvent(0));
                     BluetoothBridge.Notify(aCar, new byte[] { (byte)'H' }.Concat(aCar.Icons).ToArray());
                     return "a player joins on slot " + lSlot;
                 case "ready":
-                    foreach (byte lReady in new byte[] { 1, 2, 4, 8, 16, 32 }.Where(s => (aCar.RoomSlots & s) != 0 && s != aCar.OwnSlot))
+                    foreach (byte lReady in SimulatedCar.SLOTS.Where(s => (aCar.RoomSlots & s) != 0 && s != aCar.OwnSlot))
                         BluetoothBridge.Notify(aCar, new byte[] { (byte)'W', lReady, 0, lReady });
                     return "the other players are ready";
                 case "leave":

@@ -26,9 +26,9 @@ namespace Player
             Array lCars = Array.CreateInstance(lCarType, 2);
             lCars.SetValue(Struct(lCarType, ("m_CarModel", ECarModel.Octane), ("m_ControlsConfigurations", aControls)), 0);
             lCars.SetValue(Struct(lCarType, ("m_CarModel", ECarModel.Dominus), ("m_ControlsConfigurations", aControls)), 1);
-            Transform lJoystickPanel = Child("JoystickPanel", aScreen.transform);
-            Transform lButtonsPanel = Child("ButtonsPanel", aScreen.transform);
-            BaseInputControl lJoystick = Child("Joystick", lJoystickPanel).gameObject.AddComponent<JoystickInputControl>();
+            Transform lJoystickPanel = Prefabs.Child("JoystickPanel", aScreen.transform);
+            Transform lButtonsPanel = Prefabs.Child("ButtonsPanel", aScreen.transform);
+            BaseInputControl lJoystick = Prefabs.Child("Joystick", lJoystickPanel).gameObject.AddComponent<JoystickInputControl>();
             BaseInputControl[] lButtons =
             {
                 Hold("BtnForward", lButtonsPanel, EInputControlAction.Throttle, 1f), Hold("BtnBackward", lButtonsPanel, EInputControlAction.Throttle, -1f),
@@ -74,15 +74,15 @@ namespace Player
         /// </summary>
         public static void FillLobbyScreen(LobbyScreen aScreen)
         {
-            Transform lPlayers = Child("Players", aScreen.transform);
+            Transform lPlayers = Prefabs.Child("Players", aScreen.transform);
             var lControllers = new LobbyPlayerController[6];
             for (int i = 0; i < 6; ++i)
             {
-                lControllers[i] = Child(((JalmeVia.EPlayerSlotId)(1 << i)).ToString(), lPlayers).gameObject.AddComponent<LobbyPlayerController>();
+                lControllers[i] = Prefabs.Child(((JalmeVia.EPlayerSlotId)(1 << i)).ToString(), lPlayers).gameObject.AddComponent<LobbyPlayerController>();
                 Prefabs.Fill(lControllers[i], lControllers[i].gameObject, 0);
             }
             Prefabs.Set(aScreen, "m_LobbyPlayerControllers", lControllers);
-            Transform lFakes = Child("Fakes", lPlayers);
+            Transform lFakes = Prefabs.Child("Fakes", lPlayers);
             aScreen.transform.Find("LobbyPlayerControllerFakeBlue").SetParent(lFakes);
             aScreen.transform.Find("LobbyPlayerControllerFakeOrange").SetParent(lFakes);
         }
@@ -98,10 +98,10 @@ namespace Player
             GarageScreen.SectionTab[] lTabs = { GarageScreen.SectionTab.Avatars, GarageScreen.SectionTab.CelebrationMoves };
             for (int i = 0; i < 2; ++i)
             {
-                var lToggle = Child("Tab" + lTabs[i], aScreen.transform).gameObject.AddComponent<GarraRel.UI.SmartToggle>();
-                Child("Label", lToggle.transform).gameObject.AddComponent<TextMeshProUGUI>().text = lTabs[i].ToString();
-                Transform lPanel = Child(lTabs[i] + "Panel", aScreen.transform);
-                Transform lContent = Child("ViewportContent", Child("Viewport", lPanel));
+                var lToggle = Prefabs.Child("Tab" + lTabs[i], aScreen.transform).gameObject.AddComponent<GarraRel.UI.SmartToggle>();
+                Prefabs.Child("Label", lToggle.transform).gameObject.AddComponent<TextMeshProUGUI>().text = lTabs[i].ToString();
+                Transform lPanel = Prefabs.Child(lTabs[i] + "Panel", aScreen.transform);
+                Transform lContent = Prefabs.Child("ViewportContent", Prefabs.Child("Viewport", lPanel));
                 PlayerHost.ScrollList(lContent);
                 SelectionItem lItem = Prefabs.Create<SelectionItem>(lTabs[i] + "Item");
                 lSections.SetValue(Struct(lSectionType, ("m_Section", lTabs[i]), ("m_TabToggle", lToggle), ("m_PanelView", lPanel),
@@ -119,8 +119,8 @@ namespace Player
             Type lSliderType = typeof(SettingsPopup).GetNestedType("SSlider", System.Reflection.BindingFlags.NonPublic);
             foreach (var lSlider in new[] { ("Sound", GarraRel.EAudioType.Sfx | GarraRel.EAudioType.VoiceOver | GarraRel.EAudioType.Stinger), ("Music", GarraRel.EAudioType.Music) })
             {
-                Slider lControl = Child("Slider" + lSlider.Item1, aPopup.transform).gameObject.AddComponent<Slider>();
-                TextMeshProUGUI lValue = Child("Txt" + lSlider.Item1, lControl.transform).gameObject.AddComponent<TextMeshProUGUI>();
+                Slider lControl = Prefabs.Child("Slider" + lSlider.Item1, aPopup.transform).gameObject.AddComponent<Slider>();
+                TextMeshProUGUI lValue = Prefabs.Child("Txt" + lSlider.Item1, lControl.transform).gameObject.AddComponent<TextMeshProUGUI>();
                 Prefabs.Set(aPopup, "m_Slider" + lSlider.Item1, Struct(lSliderType, ("m_Slider", lControl), ("m_TxtValue", lValue), ("m_Type", lSlider.Item2)));
             }
             foreach (var lText in new[] { ("Eula", 0), ("Faq", 1), ("PrivacyPolicy", 2) })
@@ -143,7 +143,7 @@ namespace Player
 
         static object Layout(Type aType, GameplayScreen.EControlsLayout aLayout, Transform aPanel, JalmeVia.Bluetooth.Controllers.InputControllerLayoutMode aMode, BaseInputControl[] aControls, Array aCars)
         {
-            Button lBoost = Label(Child("BtnBoost", aPanel).gameObject.AddComponent<Button>(), "Boost");
+            Button lBoost = Label(Prefabs.Child("BtnBoost", aPanel).gameObject.AddComponent<Button>(), "Boost");
             BoostCooldownButton lCooldown = lBoost.gameObject.AddComponent<BoostCooldownButton>();
             Prefabs.Set(lCooldown, "m_Button", lBoost);
             return Struct(aType, ("m_Layout", aLayout), ("m_Panel", aPanel), ("m_BtnBoost", lBoost), ("m_BoostCooldown", lCooldown),
@@ -152,7 +152,7 @@ namespace Player
 
         static ButtonInputControl Hold(string aName, Transform aPanel, EInputControlAction aAction, float aValue)
         {
-            ButtonInputControl lButton = Child(aName, aPanel).gameObject.AddComponent<ButtonInputControl>();
+            ButtonInputControl lButton = Prefabs.Child(aName, aPanel).gameObject.AddComponent<ButtonInputControl>();
             lButton.m_Action = aAction;
             lButton.m_Value = aValue;
             return lButton;
@@ -160,7 +160,7 @@ namespace Player
 
         static Button Label(Button aButton, string aText)
         {
-            Child("Label", aButton.transform).gameObject.AddComponent<TextMeshProUGUI>().text = aText;
+            Prefabs.Child("Label", aButton.transform).gameObject.AddComponent<TextMeshProUGUI>().text = aText;
             return aButton;
         }
 
@@ -170,13 +170,6 @@ namespace Player
             foreach (var lField in aFields)
                 aType.GetField(lField.Field).SetValue(lValue, lField.Value);
             return lValue;
-        }
-
-        static Transform Child(string aName, Transform aParent)
-        {
-            var lChild = new GameObject(aName, typeof(RectTransform));
-            lChild.transform.SetParent(aParent);
-            return lChild.transform;
         }
     }
 }

@@ -73,6 +73,12 @@ namespace Player
         };
 
         /// <summary>
+        /// The assets that several prefabs link, one of each per scene build.
+        /// </summary>
+        static SOGameplayConfiguration sGameplayConfiguration;
+        static SOIconsConfiguration sAvatars;
+
+        /// <summary>
         /// The managers the game reaches through Instance, in the order they load.
         /// </summary>
         static readonly string[] MANAGERS =
@@ -107,6 +113,8 @@ namespace Player
         /// </summary>
         static void BuildMainScene()
         {
+            sGameplayConfiguration = Asset<SOGameplayConfiguration>(File.ReadAllText(Data("GameplayConfiguration.json")));
+            sAvatars = Asset<SOIconsConfiguration>(File.ReadAllText(Data("Avatars.json")));
             var lObject = new GameObject("Managers");
             lObject.SetActive(false);
             Managers lManagers = lObject.AddComponent<Managers>();
@@ -126,11 +134,11 @@ namespace Player
                 if (lManager is GameManager)
                 {
                     Prefabs.Set(lManager, "m_DefaultGameConfigurations", DefaultGameConfigurations());
-                    Prefabs.Set(lManager, "m_GameplayConfiguration", Asset<SOGameplayConfiguration>(File.ReadAllText(Data("GameplayConfiguration.json"))));
+                    Prefabs.Set(lManager, "m_GameplayConfiguration", sGameplayConfiguration);
                 }
                 if (lManager is ProfileManager)
                 {
-                    Prefabs.Set(lManager, "m_IconsConfiguration", Asset<SOIconsConfiguration>(File.ReadAllText(Data("Avatars.json"))));
+                    Prefabs.Set(lManager, "m_IconsConfiguration", sAvatars);
                     Prefabs.Set(lManager, "m_CelebrationMoves", CelebrationMoves());
                 }
                 lPrefabs.Add(lManager.gameObject);
@@ -262,9 +270,9 @@ namespace Player
                 if (lPrefab is PopupGeneric)
                     Prefabs.Set(lPrefab, "m_PopupButtonMap", PopupButtons());
                 if (lPrefab is GameplayScreen lGameplay)
-                    MatchPrefabs.FillGameplayScreen(lGameplay, Asset<JalmeVia.RemoteControl.Controls.SOCarControls>(File.ReadAllText(Data("CarControls.json"))), Asset<SOGameplayConfiguration>(File.ReadAllText(Data("GameplayConfiguration.json"))));
+                    MatchPrefabs.FillGameplayScreen(lGameplay, Asset<JalmeVia.RemoteControl.Controls.SOCarControls>(File.ReadAllText(Data("CarControls.json"))), sGameplayConfiguration);
                 if (lPrefab is MultiplayerScreen)
-                    Prefabs.Set(lPrefab, "m_GameplayConfiguration", Asset<SOGameplayConfiguration>(File.ReadAllText(Data("GameplayConfiguration.json"))));
+                    Prefabs.Set(lPrefab, "m_GameplayConfiguration", sGameplayConfiguration);
                 if (lPrefab is LobbyScreen lLobby)
                     MatchPrefabs.FillLobbyScreen(lLobby);
                 if (lPrefab is SettingsPopup lSettings)
@@ -292,7 +300,7 @@ namespace Player
                     Prefabs.Set(lPrefab, "m_AssemblyStepData", Asset<SOVideoInfo>(File.ReadAllText(Data("AssemblyInstructions.json"))));
                 if (lPrefab is AvatarSelectionPopup)
                 {
-                    Prefabs.Set(lPrefab, "m_IconsConfiguration", Asset<SOIconsConfiguration>(File.ReadAllText(Data("Avatars.json"))));
+                    Prefabs.Set(lPrefab, "m_IconsConfiguration", sAvatars);
                     ScrollList(lPrefab.transform.Find("ViewportContent"));
                 }
                 lScreens.m_Entries.Add(new ScreenMap.Entry { m_ScreenId = lScreen.Id, m_Data = new ScreenData { m_Screen = lPrefab, m_DefaultLayer = lScreen.Layer } });

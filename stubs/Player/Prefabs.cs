@@ -83,7 +83,7 @@ namespace Player
             return lLink;
         }
 
-        static Transform Child(string aName, Component aParent)
+        internal static Transform Child(string aName, Component aParent)
         {
             var lChild = new GameObject(aName, typeof(RectTransform));
             lChild.transform.SetParent(aParent.transform);

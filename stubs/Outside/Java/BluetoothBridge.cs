@@ -73,6 +73,19 @@ namespace Outside.Java
         public readonly byte[] Icons = new byte[6];
 
         /// <summary>
+        /// The slot bits, Blue1 to Orange3, in the order of Icons.
+        /// </summary>
+        public static readonly byte[] SLOTS = { 1, 2, 4, 8, 16, 32 };
+
+        /// <summary>
+        /// The slot the next player to join takes: orange and blue in turn after the host's.
+        /// </summary>
+        public byte NextFreeSlot()
+        {
+            return new byte[] { 8, 2, 16, 4, 32 }.FirstOrDefault(s => (RoomSlots & s) == 0);
+        }
+
+        /// <summary>
         /// The notifications a packet makes the car send.
         /// </summary>
         public virtual IEnumerable<byte[]> Handle(byte[] aPacket)
@@ -96,7 +109,7 @@ namespace Outside.Java
                 Speed = aPacket[3];
             }
             else if (aPacket[0] == 'C' && OwnSlot != 0)
-                Icons[Array.IndexOf(new byte[] { 1, 2, 4, 8, 16, 32 }, OwnSlot)] = aPacket[1];
+                Icons[Array.IndexOf(SLOTS, OwnSlot)] = aPacket[1];
             else if (aPacket[0] == 'D')
                 Act(aPacket[1]);
         }
@@ -115,7 +128,7 @@ namespace Outside.Java
                     yield return new byte[] { (byte)'G', OtherHostFlags, (byte)'0', Speed };
                 yield break;
             }
-            OwnSlot = aMaster ? (byte)1 : new byte[] { 8, 2, 16, 4, 32 }.First(s => (RoomSlots & s) == 0);
+            OwnSlot = aMaster ? (byte)1 : NextFreeSlot();
             RoomSlots |= (byte)(OwnSlot | 1);
             yield return LobbyEvent(0);
             if (!aMaster)

@@ -35,7 +35,6 @@ namespace JalmeVia.GameManagement
     {
         private const byte SCAN_TIMEOUT = 10;
         private const float MULTIPLAYER_START_COUNTDOWN = 3f;
-        private const ELobbyWarning CREATION_WARNINGS = ELobbyWarning.RoomFull | ELobbyWarning.AlreadyHaveHost | ELobbyWarning.NoGameCreated;
         private const ELobbyWarning GOAL_WARNINGS = ELobbyWarning.GoalADisconnected | ELobbyWarning.GoalBDisconnected;
 
         [SerializeField]
@@ -129,7 +128,7 @@ namespace JalmeVia.GameManagement
         private void OpenLobby(Lobby aLobby, MasterSlaveSelectCommand_Packet2.HostingType aHosting)
         {
             LeavingLobby = false;
-            LobbyWarnings &= ~CREATION_WARNINGS;
+            LobbyWarnings &= ~GameConfigurationExtensions.LOBBY_CREATION_WARNINGS;
             LocalPlayer.AvatarId = ProfileManager.Instance.AvatarId;
             Lobby = aLobby;
             Lobby.ConfigurationChanged.AddListener(aConfiguration => SendConfiguration());

@@ -72,8 +72,10 @@ namespace JalmeVia.GameManagement.Extensions
         /// </summary>
         public static bool AnyOfLobbyCreationWarning(this ELobbyWarning aWarnings)
         {
-            return (aWarnings & (ELobbyWarning.RoomFull | ELobbyWarning.AlreadyHaveHost | ELobbyWarning.NoGameCreated)) != 0;
+            return (aWarnings & LOBBY_CREATION_WARNINGS) != 0;
         }
+
+        public const ELobbyWarning LOBBY_CREATION_WARNINGS = ELobbyWarning.RoomFull | ELobbyWarning.AlreadyHaveHost | ELobbyWarning.NoGameCreated;
 
         /// <summary>
         /// Blue1 is 0 to Orange3 5; -1 for no single slot.
