@@ -28,6 +28,7 @@ public class MultiplayerTests : IDisposable
         PlayerHost.Run(4f);
         Assert.Contains("ContentAnimator: State=2", World.Shown());
         Commands.Execute("player join");
+        Assert.Contains("Orange1/TxtName: Orange Flame", World.Shown());
         Commands.Execute("player ready");
         Assert.Contains("Orange1/TxtReady: Ready", World.Shown());
         Assert.Contains("ContentAnimator: State=3", World.Shown());

@@ -142,8 +142,8 @@ namespace Player
                     byte lSlot = aCar.NextFreeSlot();
                     aCar.RoomSlots |= lSlot;
                     aCar.Icons[Array.IndexOf(SimulatedCar.SLOTS, lSlot)] = (byte)(lSlot % 7 + 1);
-                    BluetoothBridge.Notify(aCar, aCar.LobbyEvent(0));
                     BluetoothBridge.Notify(aCar, new byte[] { (byte)'H' }.Concat(aCar.Icons).ToArray());
+                    BluetoothBridge.Notify(aCar, aCar.LobbyEvent(0));
                     return "a player joins on slot " + lSlot;
                 case "ready":
                     foreach (byte lReady in SimulatedCar.SLOTS.Where(s => (aCar.RoomSlots & s) != 0 && s != aCar.OwnSlot))

@@ -48,6 +48,11 @@ namespace JalmeVia.GameManagement
         private float mNextTimeBroadcast;
         private float mNextScoreCommandTime;
 
+        /// <summary>
+        /// The avatar of each slot, Blue1 to Orange3, as the car last told them.
+        /// </summary>
+        private readonly byte[] mCarIcons = new byte[6];
+
         public Lobby Lobby { get; private set; }
         private Match mMatch;
         private readonly Match mNoMatch = new Match(null);
@@ -460,8 +465,9 @@ namespace JalmeVia.GameManagement
                     OnMessage(aBytes);
                     break;
                 case NotificationType.CarIcons:
+                    Array.Copy(aBytes, 1, mCarIcons, 0, mCarIcons.Length);
                     foreach (Player lPlayer in Lobby?.Players.Where(p => !p.IsLocal() && p.PlayerSlotId.ToIndex() >= 0) ?? Enumerable.Empty<Player>())
-                        lPlayer.AvatarId = aBytes[1 + lPlayer.PlayerSlotId.ToIndex()];
+                        lPlayer.AvatarId = mCarIcons[lPlayer.PlayerSlotId.ToIndex()];
                     break;
             }
         }
@@ -532,7 +538,7 @@ namespace JalmeVia.GameManagement
                 LocalPlayer.PlayerSlotId = (EPlayerSlotId)aBytes[2];
                 LocalPlayer.Team = Lobby.TeamOf(LocalPlayer.PlayerSlotId);
             }
-            Lobby?.SetSlots((EPlayerSlotId)aBytes[3], LocalPlayer);
+            Lobby?.SetSlots((EPlayerSlotId)aBytes[3], LocalPlayer, mCarIcons);
             if (lGoalsChanged)
                 EventManager.Instance.Dispatch(EGlobalEvent.OnGoalConnectionStateChanged, !lWarnings.AnyOfFlag(GOAL_WARNINGS));
         }

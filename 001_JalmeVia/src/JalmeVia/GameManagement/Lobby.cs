@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JalmeVia.Bluetooth.Controllers;
+using JalmeVia.GameManagement.Extensions;
 using UnityEngine.Events;
 
 namespace JalmeVia.GameManagement
@@ -121,10 +122,10 @@ namespace JalmeVia.GameManagement
         }
 
         /// <summary>
-        /// Takes in the players of the slots set, the local one on its own slot, and lets go of the
-        /// others; the master stays.
+        /// Takes in the players of the slots set, the local one on its own slot, the others with
+        /// their slot's avatar, and lets go of the rest; the master stays.
         /// </summary>
-        internal void SetSlots(EPlayerSlotId aSlots, LocalPlayer aLocalPlayer)
+        internal void SetSlots(EPlayerSlotId aSlots, LocalPlayer aLocalPlayer, byte[] aAvatarIds)
         {
             foreach (Player lPlayer in mPlayers.Where(p => p != MasterPlayer && p.PlayerSlotId != EPlayerSlotId.None && (aSlots & p.PlayerSlotId) == 0).ToList())
             {
@@ -135,7 +136,7 @@ namespace JalmeVia.GameManagement
             {
                 if ((aSlots & lSlot) == 0 || GetPlayer(lSlot) != null)
                     continue;
-                Player lPlayer = lSlot == aLocalPlayer.PlayerSlotId ? aLocalPlayer : new Player(TeamOf(lSlot)) { PlayerSlotId = lSlot };
+                Player lPlayer = lSlot == aLocalPlayer.PlayerSlotId ? aLocalPlayer : new Player(TeamOf(lSlot)) { PlayerSlotId = lSlot, AvatarId = aAvatarIds[lSlot.ToIndex()] };
                 mPlayers.Add(lPlayer);
                 PlayerJoined.Invoke(lPlayer);
             }
