@@ -76,22 +76,27 @@ public class DeviceTests : IDisposable
     }
 
     [Fact]
-    public void BluetoothOffAsksToSwitchItOn()
+    public void BluetoothOffAsksToSwitchItOnAndTheScanGoesOnOnceItIs()
     {
         World.Boot();
         Commands.Execute("bluetooth off");
+        var lPicked = new List<string>();
 
-        GameManager.Instance.ScanForCarToConnect();
+        GameManager.Instance.ScanForCarToConnect(lPicked.Add);
         PlayerHost.Run(0.2f);
         Assert.Contains("Bluetooth is off", Commands.Screens());
         Commands.Execute("press BtnChoice1");
 
         Assert.Equal(new[] { "android.settings.SETTINGS" }, DeviceNative.SettingsOpened);
         Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Popup_CarConnectSelection));
+        Commands.Execute("bluetooth on");
+        PlayerHost.Run(3f);
+        Commands.Execute("press Car1");
+        Assert.Equal(new[] { "C0:01" }, lPicked);
     }
 
     [Fact]
-    public void ADeniedLocationIsAskedAgainThenSentToTheAppSettings()
+    public void ADeniedLocationIsAskedAgainThenSentToTheAppSettingsAndTheScanGoesOnOnTheReturn()
     {
         World.Boot();
         Commands.Execute("location deny");
@@ -103,6 +108,10 @@ public class DeviceTests : IDisposable
 
         Assert.Equal(new[] { "app" }, DeviceNative.SettingsOpened);
         Assert.Equal(0, BluetoothBridge.Cars.Count(c => c.Connected));
+        Commands.Execute("location allow");
+        Commands.Execute("return");
+        PlayerHost.Run(3f);
+        Assert.Contains("button Car1 \"Octane 01\"", Commands.Screens());
     }
 
     [Fact]

@@ -23,10 +23,12 @@ public class MultiplayerTests : IDisposable
     public void AHostedTiedMatchGoesToOvertimeThenEndsWithItsWinnerInTheResultHistoryAndProfile()
     {
         string lData = World.ConnectAtMainMenu();
+        Commands.Execute("battery Octane01 55");
         Commands.Execute("press BtnMultiplayer");
         Commands.Execute("press BtnCreateGame");
         PlayerHost.Run(4f);
         Assert.Contains("ContentAnimator: State=2", World.Shown());
+        Assert.Equal(55, Car.Received.Last(p => p[0] == 'W' && p[3] == (byte)JalmeVia.GameManagement.Communications.EMessageType.PlayerLobbyInfo)[7]);
         Commands.Execute("player join");
         Assert.Contains("Orange1/TxtName: Orange Flame", World.Shown());
         Commands.Execute("player ready");

@@ -19,12 +19,35 @@ namespace Player
         public const string HELP = "commands: screens | press NAME | toggle NAME | set NAME VALUE | back | wait SECONDS"
             + " | bluetooth on|off | location allow|deny | lose CAR | battery CAR PERCENT"
             + " | joystick X Y | hold NAME | release NAME | goal A|B"
-            + " | player join|ready|leave|start|end|lobby|full|host [goals]|nohost | sounds | quit";
+            + " | player join|ready|leave|start|end|lobby|full|host [goals]|nohost | sounds | return | quit";
 
         /// <summary>
-        /// Runs one command line and a few frames after it; returns what to print.
+        /// Runs one command line and a few frames after it; returns what to print, or that the
+        /// line can't be read.
         /// </summary>
         public static string Execute(string aLine)
+        {
+            try
+            {
+                return Run(aLine);
+            }
+            catch (FormatException lError)
+            {
+                return lError.Message;
+            }
+        }
+
+        /// <summary>
+        /// The number at that place on the line.
+        /// </summary>
+        static float Number(string[] aWords, int aIndex)
+        {
+            if (aIndex < aWords.Length && float.TryParse(aWords[aIndex], NumberStyles.Float, CultureInfo.InvariantCulture, out float lNumber))
+                return lNumber;
+            throw new FormatException("can't read \"" + string.Join(" ", aWords) + "\": a number is needed after " + aWords[aIndex - 1]);
+        }
+
+        static string Run(string aLine)
         {
             string[] lWords = aLine.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (lWords.Length == 0)
@@ -50,7 +73,8 @@ namespace Player
                     lResult = Act<Toggle>(lWords, t => t.OnPointerClick(new PointerEventData()));
                     break;
                 case "set":
-                    lResult = lWords.Length < 3 ? "usage: set NAME VALUE" : Act<Slider>(lWords, s => s.value = float.Parse(lWords[2], CultureInfo.InvariantCulture));
+                    float lValue = Number(lWords, 2);
+                    lResult = Act<Slider>(lWords, s => s.value = lValue);
                     break;
                 case "back":
                     Input.PressKey(KeyCode.Escape);
@@ -73,7 +97,7 @@ namespace Player
                         BluetoothBridge.LoseCar(lCar);
                     else
                     {
-                        lCar.Battery = int.Parse(lWords[2], CultureInfo.InvariantCulture);
+                        lCar.Battery = (int)Number(lWords, 2);
                         BluetoothBridge.Notify(lCar, lCar.GameInfo());
                     }
                     lResult = lWords[0] + " " + lCar.Name;
@@ -82,7 +106,7 @@ namespace Player
                     JoystickInputControl lJoystick = VisibleScreens().SelectMany(s => s.GetComponentsInChildren<JoystickInputControl>()).FirstOrDefault();
                     if (lJoystick == null || lWords.Length < 3)
                         return "no joystick on the screens (usage: joystick X Y, each from -1 to 1)";
-                    lJoystick.Position = new Vector2(float.Parse(lWords[1], CultureInfo.InvariantCulture), float.Parse(lWords[2], CultureInfo.InvariantCulture));
+                    lJoystick.Position = new Vector2(Number(lWords, 1), Number(lWords, 2));
                     PlayerHost.Run(0.2f);
                     return "joystick at " + lJoystick.Position.x + " " + lJoystick.Position.y + Drive();
                 case "hold":
@@ -113,15 +137,27 @@ namespace Player
                         return "usage: player join|ready|leave|start|end|lobby|full|host [goals]|nohost, with a car connected";
                     lResult = Simulate(lRoom, lWords);
                     break;
+                case "return":
+                    if (!DeviceNative.InSettings)
+                        return "the app is open";
+                    DeviceNative.InSettings = false;
+                    Engine.ApplicationPause(false);
+                    lResult = "back in the app";
+                    break;
                 case "wait":
-                    PlayerHost.Run(lWords.Length > 1 ? float.Parse(lWords[1], CultureInfo.InvariantCulture) : 1f);
+                    PlayerHost.Run(lWords.Length > 1 ? Number(lWords, 1) : 1f);
                     return "waited";
                 default:
                     return HELP;
             }
             PlayerHost.Run(0.2f);
             foreach (string lPage in DeviceNative.SettingsOpened.Skip(lSettingsOpened))
-                lResult += "\n(the phone opens its settings: " + lPage + ")";
+                lResult += "\n(the phone opens its settings: " + lPage + "; the app is paused until you type return)";
+            if (!DeviceNative.InSettings && DeviceNative.SettingsOpened.Count > lSettingsOpened)
+            {
+                DeviceNative.InSettings = true;
+                Engine.ApplicationPause(true);
+            }
             foreach (string lUrl in Application.OpenedUrls.Skip(lUrlsOpened))
                 lResult += "\n(the phone opens " + lUrl + ")";
             return lResult;
@@ -139,12 +175,20 @@ namespace Player
             switch (aWords[1])
             {
                 case "join":
-                    byte lSlot = aCar.NextFreeSlot();
-                    aCar.RoomSlots |= lSlot;
-                    aCar.Icons[Array.IndexOf(SimulatedCar.SLOTS, lSlot)] = (byte)(lSlot % 7 + 1);
+                case "full":
+                    if (aCar.NextFreeSlot() == 0)
+                        return "the room is full";
+                    byte lSlot;
+                    do
+                    {
+                        lSlot = aCar.NextFreeSlot();
+                        aCar.RoomSlots |= lSlot;
+                        aCar.Icons[Array.IndexOf(SimulatedCar.SLOTS, lSlot)] = (byte)(lSlot % 7 + 1);
+                    }
+                    while (aWords[1] == "full" && aCar.NextFreeSlot() != 0);
                     BluetoothBridge.Notify(aCar, new byte[] { (byte)'H' }.Concat(aCar.Icons).ToArray());
                     BluetoothBridge.Notify(aCar, aCar.LobbyEvent(0));
-                    return "a player joins on slot " + lSlot;
+                    return aWords[1] == "full" ? "five players are in the room" : "a player joins on slot " + lSlot;
                 case "ready":
                     foreach (byte lReady in SimulatedCar.SLOTS.Where(s => (aCar.RoomSlots & s) != 0 && s != aCar.OwnSlot))
                         BluetoothBridge.Notify(aCar, new byte[] { (byte)'W', lReady, 0, lReady });
@@ -164,9 +208,6 @@ namespace Player
                 case "lobby":
                     aCar.State = 0;
                     return "the host goes back to the lobby";
-                case "full":
-                    aCar.RoomSlots = 62;
-                    return "five players are in the room";
                 case "host":
                     aCar.OtherHost = true;
                     aCar.Icons[0] = 3;

@@ -39,9 +39,15 @@ namespace Outside.Java
         /// </summary>
         public static readonly List<string> SettingsOpened = new List<string>();
 
+        /// <summary>
+        /// The phone shows a settings page, the app paused behind it, until the user returns.
+        /// </summary>
+        public static bool InSettings;
+
         public static void Reset()
         {
             PermissionAnswer = 1;
+            InSettings = false;
             SettingsOpened.Clear();
         }
 

@@ -53,6 +53,11 @@ namespace JalmeVia.GameManagement
         /// </summary>
         private readonly byte[] mCarIcons = new byte[6];
 
+        /// <summary>
+        /// The scan asked for while Bluetooth was off, with its callback: it goes on once Bluetooth is on.
+        /// </summary>
+        private Action mScanWhenBluetoothEnabled;
+
         public Lobby Lobby { get; private set; }
         private Match mMatch;
         private readonly Match mNoMatch = new Match(null);
@@ -473,8 +478,9 @@ namespace JalmeVia.GameManagement
         }
 
         /// <summary>
-        /// A guest follows the host: the match starts when the host's does, pauses, resumes and
-        /// ends with it, and goes back to the lobby with it; its time is the host's.
+        /// The car's battery is kept on its DeviceInfo. A guest follows the host: the match starts
+        /// when the host's does, pauses, resumes and ends with it, and goes back to the lobby with
+        /// it; its time is the host's.
         /// </summary>
         private void OnGameInfo(byte[] aBytes)
         {
@@ -482,6 +488,8 @@ namespace JalmeVia.GameManagement
             lPacket.Read(aBytes);
             EMatchState lPrevious = CommunicationModule.LastReceivedGameInfo.State;
             CommunicationModule.Read(lPacket);
+            if (DeviceManager.Instance.ConnectedDevice != null)
+                DeviceManager.Instance.ConnectedDevice.Battery = lPacket.VehicleBatteryLevel;
             if (Lobby == null || Lobby.MasterPlayer.IsLocal())
                 return;
             mMatch?.SetTimeFromGameInfo(lPacket.TimeLeft);
@@ -584,7 +592,7 @@ namespace JalmeVia.GameManagement
         /// <summary>
         /// Scans and lists the cars found. The car picked last connects by itself when found; the
         /// callback gets the address of the car connected to, or null when none was picked. With
-        /// Bluetooth off, the player is asked to switch it on instead.
+        /// Bluetooth off, the player is asked to switch it on, and the scan goes on once it is.
         /// </summary>
         public void ScanForCarToConnect(Action<string> aCallback = null)
         {
@@ -592,6 +600,13 @@ namespace JalmeVia.GameManagement
                 return;
             if (!DeviceManager.Instance.IsBluetoothEnabled())
             {
+                DeviceManager.Instance.BluetoothEnabled -= mScanWhenBluetoothEnabled;
+                mScanWhenBluetoothEnabled = () =>
+                {
+                    DeviceManager.Instance.BluetoothEnabled -= mScanWhenBluetoothEnabled;
+                    ScanForCarToConnect(aCallback);
+                };
+                DeviceManager.Instance.BluetoothEnabled += mScanWhenBluetoothEnabled;
                 PopupHelper.PromptEnableRequiredFeaturePopup(EPlatformFeature.Bluetooth, () => NativeBridge.Instance.OpenSystemSettings(ESystemSettingsSection.Bluetooth));
                 return;
             }
