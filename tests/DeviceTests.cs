@@ -145,7 +145,7 @@ public class DeviceTests : IDisposable
             (new MasterSlaveSelectCommand_Packet2 { Hosting = MasterSlaveSelectCommand_Packet2.HostingType.Master, GameStartCountdown = 3.5f }, new byte[] { (byte)'X', (byte)'0', 1, 94 }.Concat(lDrive).ToArray()),
             (new GameInviteCommand_Packet4(), new byte[] { (byte)'I' }.Concat(lDrive).ToArray()),
             (new AcceptRejectSelectCommand_Packet6 { PlayerAccept = AcceptRejectSelectCommand_Packet6.PlayerJoinAccept.Reject }, new byte[] { (byte)'X', 51 }.Concat(lDrive).ToArray()),
-            (new SetGameConfigurationCommand_Packet3 { Configuration = GameManager.Instance.GetDefaultGameConfiguration(JalmeVia.GameManagement.EGameMode.Training).Config, RoomId = 2, CarSpeed = JalmeVia.Bluetooth.Controllers.EControlSpeed.Fast }, new byte[] { (byte)'G', 0b11, (byte)'2', (byte)'2' }.Concat(lDrive).ToArray()),
+            (new SetGameConfigurationCommand_Packet3 { Configuration = GameManager.Instance.GetDefaultGameConfiguration(JalmeVia.GameManagement.EGameMode.Training).Config, RoomId = 2, CarSpeed = JalmeVia.Bluetooth.Controllers.EControlSpeed.Fast }, new byte[] { (byte)'G', 0b1, (byte)'2', (byte)'2' }.Concat(lDrive).ToArray()),
             (new GameActionCommand_Packet7 { Action = GameActionCommand_Packet7.GameAction.Pause }, new byte[] { (byte)'D', 3 }.Concat(lDrive).ToArray()),
             (new RequestTimeCommand_Packet8 { TotalSeconds = 125 }, new byte[] { (byte)'T', 2, 5, 0, 0 }),
             (new MessageCommand_Packet10 { TargetSlotId = JalmeVia.EPlayerSlotId.Orange1, MessageBytes = new byte[] { 1, 2 } }, new byte[] { (byte)'W', (byte)JalmeVia.EPlayerSlotId.Orange1, (byte)JalmeVia.EPlayerSlotId.Orange1, 1, 2, 0, 0, 0, 0, 0, 0 }),

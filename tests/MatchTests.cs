@@ -38,6 +38,11 @@ public class MatchTests : IDisposable
         Commands.Execute("press BtnClose");
         StartOneMinuteChallenge();
         Assert.Contains("[Foreground] Gameplay", World.Shown());
+        Assert.False(ToolkitAudio.SoundManager.Instance.IsPlaying(GarraRel.EAudioType.Music));
+        Commands.Execute("press BtnSettings");
+        PlayerHost.Run(5f);
+        Assert.Contains("TxtTime: 0:59", World.Shown());
+        Commands.Execute("press BtnClose");
 
         Commands.Execute("goal B");
         Assert.Contains("[Popup] Popup_VideoCinematic", World.Shown());
@@ -49,6 +54,8 @@ public class MatchTests : IDisposable
         Assert.Contains("[Foreground] TrainingResult", World.Shown());
         Assert.Contains("TxtCurrentScore: 1", World.Shown());
         Assert.Contains("TxtHighScore: 1", World.Shown());
+        Commands.Execute("back");
+        Assert.Contains("[Foreground] TrainingResult", World.Shown());
 
         Commands.Execute("press BtnRetry");
         Assert.Contains("CurrentModeOption/TxtOption: 1 min", World.Shown());
@@ -67,9 +74,9 @@ public class MatchTests : IDisposable
     }
 
     [Fact]
-    public void OpenPlayHasNoClockAndRunsUntilLeft()
+    public void OpenPlayHasNoClockAndRunsUntilLeftFromSettingsThenCountsAsCanceled()
     {
-        World.ConnectAtMainMenu();
+        string lData = World.ConnectAtMainMenu();
         Commands.Execute("press BtnTraining");
         Commands.Execute("press GameModeOption/BtnNext");
         Commands.Execute("press BtnStart");
@@ -78,7 +85,14 @@ public class MatchTests : IDisposable
         Assert.DoesNotContain(World.Shown(), l => l.StartsWith("TxtTime"));
 
         Commands.Execute("back");
-        Assert.Contains("[Foreground] Training", World.Shown());
+        Assert.Contains("[Foreground] Gameplay", World.Shown());
+        Commands.Execute("press BtnSettings");
+        Commands.Execute("press BtnLeaveGame");
+        Commands.Execute("press BtnChoice1");
+        PlayerHost.Run(4f);
+        Assert.Contains("[Foreground] MainMenu", World.Shown());
+        Assert.InRange(SaveManager.Instance.GetUserSave().Statistics.TotalTimePlayed, 120, 130);
+        Assert.Contains("\"game_was_canceled\":true", System.IO.File.ReadAllLines(System.IO.Path.Combine(lData, "analytics.jsonl")).Last());
     }
 
     [Fact]

@@ -23,6 +23,7 @@ public class MultiplayerTests : IDisposable
     public void AHostedTiedMatchGoesToOvertimeThenEndsWithItsWinnerInTheResultHistoryAndProfile()
     {
         string lData = World.ConnectAtMainMenu();
+        SaveManager.Instance.GetUserSave().MatchHistory.AddMatchResult(new MatchResult { WinnerTeam = ETeam.Orange, OrangeScore = 2 });
         Commands.Execute("battery Octane01 55");
         Commands.Execute("press BtnMultiplayer");
         Commands.Execute("press BtnCreateGame");
@@ -43,6 +44,7 @@ public class MultiplayerTests : IDisposable
         PlayerHost.Run(70f);
         Assert.Contains("[Popup] Popup_Generic_GameResume", World.Shown());
         Commands.Execute("press BtnChoice1");
+        Assert.EndsWith("(the car drives: left 0, right 0)", Commands.Execute("joystick 0 1"));
         PlayerHost.Run(5f);
         Commands.Execute("goal B");
         PlayerHost.Run(12f);
@@ -54,7 +56,7 @@ public class MultiplayerTests : IDisposable
         Assert.Contains("Orange1/TxtReady: Not ready", World.Shown());
         Commands.Execute("back");
         Commands.Execute("press BtnGameHistory");
-        Assert.Contains("TxtScore: 1 - 0", World.Shown());
+        Assert.Equal(new[] { "TxtScore: 1 - 0", "TxtScore: 0 - 2" }, World.Shown().Where(l => l.Contains("TxtScore")).Select(l => l.Substring(l.IndexOf("TxtScore"))));
 
         World.Boot(lData);
         PlayerHost.Run(6f);
@@ -83,8 +85,14 @@ public class MultiplayerTests : IDisposable
         PlayerHost.Run(1f);
         Assert.Contains("[Foreground] Versus", World.Shown());
         PlayerHost.Run(8f);
+        Commands.Execute("goal A");
+        PlayerHost.Run(7f);
+        Assert.EndsWith("(the car drives: left 60, right 60)", Commands.Execute("joystick 0 1"));
+        Commands.Execute("lose Octane01");
+        PlayerHost.Run(12f);
+        Assert.Equal(ETeam.Orange, GameManager.Instance.LocalPlayer.Team);
         Car.State = (byte)EMatchState.Paused;
-        PlayerHost.Run(1f);
+        PlayerHost.Run(2f);
         Assert.Contains("[Popup] Popup_Generic_Waiting_GamePaused", World.Shown());
         Assert.True(Game.Instance.IsPaused);
 
@@ -117,6 +125,12 @@ public class MultiplayerTests : IDisposable
         PlayerHost.Run(4f);
         Assert.Contains("[Popup] Popup_Generic_GameAlreadyCreated", World.Shown());
         Assert.Contains("button BtnChoice1 \"Join\"", World.Shown());
+        Commands.Execute("press BtnChoice2");
+
+        Commands.Execute("player host training");
+        Commands.Execute("press BtnJoinGame");
+        PlayerHost.Run(4f);
+        Assert.Contains("[Popup] Popup_Generic_NoMultiplayerGame", World.Shown());
     }
 
     [Fact]
@@ -149,6 +163,28 @@ public class MultiplayerTests : IDisposable
         Assert.Contains("TxtScore: 3 - 1", World.Shown());
         Commands.Execute("press BtnQuit");
         Assert.Contains("[Foreground] Multiplayer", World.Shown());
+    }
+
+    [Fact]
+    public void ALobbyOrMatchLeftFromAPopupOpensAUsableMainMenu()
+    {
+        World.ConnectAtMainMenu();
+        Commands.Execute("press BtnMultiplayer");
+        Commands.Execute("press BtnCreateGame");
+        PlayerHost.Run(4f);
+        Commands.Execute("press BtnSettings");
+        Commands.Execute("press BtnLeaveGame");
+        Commands.Execute("press BtnChoice1");
+        Assert.DoesNotContain("[Popup] Settings", World.Shown());
+        Assert.Contains("button BtnMultiplayer", World.Shown());
+
+        Commands.Execute("press BtnTraining");
+        Commands.Execute("press BtnStart");
+        PlayerHost.Run(7f);
+        Commands.Execute("lose Octane01");
+        Commands.Execute("press BtnLeave");
+        Assert.Contains("[Foreground] MainMenu", World.Shown());
+        Assert.Contains("button BtnSettings", World.Shown());
     }
 
     [Fact]

@@ -38,8 +38,8 @@ public class SaveTests : System.IDisposable
         Assert.Equal(EControlSpeed.Fast, lLoaded.ControlSpeed);
         Assert.Equal(3, lLoaded.Statistics.TotalMatchesWon);
         Assert.Equal(4, lLoaded.Statistics.GetBestTrainingScore(JalmeVia.GameManagement.SOChallengeConfiguration.EChallenge.Challenge1, 60));
-        Assert.Equal(new[] { (5, true), (1, false) }, lLoaded.MatchHistory.GetMatchResults(20).Select(r => (r.PlayerScore, r.IsWinner)));
-        Assert.Equal(JalmeVia.ETeam.Orange, lLoaded.MatchHistory.GetMatchResults(20)[1].PlayerTeam);
+        Assert.Equal(new[] { (1, false), (5, true) }, lLoaded.MatchHistory.GetMatchResults(20).Select(r => (r.PlayerScore, r.IsWinner)));
+        Assert.Equal(JalmeVia.ETeam.Orange, lLoaded.MatchHistory.GetMatchResults(20)[0].PlayerTeam);
         Assert.Single(lLoaded.MatchHistory.GetMatchResults(1));
         Assert.Equal((JalmeVia.ETeam.Blue, 5, 2), (lLoaded.MatchHistory.GetMatchResults(1)[0].WinnerTeam, lLoaded.MatchHistory.GetMatchResults(1)[0].BlueScore, lLoaded.MatchHistory.GetMatchResults(1)[0].OrangeScore));
         Assert.Equal(JalmeVia.Screens.GameplayScreen.EControlsLayout.Buttons, lLoaded.ControlsLayout);

@@ -19,7 +19,7 @@ namespace Player
         public const string HELP = "commands: screens | press NAME | toggle NAME | set NAME VALUE | back | wait SECONDS"
             + " | bluetooth on|off | location allow|deny | lose CAR | battery CAR PERCENT"
             + " | joystick X Y | hold NAME | release NAME | goal A|B"
-            + " | player join|ready|leave|start|end|lobby|full|host [goals]|nohost | sounds | return | quit";
+            + " | player join|ready|leave|start|end|lobby|full|host [goals|training]|nohost | sounds | return | quit";
 
         /// <summary>
         /// Runs one command line and a few frames after it; returns what to print, or that the
@@ -134,7 +134,7 @@ namespace Player
                 case "player":
                     SimulatedCar lRoom = BluetoothBridge.Cars.FirstOrDefault(c => c.Connected);
                     if (lRoom == null || lWords.Length < 2)
-                        return "usage: player join|ready|leave|start|end|lobby|full|host [goals]|nohost, with a car connected";
+                        return "usage: player join|ready|leave|start|end|lobby|full|host [goals|training]|nohost, with a car connected";
                     lResult = Simulate(lRoom, lWords);
                     break;
                 case "return":
@@ -167,7 +167,7 @@ namespace Player
         /// The other players nearby, as the car's radio hears them: one joins the room (the next
         /// free slot, orange and blue in turn) and shows its icon, all of them get ready, the last
         /// one leaves, the host starts the game, ends it or goes back to the lobby, five others
-        /// fill the room, another car hosts a game (timed, or for goals) or none does.
+        /// fill the room, another car hosts a game (timed, for goals, or a training) or none does.
         /// </summary>
         static string Simulate(SimulatedCar aCar, string[] aWords)
         {
@@ -211,7 +211,7 @@ namespace Player
                 case "host":
                     aCar.OtherHost = true;
                     aCar.Icons[0] = 3;
-                    aCar.OtherHostFlags = (byte)(aWords.Length > 2 && aWords[2] == "goals" ? 0b10 : 0);
+                    aCar.OtherHostFlags = (byte)(aWords.Length < 3 ? 0 : aWords[2] == "goals" ? 0b10 : aWords[2] == "training" ? 0b1 : 0);
                     return "another car hosts a game";
                 default:
                     aCar.OtherHost = false;

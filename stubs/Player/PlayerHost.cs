@@ -32,7 +32,7 @@ namespace Player
 
         /// <summary>
         /// What the scenes' ScreenManager maps: each screen id to its class and layer. An id whose
-        /// class the game does not have yet is left out.
+        /// class the game does not have yet is left out. Settings pauses the game while it shows.
         /// </summary>
         static readonly (EScreen Id, string Class, EScreenLayers Layer)[] SCREENS =
         {
@@ -289,6 +289,8 @@ namespace Player
                     MatchPrefabs.FillGarageScreen(lGarage);
                 if (lPrefab is VersusScreen)
                     Prefabs.Set(lPrefab, "m_Timeout", 3f);
+                if (lPrefab is GameplayScreen || lPrefab is TrainingResultScreen || lPrefab is MultiplayerResultScreen)
+                    UnityEngine.Object.Destroy(lPrefab.transform.Find("BtnBack").gameObject);
                 if (lPrefab is TrainingScreen)
                 {
                     Prefabs.Set(lPrefab, "m_ChallengeConfiguration", Challenges());
@@ -303,7 +305,7 @@ namespace Player
                     Prefabs.Set(lPrefab, "m_IconsConfiguration", sAvatars);
                     ScrollList(lPrefab.transform.Find("ViewportContent"));
                 }
-                lScreens.m_Entries.Add(new ScreenMap.Entry { m_ScreenId = lScreen.Id, m_Data = new ScreenData { m_Screen = lPrefab, m_DefaultLayer = lScreen.Layer } });
+                lScreens.m_Entries.Add(new ScreenMap.Entry { m_ScreenId = lScreen.Id, m_Data = new ScreenData { m_Screen = lPrefab, m_DefaultLayer = lScreen.Layer, m_ShouldPauseGame = lScreen.Id == EScreen.Settings } });
             }
             Prefabs.Set(aScreenManager, "m_LayerMap", lLayers);
             Prefabs.Set(aScreenManager, "m_ScreenMap", lScreens);

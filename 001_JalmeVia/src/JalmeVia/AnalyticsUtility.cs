@@ -36,16 +36,17 @@ namespace JalmeVia
         }
 
         /// <summary>
-        /// GAME_END with the same fields, the final scores, whether the scores were edited and how
-        /// long the game lasted.
+        /// GAME_END with the same fields, the final scores, whether the scores were edited, how
+        /// long the game lasted and whether it was left before its end.
         /// </summary>
-        public static void TrackGamePlayed(LocalPlayer aPlayer, Match aMatch, GameResult aResult)
+        public static void TrackGamePlayed(LocalPlayer aPlayer, Match aMatch, GameResult aResult, bool aCanceled = false)
         {
             List<KeyValuePair<string, object>> lFields = GameFields(aPlayer, aMatch);
             lFields.Add(TD.EventParam.Of(TDEventFields.END_BLUE_TEAM_SCORE, aMatch.BlueScore));
             lFields.Add(TD.EventParam.Of(TDEventFields.END_ORANGE_TEAM_SCORE, aMatch.OrangeScore));
             lFields.Add(TD.EventParam.Of(TDEventFields.SCORES_EDITED, aMatch.ScoresEdited));
             lFields.Add(TD.EventParam.Of(TDEventFields.TIME_SPENT, GetTrackedDuration(aMatch)));
+            lFields.Add(TD.EventParam.Of(TDEventFields.GAME_WAS_CANCELED, aCanceled));
             TD.TDAnalytics.AddEvent(TDEvents.GAME_END, lFields);
         }
 

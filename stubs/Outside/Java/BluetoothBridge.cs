@@ -116,19 +116,20 @@ namespace Outside.Java
 
         /// <summary>
         /// Hosting is refused when another car hosts; joining when none does or its room has six.
-        /// A joiner takes the next free slot, orange and blue in turn, and is sent the game's
-        /// configuration and the players' icons.
+        /// A joiner takes the next free slot, orange and blue in turn, or keeps the one it has when
+        /// back in the same room, and is sent the game's configuration and the players' icons.
         /// </summary>
         private IEnumerable<byte[]> SelectHosting(bool aMaster)
         {
-            if (aMaster ? OtherHost : !OtherHost || (RoomSlots | 1) == 63)
+            bool lInRoom = (RoomSlots & OwnSlot) != 0;
+            if (aMaster ? OtherHost : !OtherHost || ((RoomSlots | 1) == 63 && !lInRoom))
             {
                 yield return LobbyEvent(aMaster ? 2 : OtherHost ? 1 : 4);
                 if (OtherHost)
                     yield return new byte[] { (byte)'G', OtherHostFlags, (byte)'0', Speed };
                 yield break;
             }
-            OwnSlot = aMaster ? (byte)1 : NextFreeSlot();
+            OwnSlot = aMaster ? (byte)1 : lInRoom ? OwnSlot : NextFreeSlot();
             RoomSlots |= (byte)(OwnSlot | 1);
             yield return LobbyEvent(0);
             if (!aMaster)
@@ -140,12 +141,28 @@ namespace Outside.Java
         }
 
         /// <summary>
+        /// The goals the other host has seen, and the seconds until it resumes after a goal.
+        /// </summary>
+        private int mOtherHostsGoals, mOtherHostsResumeIn;
+
+        /// <summary>
         /// The game another car hosts runs on that host's clock, a second a second: down for a
-        /// timed game, up for one played for goals.
+        /// timed game, up for one played for goals. Its host pauses on a goal and resumes five
+        /// seconds later, as a host's app does once the goal's clip and resume prompt are done.
         /// </summary>
         public void RunOtherHostsClock()
         {
-            if (OtherHost && OwnSlot != 1 && State == 3)
+            if (!OtherHost || OwnSlot == 1)
+                return;
+            if (State == 3 && GoalsA + GoalsB > mOtherHostsGoals)
+            {
+                State = 4;
+                mOtherHostsResumeIn = 5;
+            }
+            else if (State == 4 && mOtherHostsResumeIn > 0 && --mOtherHostsResumeIn == 0)
+                State = 3;
+            mOtherHostsGoals = GoalsA + GoalsB;
+            if (State == 3)
                 TimeLeft = Math.Max(0, TimeLeft + ((ConfigFlags & 0b10) != 0 ? 1 : -1));
         }
 

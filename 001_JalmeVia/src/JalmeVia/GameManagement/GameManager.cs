@@ -15,6 +15,7 @@ using JalmeVia.GameManagement.Utility;
 using JalmeVia.Platform;
 using JalmeVia.ProfileManagement;
 using JalmeVia.Screens;
+using ToolkitAudio;
 using ToolkitEvent;
 using ToolkitUI.ScreenManagement;
 using UnityEngine;
@@ -255,7 +256,7 @@ namespace JalmeVia.GameManagement
 
         /// <summary>
         /// The host starts the match on the car and shows it: the versus screen first in
-        /// multiplayer.
+        /// multiplayer. The menu music fades out for the match.
         /// </summary>
         public void BroadcastStartMatch()
         {
@@ -267,6 +268,7 @@ namespace JalmeVia.GameManagement
 
         private void ShowMatch()
         {
+            MainMenuMusicManager.Instance.ToggleSequence("MusicOff", 2f);
             if (Lobby.Configuration.IsMultiplayer())
                 ScreenManager.Instance.ShowWithParameter(EScreen.Versus, Lobby.Configuration.mMultiplayerConfiguration, EScreenHistory.Register);
             else
@@ -399,14 +401,16 @@ namespace JalmeVia.GameManagement
         }
 
         /// <summary>
-        /// A finished game shows its result; a multiplayer one goes into the history. The save
-        /// is written a frame later, once the statistics have counted the game.
+        /// A finished game shows its result; a multiplayer one goes into the history. A game left
+        /// before its end, whose screen is gone, is tracked as canceled. The save is written a
+        /// frame later, once the statistics have counted the game.
         /// </summary>
         private void OnGameEnded(bool aFinished, Match aMatch, GameResult aResult)
         {
+            StartCoroutine(SaveAfterFrame());
             if (!aFinished)
-                return;
-            if (aResult is MatchResult lMatchResult)
+                AnalyticsUtility.TrackGamePlayed(LocalPlayer, aMatch, aResult, true);
+            else if (aResult is MatchResult lMatchResult)
             {
                 SaveManager.Instance.GetUserSave().MatchHistory.AddMatchResult(lMatchResult);
                 ScreenManager.Instance.ShowWithParameter(EScreen.MultiplayerResult, lMatchResult, EScreenHistory.Register);
@@ -415,7 +419,6 @@ namespace JalmeVia.GameManagement
             {
                 ScreenManager.Instance.ShowWithParameter(EScreen.TrainingResult, aResult, EScreenHistory.Register);
             }
-            StartCoroutine(SaveAfterFrame());
         }
 
         private IEnumerator SaveAfterFrame()

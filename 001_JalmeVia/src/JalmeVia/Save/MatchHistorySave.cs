@@ -6,7 +6,7 @@ using JalmeVia.GameManagement;
 namespace JalmeVia.Save
 {
     /// <summary>
-    /// The multiplayer matches played, newest first.
+    /// The multiplayer matches played, oldest first.
     /// </summary>
     public class MatchHistorySave : ISerializable<MatchHistorySave>
     {
@@ -14,15 +14,16 @@ namespace JalmeVia.Save
 
         public void AddMatchResult(MatchResult aResult)
         {
-            mResults.Insert(0, aResult);
+            mResults.Add(aResult);
         }
 
         /// <summary>
-        /// The newest results, at most aMaxCount of them.
+        /// The newest results, at most aMaxCount of them, oldest first.
         /// </summary>
         public IList<MatchResult> GetMatchResults(int aMaxCount)
         {
-            return mResults.GetRange(0, System.Math.Min(aMaxCount, mResults.Count));
+            int lCount = System.Math.Min(aMaxCount, mResults.Count);
+            return mResults.GetRange(mResults.Count - lCount, lCount);
         }
 
         /// <summary>

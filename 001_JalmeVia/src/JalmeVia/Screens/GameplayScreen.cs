@@ -332,6 +332,13 @@ namespace JalmeVia.Screens {
 
             base.OnBeforeHide();
         }
+
+        /// <summary>
+        /// The back key is kept: a running match is left only through Settings.
+        /// </summary>
+        protected override bool OnApplicationBack() {
+            return true;
+        }
         #endregion
 
         #region INTERNAL
@@ -608,7 +615,9 @@ namespace JalmeVia.Screens {
                     lCountdownTime = Mathf.Max(mMatch.GameTimers.CountdownTime, 2f);
                     break;
             }
-            DeviceMonitor.LogToFile("Action", "Starting Countdown to {0}sec", DebugLogger.ELogLevel.Info, mMatch.GameTimers.CountdownTime);
+            // Update follows the match's countdown time, so it starts from the time this one runs.
+            mMatch.GameTimers.CountdownTime = lCountdownTime;
+            DeviceMonitor.LogToFile("Action", "Starting Countdown to {0}sec", DebugLogger.ELogLevel.Info, lCountdownTime);
             m_StartCountdown.StartCountdown(lCountdownTime);
         }
         #endregion
@@ -627,7 +636,8 @@ namespace JalmeVia.Screens {
 
         /// <summary>
         /// Input and popups are shut before the delayed end so no actions are taken during the
-        /// celebration.
+        /// celebration. The end is raised from the game manager, so a match left from this screen,
+        /// which hides it, still ends.
         /// </summary>
         private void OnGameEnding(Match aMatch, bool aFinished) {
             DisableAllGameplayScreen();
@@ -635,7 +645,7 @@ namespace JalmeVia.Screens {
             if (aFinished) {
                 MonoSingleton<SoundManager>.Instance.Play("RL_GoalHorn_ForCalvirel");
             }
-            StartCoroutine(WaitForEndOfCebrationMove(aMatch, aFinished));
+            GameManager.Instance.StartCoroutine(WaitForEndOfCebrationMove(aMatch, aFinished));
         }
 
         private void OnGameEnded(bool aFinished, Match aMatch, GameResult aResult) {

@@ -96,6 +96,13 @@ namespace JalmeVia.Screens {
 			base.OnBeforeHide();
 		}
 
+		/// <summary>
+		/// The back key is kept, so the finished match is not shown again.
+		/// </summary>
+		protected override bool OnApplicationBack() {
+			return true;
+		}
+
 		#endregion
 
 		#region ButtonEvents

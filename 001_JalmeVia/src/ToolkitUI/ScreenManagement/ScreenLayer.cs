@@ -11,18 +11,18 @@ namespace ToolkitUI.ScreenManagement
         {
             private readonly Transform mParent = null;
 
-            private readonly TopToBottomScreenEnumerator mEnumerator = null;
-
             public TopToBottomScreenCollection(Transform aParent)
             {
                 this.mParent = aParent;
-                this.mEnumerator = new TopToBottomScreenEnumerator(this.mParent);
             }
 
+            /// <summary>
+            /// One enumerator a walk, so a walk inside another (a screen hidden in a loop asks for
+            /// its layer's screens) leaves the outer one where it was.
+            /// </summary>
             public IEnumerator<BaseScreen> GetEnumerator()
             {
-                this.mEnumerator.Reset();
-                return this.mEnumerator;
+                return new TopToBottomScreenEnumerator(this.mParent);
             }
 
             System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
@@ -145,9 +145,21 @@ namespace ToolkitUI.ScreenManagement
             return this.transform.childCount == 0;
         }
 
+        /// <summary>
+        /// A hidden screen that waits to be destroyed at the end of the frame does not count.
+        /// </summary>
         public bool HaveScreen()
         {
-            return this.transform.childCount > 0;
+            for (int i = 0; i < this.transform.childCount; i++)
+            {
+                BaseScreen screen = this.transform.GetChild(i).GetComponent<BaseScreen>();
+                if (screen == null || !((IBaseScreen)screen).IsDestroyed)
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         /// <summary>

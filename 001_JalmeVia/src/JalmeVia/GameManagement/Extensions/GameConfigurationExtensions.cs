@@ -3,28 +3,26 @@ namespace JalmeVia.GameManagement.Extensions
     public static class GameConfigurationExtensions
     {
         /// <summary>
-        /// The configuration as the car reads it: bit 0 set for training, clear for multiplayer;
-        /// bit 1 set for a game played for goals (most goals in time in training, best-of in
-        /// multiplayer), clear for open play or a timed game.
+        /// The configuration as the car reads it: 0b1 for training, whatever its challenge (the
+        /// game nearby reads as a training from that value alone); for multiplayer, bit 1 set for
+        /// a best-of, clear for a timed game.
         /// </summary>
         public static byte GetConfigFlags(this SGameConfiguration aConfiguration)
         {
             if (aConfiguration.mMode == EGameMode.Training)
-                return (byte)(0b01 | (aConfiguration.mTrainingConfiguration.mTrainingMode == ETrainingMode.MostGoalsInTime ? 0b10 : 0));
+                return 0b1;
             return (byte)(aConfiguration.mMultiplayerConfiguration.mMatchMode == EMatchMode.BestOf ? 0b10 : 0);
         }
 
         /// <summary>
-        /// Takes the mode from the flags the car passed on; times and goals stay.
+        /// Takes the mode from the flags the car passed on; times, goals and the training's
+        /// challenge stay.
         /// </summary>
         public static void SetConfigFlags(this SGameConfiguration aConfiguration, byte aFlags)
         {
-            bool lForGoals = (aFlags & 0b10) != 0;
             aConfiguration.mMode = (aFlags & 0b01) != 0 ? EGameMode.Training : EGameMode.Multiplayer;
-            if (aConfiguration.mMode == EGameMode.Training)
-                aConfiguration.mTrainingConfiguration.mTrainingMode = lForGoals ? ETrainingMode.MostGoalsInTime : ETrainingMode.OpenPlay;
-            else
-                aConfiguration.mMultiplayerConfiguration.mMatchMode = lForGoals ? EMatchMode.BestOf : EMatchMode.TimedGame;
+            if (aConfiguration.mMode == EGameMode.Multiplayer)
+                aConfiguration.mMultiplayerConfiguration.mMatchMode = (aFlags & 0b10) != 0 ? EMatchMode.BestOf : EMatchMode.TimedGame;
         }
 
         public static string GetGameModeLabel(this SMultiplayerConfiguration aConfiguration)
