@@ -51,6 +51,7 @@ public class DebugToolsTests : IDisposable
         Assert.Equal(18, SaveManager.Instance.GetUserSave().Statistics.TotalMatchesPlayed);
         Cheat("Reset Save Game");
         Assert.Equal(0, SaveManager.Instance.GetUserSave().Statistics.TotalMatchesPlayed);
+        Assert.Equal(0f, JalmeVia.GameManagement.Statistics.PlayerStat.Get<JalmeVia.GameManagement.Statistics.TotalMatchesPlayedStat>().GetValue());
         Cheat("Car Unit Testing");
         Assert.Contains("[Foreground] CarUnitTesting", World.Shown());
         Assert.Contains("== Device Monitor ==", GUI.Drawn);

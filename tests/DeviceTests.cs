@@ -60,18 +60,18 @@ public class DeviceTests : IDisposable
         string lData = World.SetupDone();
         World.Boot(lData);
         PlayerHost.Run(2f);
-        Commands.Execute("press Car3");
+        Commands.Execute("press Car2");
         PlayerHost.Run(5f);
         Assert.Equal("button BtnMultiplayer button BtnTraining", MainMenuButtons());
 
-        Commands.Execute("lose Octane03");
+        Commands.Execute("lose Dominus02");
         Assert.Equal("button BtnMultiplayer (disabled) button BtnTraining (disabled)", MainMenuButtons());
         PlayerHost.Run(10f);
         Assert.Equal("button BtnMultiplayer button BtnTraining", MainMenuButtons());
 
         World.Boot(lData);
         PlayerHost.Run(6f);
-        Assert.Equal("C0:03", DeviceManager.Instance.ConnectedDevice?.Address);
+        Assert.Equal("C0:02", DeviceManager.Instance.ConnectedDevice?.Address);
         Assert.Equal("button BtnMultiplayer button BtnTraining", MainMenuButtons());
     }
 
@@ -98,7 +98,7 @@ public class DeviceTests : IDisposable
     [Fact]
     public void ADeniedLocationIsAskedAgainThenSentToTheAppSettingsAndTheScanGoesOnOnTheReturn()
     {
-        World.Boot();
+        string lData = World.Boot();
         Commands.Execute("location deny");
 
         GameManager.Instance.ScanForCarToConnect();
@@ -108,6 +108,9 @@ public class DeviceTests : IDisposable
 
         Assert.Equal(new[] { "app" }, DeviceNative.SettingsOpened);
         Assert.Equal(0, BluetoothBridge.Cars.Count(c => c.Connected));
+        string[] lAnalytics = System.IO.File.ReadAllLines(System.IO.Path.Combine(lData, "analytics.jsonl"));
+        Assert.Contains(lAnalytics, l => l.Contains("\"navigate_to\":\"Popup_Generic_GotoAppSettings\""));
+        Assert.Equal("{\"#upload\":true}", lAnalytics.Last());
         Commands.Execute("location allow");
         Commands.Execute("return");
         PlayerHost.Run(3f);

@@ -59,7 +59,7 @@ public class LibraryTests
     [Fact]
     public void AProcessThatCannotStartIsAnError()
     {
-        Assert.ThrowsAny<Exception>(() => ProcessUtility.RunBlockingProcess("no-such-tool-here", ""));
+        Assert.True(ProcessUtility.RunBlockingProcess("no-such-tool-here", "").HasError);
     }
 
     [Fact]

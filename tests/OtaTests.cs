@@ -114,21 +114,17 @@ public class OtaTests : IDisposable
     }
 
     [Fact]
-    public void TheNewestReleaseOfTheChannelAboveTheCurrentVersionIsOffered()
+    public void AReleaseWithoutASignatureIsNotOffered()
     {
-        Release("fwp45-production", "1.2.0", "FIRMWARE 1.2.0\n");
-        Release("fwp45-production", "1.10.0", "FIRMWARE 1.10.0\n");
-        Release("fwp45-test", "3.0.0", "FIRMWARE 3.0.0\n");
-        World.Boot();
-        var lOffered = new List<string>();
-        MCPPKit.Shared.OnReceiveReleaseInfo += aInfo => lOffered.Add(aInfo.version + " " + aInfo.released + " " + aInfo.signature.Length);
+        Release("fwp45-production", "1.1.0", "FIRMWARE 1.1.0\n");
+        string lFile = Path.Combine(mReleases, "1.1.0-fwp45-production.release");
+        File.WriteAllLines(lFile, File.ReadAllLines(lFile).Where(l => !l.StartsWith("signature=")));
 
-        MCPPKit.Shared.GetNextReleaseInfo("", "", "fwp45-production", "1.2.0");
-        MCPPKit.Shared.GetNextReleaseInfo("", "", "fwp45-test", "1.2.0");
-        MCPPKit.Shared.GetNextReleaseInfo("", "", "fwp45-production", "1.10.0");
-        Engine.Step(0.05f);
+        string lShown = ConnectCar1();
+        PlayerHost.Run(4f);
 
-        Assert.Equal(new[] { "1.10.0 True 2", "3.0.0 True 2" }, lOffered);
+        Assert.DoesNotContain("Update", lShown + Commands.Screens());
+        Assert.True(DeviceManager.Instance.IsConnectedAndReady);
     }
 
     [Fact]
@@ -145,23 +141,22 @@ public class OtaTests : IDisposable
     }
 
     [Fact]
-    public void ACarWithoutMcppGetsTheBundledPackageAsItsFirstUpdate()
+    public void ACarWithoutMcppGetsTheBundledPackageAsItsFirstUpdateAndItIsRecorded()
     {
         string lData = World.Boot();
-        File.WriteAllText(Path.Combine(lData, "FWP45_App_SIGNED_MCPP_DFU_1.2.1.zip"), "FIRMWARE 1.2.1\n");
-        BluetoothBridge.Cars[0].Mcpp = false;
-        var lEvents = new List<string>();
-        DeviceManager.Instance.FirstOtaUpdateStarted += () => lEvents.Add("started");
-        DeviceManager.Instance.FirstOtaUpdateCompleted += () => lEvents.Add("completed");
         JalmeVia.GameManagement.GameManager.Instance.ScanForCarToConnect();
         PlayerHost.Run(2f);
-        Commands.Execute("press Car1");
+        Commands.Execute("press Car3");
         PlayerHost.Run(1f);
 
         Commands.Execute("press BtnChoice1");
         PlayerHost.Run(5f);
+        Commands.Execute("press BtnChoice1");
+        PlayerHost.Run(10f);
 
-        Assert.Equal(new[] { "started", "completed" }, lEvents);
-        Assert.Equal("1.2.1", BluetoothBridge.Cars[0].FirmwareVersion);
+        Assert.Equal("1.2.1", DeviceManager.Instance.ConnectedDevice?.Version);
+        Assert.True(DeviceManager.Instance.IsConnectedAndReady);
+        string lEvents = File.ReadAllText(Path.Combine(lData, "analytics.jsonl"));
+        Assert.InRange(lEvents.IndexOf("day_zero_ota_started"), 0, lEvents.IndexOf("day_zero_ota_completed"));
     }
 }

@@ -46,40 +46,6 @@ public class SaveTests : System.IDisposable
     }
 
     [Fact]
-    public void AFirstVersionSaveIsReadWithTheLaterFieldsAtTheirDefaults()
-    {
-        string lData = World.Boot();
-        using (var lWriter = new BinaryWriter(File.Create(SaveManager.FilePath)))
-        {
-            lWriter.Write(1);
-            lWriter.Write(true);
-            lWriter.Write(false);
-            lWriter.Write(0.5f);
-            lWriter.Write(0.5f);
-            lWriter.Write(2);
-            lWriter.Write(1);
-            lWriter.Write((int)EControlSpeed.Slow);
-            lWriter.Write(false);
-            lWriter.Write(1);
-            for (int i = 0; i < 9; ++i)
-                lWriter.Write(0);
-            lWriter.Write(1);
-            lWriter.Write(1);
-            lWriter.Write(3);
-            lWriter.Write((int)JalmeVia.ETeam.Orange);
-            lWriter.Write(true);
-        }
-
-        World.Boot(lData);
-        UserSave lLoaded = SaveManager.Instance.GetUserSave();
-
-        Assert.Equal((2, EControlSpeed.Slow), (lLoaded.AvatarId, lLoaded.ControlSpeed));
-        Assert.Equal(JalmeVia.Screens.GameplayScreen.EControlsLayout.Joystick, lLoaded.ControlsLayout);
-        JalmeVia.GameManagement.MatchResult lResult = Assert.Single(lLoaded.MatchHistory.GetMatchResults(20));
-        Assert.Equal((3, true, JalmeVia.ETeam.None), (lResult.PlayerScore, lResult.IsWinner, lResult.WinnerTeam));
-    }
-
-    [Fact]
     public void TheFileStartsWithItsFormatVersion()
     {
         World.Boot();

@@ -93,8 +93,8 @@ public class UtilityTests : IDisposable
         Assert.False(EColor.Red.AnyOf(1));
         Assert.True(EColor.Red.AllOf(EColor.Red, EColor.Red));
         Assert.True(EColor.Red.NoneOf(EColor.Blue));
-        Assert.True(lColor.HasFlag(EColor.Blue));
-        Assert.False(lColor.HasFlag(EColor.Blue | EColor.Green));
+        Assert.True(GarraRel.Utility.Extensions.EnumExtensions.HasFlag(lColor, EColor.Blue));
+        Assert.False(GarraRel.Utility.Extensions.EnumExtensions.HasFlag(lColor, EColor.Blue | EColor.Green));
         Assert.True(lColor.AnyOfFlag(EColor.Green, EColor.Red));
         Assert.Equal(EColor.Green, EnumUtility.Parse<EColor>("Green"));
         Assert.Equal(EColor.None, EnumUtility.Parse<EColor>("green"));

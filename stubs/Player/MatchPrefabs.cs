@@ -112,7 +112,8 @@ namespace Player
 
         /// <summary>
         /// The sound slider sets the sound effects, voices and stingers, the music slider the
-        /// music; the help texts are the game's own, the same on each platform.
+        /// music; the help texts are the game's own, the same on each platform; the two control
+        /// layout toggles are one group.
         /// </summary>
         public static void FillSettingsPopup(SettingsPopup aPopup, HtmlText[] aHelpTexts)
         {
@@ -128,6 +129,9 @@ namespace Player
                 Prefabs.Set(aPopup, "m_" + lText.Item1 + "Android", aHelpTexts[lText.Item2]);
                 Prefabs.Set(aPopup, "m_" + lText.Item1 + "IOS", aHelpTexts[lText.Item2]);
             }
+            ToggleGroup lControls = aPopup.gameObject.AddComponent<ToggleGroup>();
+            foreach (string lToggle in new[] { "ToggleControlJoystick", "ToggleControlButtons" })
+                aPopup.transform.Find(lToggle).GetComponent<Toggle>().group = lControls;
         }
 
         /// <summary>

@@ -97,10 +97,11 @@ namespace Player
             BluetoothBridge.Reset(
                 new SimulatedCar { Address = "C0:01", Name = "Octane 01" },
                 new SimulatedCar { Address = "C0:02", Name = "Dominus 02", Rssi = -60 },
-                new SimulatedCar { Address = "C0:03", Name = "Octane 03", Rssi = -70 });
+                new SimulatedCar { Address = "C0:03", Name = "Octane 03", Rssi = -70, Mcpp = false });
             DeviceNative.Reset();
             Resources.Assets["Video/AssemblyInstructions/ArenaAssemblyInstructions"] = new VideoClip { name = "Video/AssemblyInstructions/ArenaAssemblyInstructions", frameCount = 480 };
             Application.persistentDataPath = aDataPath;
+            Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             Application.version = "1.0.0";
             System.IO.Directory.CreateDirectory(aDataPath);
             SceneManager.RegisterBuilder("TitleScene", () => new GameObject("Game").AddComponent<Game>());

@@ -21,6 +21,11 @@ namespace JalmeVia
 
         private FSMAutomata mStateMachine;
 
+        /// <summary>
+        /// The screen shown last, where the next one is navigated from.
+        /// </summary>
+        private EScreen? mLastShownScreen;
+
         #endregion
 
         #region Properties
@@ -54,6 +59,17 @@ namespace JalmeVia
         private void Update()
         {
             mStateMachine.Update();
+        }
+
+        /// <summary>
+        /// Leaving the app ends the analytics session; leaving and coming back each upload what is
+        /// queued, as switching airplane mode on and off does to force an upload.
+        /// </summary>
+        private void OnApplicationPause(bool aIsPaused)
+        {
+            if (aIsPaused)
+                TD.TDAnalytics.EndSession();
+            TD.TDAnalytics.UploadEvent();
         }
 
         #endregion
@@ -92,7 +108,8 @@ namespace JalmeVia
 
         /// <summary>
         /// From now on each screen shown or hidden applies what the screen map says of it: the
-        /// local pause while it shows, and the background car's visibility.
+        /// local pause while it shows, and the background car's visibility; each screen shown is
+        /// recorded as a navigation from the one shown before.
         /// </summary>
         public void RegisterTransitionEvent()
         {
@@ -108,6 +125,9 @@ namespace JalmeVia
 
         private void OnScreenShow(BaseScreen aScreen)
         {
+            TD.TDAnalytics.AddEvent(TDEvents.NAVIGATION, TD.EventParam.Of(TDEventFields.NAVIGATE_TO, aScreen.ScreenId.ToString()),
+                TD.EventParam.Of(TDEventFields.NAVIGATE_FROM, mLastShownScreen?.ToString()));
+            mLastShownScreen = aScreen.ScreenId;
             ScreenData lData = ScreenManager.Instance.ScreenMap[aScreen.ScreenId];
             if (lData.m_ShouldPauseGame)
                 SetPause(true, true);

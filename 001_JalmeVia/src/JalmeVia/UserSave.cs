@@ -6,8 +6,7 @@ using JalmeVia.Save;
 namespace JalmeVia
 {
     /// <summary>
-    /// What the game keeps of the player between runs. A field added later is read only from saves
-    /// of the version that brought it; older saves keep its default.
+    /// What the game keeps of the player between runs.
     /// </summary>
     public class UserSave : ISerializable<UserSave>
     {
@@ -39,17 +38,17 @@ namespace JalmeVia
 
         #region ISerializable
 
-        /// <summary>
-        /// 2 brought the controls layout and the garage tab.
-        /// </summary>
         public int CurVersion
         {
             get { return 2; }
         }
 
+        /// <summary>
+        /// Reads into this save, which the statistics hold, and returns it.
+        /// </summary>
         public UserSave ReadBinary(BinaryReader aBinReader, int aVersion)
         {
-            var lSave = new UserSave();
+            UserSave lSave = this;
             lSave.SetupCompleted = aBinReader.ReadBoolean();
             lSave.LanguageCode = aBinReader.ReadBoolean() ? aBinReader.ReadString() : null;
             lSave.VolumeSound = aBinReader.ReadSingle();
@@ -62,11 +61,8 @@ namespace JalmeVia
             lSave.Statistics = lSave.Statistics.ReadBinary(aBinReader, lStatisticsVersion);
             int lHistoryVersion = aBinReader.ReadInt32();
             lSave.MatchHistory = lSave.MatchHistory.ReadBinary(aBinReader, lHistoryVersion);
-            if (aVersion >= 2)
-            {
-                lSave.ControlsLayout = (Screens.GameplayScreen.EControlsLayout)aBinReader.ReadInt32();
-                lSave.GarageTab = (Screens.GarageScreen.SectionTab)aBinReader.ReadInt32();
-            }
+            lSave.ControlsLayout = (Screens.GameplayScreen.EControlsLayout)aBinReader.ReadInt32();
+            lSave.GarageTab = (Screens.GarageScreen.SectionTab)aBinReader.ReadInt32();
             return lSave;
         }
 

@@ -55,9 +55,9 @@ namespace MCPP
             releaseInfo.payloadURL = payloadURL;
             releaseInfo.signingKey = signingKey;
             // The signature object carries its bytes in a Java field named Buffer. They are copied
-            // into a managed byte array here.
+            // into a managed byte array here; a release without a signature has no Buffer.
             AndroidJavaObject signatureUnityBuffer = signature.Get<AndroidJavaObject>("Buffer");
-            releaseInfo.signature = AndroidJNIHelper.ConvertFromJNIArray<byte[]>(signatureUnityBuffer.GetRawObject());
+            releaseInfo.signature = signatureUnityBuffer == null ? null : AndroidJNIHelper.ConvertFromJNIArray<byte[]>(signatureUnityBuffer.GetRawObject());
             releaseInfo.version = version;
             releaseInfo.checksum = checksum;
             releaseInfo.released = released;

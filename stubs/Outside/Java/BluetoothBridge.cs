@@ -320,6 +320,7 @@ namespace Outside.Java
                     SimulatedCar lCar = mUpdating;
                     mUpdating = null;
                     lCar.FirmwareVersion = mUpdateVersion;
+                    lCar.Mcpp = true;
                     Respond(Event.OTA_COMPLETED);
                     LoseCar(lCar);
                 }
@@ -328,8 +329,8 @@ namespace Outside.Java
 
         /// <summary>
         /// A firmware package is text that starts with "FIRMWARE " and the version it installs;
-        /// the car refuses anything else half a second later. It reboots into the new version
-        /// once done.
+        /// the car refuses anything else half a second later. It reboots into the new version,
+        /// which has MCPP, once done.
         /// </summary>
         private void StartUpdate(SimulatedCar aCar, byte[] aPackage)
         {

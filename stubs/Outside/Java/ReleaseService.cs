@@ -53,13 +53,22 @@ namespace Outside.Java
             mCallbacks.Invoke("DidReceiveReleaseInfoCallback", new object[]
             {
                 lPayload == null ? null : new Uri(Path.GetFullPath(Path.Combine(ReleaseFolder, lPayload))).AbsoluteUri,
-                lNewest.GetValueOrDefault("signingKey"),
-                new Signature { Buffer = Convert.FromBase64String(lNewest.GetValueOrDefault("signature") ?? "") },
+                Value(lNewest, "signingKey"),
+                new Signature { Buffer = Value(lNewest, "signature") == null ? null : Convert.FromBase64String(lNewest["signature"]) },
                 lNewest["version"],
                 lNewest.GetValueOrDefault("checksum") ?? "",
                 lNewest.GetValueOrDefault("released") == "true",
                 File.GetLastWriteTimeUtc(Path.Combine(ReleaseFolder, lNewest["file"])).Ticks,
             });
+        }
+
+        /// <summary>
+        /// A value that is missing or empty is none.
+        /// </summary>
+        private static string Value(Dictionary<string, string> aRelease, string aKey)
+        {
+            string lValue = aRelease.GetValueOrDefault(aKey);
+            return string.IsNullOrEmpty(lValue) ? null : lValue;
         }
 
         private static Dictionary<string, string> ReadRelease(string aPath)

@@ -1,5 +1,6 @@
 // Stand-in for the Treasure Data Unity SDK (Td.TreasureData, SimpleTDClient): each event is appended,
-// with its fields, as one JSON line to analytics.jsonl in the data folder; an upload always succeeds.
+// with its fields, as one JSON line to analytics.jsonl in the data folder; an upload always succeeds
+// and is a line {"#upload":true} there.
 // No server. Compiled into the game's assembly, as the SDK's scripts are, since it takes the game's
 // OnSuccess and OnError delegates.
 using System.Collections.Generic;
@@ -71,10 +72,14 @@ namespace Td
             return true;
         }
 
-        public void UploadEvents() { }
+        public void UploadEvents()
+        {
+            UploadEvents(null, null);
+        }
 
         public void UploadEvents(OnSuccess aOnSuccess, OnError aOnError)
         {
+            File.AppendAllText(Path.Combine(Application.persistentDataPath, EVENTS_FILE), "{\"#upload\":true}\n");
             aOnSuccess?.Invoke();
         }
     }

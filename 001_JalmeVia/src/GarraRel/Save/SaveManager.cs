@@ -42,22 +42,14 @@ namespace GarraRel.Save
         /// </summary>
         public void Load()
         {
-            mUserSave = new UserSave();
-            if (File.Exists(FilePath))
+            try
             {
-                try
-                {
-                    using (var lReader = new BinaryReader(File.OpenRead(FilePath)))
-                    {
-                        int lVersion = lReader.ReadInt32();
-                        mUserSave = mUserSave.ReadBinary(lReader, lVersion);
-                    }
-                }
-                catch (Exception lException)
-                {
-                    Debug.LogError(TAG + " - the save could not be read and starts anew: " + lException.Message);
-                    mUserSave = new UserSave();
-                }
+                Read(File.Exists(FilePath) ? File.OpenRead(FilePath) : Defaults());
+            }
+            catch (Exception lException)
+            {
+                Debug.LogError(TAG + " - the save could not be read and starts anew: " + lException.Message);
+                Read(Defaults());
             }
             EventManager.Instance.Dispatch(EGlobalEvent.OnSaveGameLoad);
         }
@@ -67,8 +59,7 @@ namespace GarraRel.Save
             Directory.CreateDirectory(Application.persistentDataPath);
             using (var lWriter = new BinaryWriter(File.Create(FilePath)))
             {
-                lWriter.Write(mUserSave.CurVersion);
-                mUserSave.WriteBinary(lWriter);
+                Write(lWriter, mUserSave);
             }
             EventManager.Instance.Dispatch(EGlobalEvent.OnSaveGameSave);
         }
@@ -78,8 +69,37 @@ namespace GarraRel.Save
         /// </summary>
         public void Reset()
         {
-            mUserSave = new UserSave();
+            Read(Defaults());
             EventManager.Instance.Dispatch(EGlobalEvent.OnSaveGameReset);
+        }
+
+        private static void Write(BinaryWriter aWriter, UserSave aSave)
+        {
+            aWriter.Write(aSave.CurVersion);
+            aSave.WriteBinary(aWriter);
+        }
+
+        /// <summary>
+        /// The live save reads what the stream holds in place, so every holder of it sees the
+        /// change.
+        /// </summary>
+        private void Read(Stream aStream)
+        {
+            using (var lReader = new BinaryReader(aStream))
+            {
+                mUserSave.ReadBinary(lReader, lReader.ReadInt32());
+            }
+        }
+
+        /// <summary>
+        /// What a new save's file holds.
+        /// </summary>
+        private static Stream Defaults()
+        {
+            var lStream = new MemoryStream();
+            Write(new BinaryWriter(lStream), new UserSave());
+            lStream.Position = 0;
+            return lStream;
         }
     }
 }

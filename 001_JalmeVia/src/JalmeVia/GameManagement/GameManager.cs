@@ -375,6 +375,9 @@ namespace JalmeVia.GameManagement
             EventManager.Instance.AddListener<Match, bool>(EGlobalEvent.OnGameEnding, OnGameEnding);
             EventManager.Instance.AddListener<DeviceInfo>(EGlobalEvent.OnDeviceDisconnected, OnDeviceDisconnected);
             DeviceManager.Instance.NotificationReceived += OnNotification;
+            DeviceManager.Instance.FirstOtaUpdateStarted += () => TD.TDAnalytics.AddEvent(TDEvents.DAY_ZERO_OTA_STARTED);
+            DeviceManager.Instance.FirstOtaUpdateCompleted += () => TD.TDAnalytics.AddEvent(TDEvents.DAY_ZERO_OTA_COMPLETED);
+            DeviceManager.Instance.FirstOtaUpdateFailed += aError => TD.TDAnalytics.AddEvent(TDEvents.DAY_ZERO_OTA_FAILED, TDEventFields.ERROR_CODE, aError.ToString());
         }
 
         /// <summary>

@@ -26,9 +26,6 @@ namespace JalmeVia.Save
             return mResults.GetRange(mResults.Count - lCount, lCount);
         }
 
-        /// <summary>
-        /// 2 brought each match's winner and scores.
-        /// </summary>
         public int CurVersion
         {
             get { return 2; }
@@ -39,14 +36,11 @@ namespace JalmeVia.Save
             var lHistory = new MatchHistorySave();
             for (int i = aBinReader.ReadInt32(); i > 0; --i)
             {
-                var lResult = new MatchResult { PlayerScore = aBinReader.ReadInt32(), PlayerTeam = (ETeam)aBinReader.ReadInt32(), IsWinner = aBinReader.ReadBoolean() };
-                if (aVersion >= 2)
+                lHistory.mResults.Add(new MatchResult
                 {
-                    lResult.WinnerTeam = (ETeam)aBinReader.ReadInt32();
-                    lResult.BlueScore = aBinReader.ReadInt32();
-                    lResult.OrangeScore = aBinReader.ReadInt32();
-                }
-                lHistory.mResults.Add(lResult);
+                    PlayerScore = aBinReader.ReadInt32(), PlayerTeam = (ETeam)aBinReader.ReadInt32(), IsWinner = aBinReader.ReadBoolean(),
+                    WinnerTeam = (ETeam)aBinReader.ReadInt32(), BlueScore = aBinReader.ReadInt32(), OrangeScore = aBinReader.ReadInt32(),
+                });
             }
             return lHistory;
         }

@@ -51,8 +51,9 @@ namespace GarraRel.Utilities
             }
             finally
             {
-                // A non-zero exit code is reported as an error even when nothing threw.
-                processResult.OnProcessCompleted(process.ExitCode, hasError || process.ExitCode != 0); // probably the best way to check for an error when running an external process.
+                // A non-zero exit code is reported as an error even when nothing threw. A process
+                // that failed has no exit code to read, and keeps the result's.
+                processResult.OnProcessCompleted(hasError ? processResult.ExitCode : process.ExitCode, hasError || process.ExitCode != 0); // probably the best way to check for an error when running an external process.
                 if(isVerbose)
                 {
                     UnityEngine.Debug.LogFormat("Process execution completed: {0} {1}\n exit code: {2}\nstd output:\n{3}\nstd error:\n{4}", process.StartInfo.FileName, process.StartInfo.Arguments, processResult.ExitCode, processResult.Output, processResult.Error);
