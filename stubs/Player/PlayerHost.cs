@@ -290,7 +290,7 @@ namespace Player
                     MatchPrefabs.FillGarageScreen(lGarage);
                 if (lPrefab is VersusScreen)
                     Prefabs.Set(lPrefab, "m_Timeout", 3f);
-                if (lPrefab is GameplayScreen || lPrefab is TrainingResultScreen || lPrefab is MultiplayerResultScreen)
+                if (lPrefab is GameplayScreen || lPrefab is TrainingResultScreen || lPrefab is MultiplayerResultScreen || lPrefab is VersusScreen)
                     UnityEngine.Object.Destroy(lPrefab.transform.Find("BtnBack").gameObject);
                 if (lPrefab is TrainingScreen)
                 {
