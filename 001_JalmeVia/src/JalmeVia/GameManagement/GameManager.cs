@@ -55,7 +55,8 @@ namespace JalmeVia.GameManagement
         private readonly byte[] mCarIcons = new byte[6];
 
         /// <summary>
-        /// The scan asked for while Bluetooth was off, with its callback: it goes on once Bluetooth is on.
+        /// The scan asked for while Bluetooth was off, with its callback: it goes on once
+        /// Bluetooth is on.
         /// </summary>
         private Action mScanWhenBluetoothEnabled;
 
