@@ -44,7 +44,7 @@ namespace Player
         {
             if (aIndex < aWords.Length && float.TryParse(aWords[aIndex], NumberStyles.Float, CultureInfo.InvariantCulture, out float lNumber))
                 return lNumber;
-            throw new FormatException("can't read \"" + string.Join(" ", aWords) + "\": a number is needed after " + aWords[aIndex - 1]);
+            throw new FormatException("can't read \"" + string.Join(" ", aWords) + "\": a number is needed after " + string.Join(" ", aWords.Take(aIndex)));
         }
 
         static string Run(string aLine)
