@@ -47,6 +47,13 @@ public class DeviceTests : IDisposable
         Assert.Equal("1.0.0", DeviceManager.Instance.ConnectedDevice.Version);
         Assert.Equal("T", System.Text.Encoding.ASCII.GetString(BluetoothBridge.Cars[1].Received[0]));
         Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Popup_CarConnectSelection));
+
+        var lValidator = DeviceManager.Instance.GetComponent<JalmeVia.GameManagement.Versionning.FirmwareVersionValidator>();
+        Prefabs.Set(lValidator, "m_TargetVersion", "9.0.0");
+        BluetoothBridge.Cars[1].FirmwareVersion = "10.0.0";
+        lValidator.RequestVersion();
+        PlayerHost.Run(0.5f);
+        Assert.False(lValidator.CheckVersionUpdateRequired());
     }
 
     static string MainMenuButtons()
@@ -63,11 +70,15 @@ public class DeviceTests : IDisposable
         Commands.Execute("press Car2");
         PlayerHost.Run(5f);
         Assert.Equal("button BtnMultiplayer button BtnTraining", MainMenuButtons());
+        var lDisconnected = new List<string>();
+        DeviceManager.Instance.DeviceDisconnected += lDisconnected.Add;
 
+        DeviceManager.Instance.FirmwareVersionValidator.RequestVersion();
         Commands.Execute("lose Dominus02");
         Assert.Equal("button BtnMultiplayer (disabled) button BtnTraining (disabled)", MainMenuButtons());
         PlayerHost.Run(10f);
         Assert.Equal("button BtnMultiplayer button BtnTraining", MainMenuButtons());
+        Assert.Equal(new[] { "C0:02" }, lDisconnected);
 
         World.Boot(lData);
         PlayerHost.Run(6f);

@@ -48,6 +48,21 @@ public class EventManagerTests : IDisposable
         Assert.Equal(5, lCount);
     }
 
+    static void Throws(int a, int b) { throw new InvalidOperationException(); }
+
+    [Fact]
+    public void AListenerThatThrowsIsLoggedAndTheEventGoesOn()
+    {
+        int lCalls = 0;
+        EventManager.Instance.AddListener<int, int>(EGlobalEvent.OnGameReset, Throws);
+        EventManager.Instance.AddListener<int, int>(EGlobalEvent.OnGameReset, (a, b) => lCalls++);
+
+        EventManager.Instance.Dispatch(EGlobalEvent.OnGameReset, 1, 2);
+        EventManager.Instance.Dispatch(EGlobalEvent.OnGameReset, 1, 2);
+
+        Assert.Equal(2, lCalls);
+    }
+
     [Fact]
     public void ARemovedListenerIsNoLongerCalledWhateverItsArity()
     {
@@ -62,5 +77,10 @@ public class EventManagerTests : IDisposable
         EventManager.Instance.Dispatch(EGlobalEvent.OnGameStarting);
 
         Assert.Equal(10, lCalls);
+
+        EventManager.Instance.AddListener<int, int, int, int>(EGlobalEvent.OnGameReset, (a, b, c, d) => lCalls += 100);
+        Engine.Step(0.02f);
+        EventManager.Instance.Dispatch(EGlobalEvent.OnGameReset, 1, 2, 3, 4);
+        Assert.Equal(110, lCalls);
     }
 }

@@ -54,6 +54,10 @@ public class LibraryTests
         Assert.Equal("oops\r\n", lResult.Error);
         Assert.Equal(3, lResult.ExitCode);
         Assert.True(lResult.HasError);
+
+        var lRun = System.Threading.Tasks.Task.Run(() => ProcessUtility.RunCommandLineBlockingProcess("printf %0100000d 0 1>&2; echo a; sleep 0.3; echo b"));
+        Assert.True(lRun.Wait(TimeSpan.FromSeconds(30)));
+        Assert.Equal(("a\r\nb\r\n", 100002), (lRun.Result.Output, lRun.Result.Error.Length));
     }
 
     [Fact]

@@ -71,6 +71,7 @@ public class ManagersTests : IDisposable
         Assert.Equal(3, lRegistry.transform.childCount);
         Assert.Equal("AudioLikeManager", lRegistry.transform.GetChild(1).name);
         Assert.Contains(1 / 3f, lProgress);
+        Assert.True(Managers.LoadAsync(true).IsDone);
     }
 
     [Fact]

@@ -194,6 +194,7 @@ public class MultiplayerTests : IDisposable
         Commands.Execute("press BtnTraining");
         Commands.Execute("press BtnStart");
         PlayerHost.Run(7f);
+        BluetoothBridge.Cars[1].Rssi = -30;
 
         Commands.Execute("lose Octane01");
         PlayerHost.Run(1f);
@@ -202,6 +203,7 @@ public class MultiplayerTests : IDisposable
         Assert.DoesNotContain("[Popup] Popup_RetryConnection", World.Shown());
         Assert.Contains("[Foreground] Gameplay", World.Shown());
         Assert.True(Car.Connected);
+        Assert.False(BluetoothBridge.Cars[1].Connected);
     }
 
     [Fact]

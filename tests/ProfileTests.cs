@@ -4,7 +4,11 @@ using GarraRel.Save;
 using JalmeVia;
 using JalmeVia.GameManagement.Statistics;
 using Outside.Java;
+using JalmeVia.Screens.Components;
+using JalmeVia.Screens.Utility;
 using Player;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -53,6 +57,21 @@ public class ProfileTests : IDisposable
         Commands.Execute("press BtnGarage");
         Assert.Contains("toggle TabCelebrationMoves \"CelebrationMoves\" on", World.Shown());
         Assert.Contains("toggle Toggle \"Hop\" on", World.Shown());
+    }
+
+    [Fact]
+    public void ASelectionListLoadedAgainHoldsOnlyItsNewItems()
+    {
+        var lContent = new GameObject("ViewportContent", typeof(RectTransform), typeof(ToggleGroup), typeof(VerticalLayoutGroup));
+        lContent.transform.SetParent(new GameObject("Viewport", typeof(RectTransform)).transform);
+        lContent.transform.parent.gameObject.AddComponent<ScrollRect>().viewport = (RectTransform)lContent.transform.parent;
+        var lList = new SelectionListController(Prefabs.Create<SelectionItem>("Item"), (RectTransform)lContent.transform);
+
+        lList.LoadSelectionItemGrid(new[] { 1, 2 }, (aItem, aId) => aItem.Id = aId, 2);
+        lList.LoadSelectionItemGrid(new[] { 3 }, (aItem, aId) => aItem.Id = aId, 5);
+        Engine.Step(0.02f);
+
+        Assert.Equal((1, -1), (lContent.transform.childCount, lList.SelectedId));
     }
 
     [Fact]

@@ -114,6 +114,7 @@ public class ScreenTests : IDisposable
             { ECustomPopupButton.Cancel, 0 },
             { ECustomPopupButton.Leave, 1 },
         }, "UI/POPUP/QuitMatch/Title", "UI/POPUP/QuitMatch/Desc", lResults.Add);
+        Assert.Null(ScreenManager.Instance.GetScreen<PopupGeneric>(EScreen.Popup_Generic_QuitMatch));
         PlayerHost.Run(0.2f);
         string lShown = Commands.Screens();
 
@@ -124,6 +125,13 @@ public class ScreenTests : IDisposable
         Commands.Execute("press BtnChoice1");
         Assert.Equal(new[] { 1 }, lResults);
         Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Popup_Generic_QuitMatch));
+
+        PopupHelper.PromptGenericPopup<int>(EScreen.Popup_Generic_PairNewCar, new Dictionary<ECustomPopupButton, object>
+        {
+            { ECustomPopupButton.Continue, 1 },
+        }, "UI/POPUP/PairNewCar/Title", "UI/POPUP/PairNewCar/Desc", lResults.Add);
+        PlayerHost.Run(0.2f);
+        Assert.DoesNotContain("BtnChoice2", Commands.Screens());
     }
 
     [Fact]

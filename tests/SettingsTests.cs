@@ -89,7 +89,34 @@ public class SettingsTests : IDisposable
         UnityEngine.Object.Destroy(SoundManager.Instance.GetComponentsInChildren<AudioSource>().First(a => a.isPlaying));
         PlayerHost.Run(0.2f);
         Assert.True(SoundManager.Instance.IsPlaying(EAudioType.Music));
-        Assert.NotEqual(lSecond, Commands.Execute("sounds").Split('\n')[0]);
+        string lThird = Commands.Execute("sounds").Split('\n')[0];
+        Assert.NotEqual(lSecond, lThird);
+
+        SoundManager.Instance.Pause(EAudioType.Music);
+        PlayerHost.Run(1f);
+        SoundManager.Instance.Resume(EAudioType.Music);
+        Assert.Equal(lThird, Commands.Execute("sounds").Split('\n')[0]);
+
+        MainMenuMusicManager.Instance.ToggleSequence("MusicOff", 2f);
+        MainMenuMusicManager.Instance.ToggleSequence("MusicOn", 2f);
+        PlayerHost.Run(3f);
+        Assert.True(SoundManager.Instance.IsPlaying(EAudioType.Music));
+    }
+
+    [Fact]
+    public void AFreedSubLayerSourceGoesBackToItsPoolAndGroup()
+    {
+        var lDiffuser = new GameObject("Sfx").AddComponent<SoundDiffuser>();
+        var lLayerGroup = new UnityEngine.Audio.AudioMixerGroup();
+        lDiffuser.Init("Sfx", 1, false, null, new[] { lLayerGroup });
+        var lSound = new SoundInfo { m_Clip = AudioClip.Create("horn", 1000, 1, 1000, false), m_CustomAudioBus = new UnityEngine.Audio.AudioMixerGroup() };
+
+        lDiffuser.Play(lSound);
+        lDiffuser.Play(lSound, true);
+        PlayerHost.Run(2f);
+        lDiffuser.Update();
+
+        Assert.Same(lLayerGroup, lDiffuser.Play(new SoundInfo { m_Clip = lSound.m_Clip }, true)?.outputAudioMixerGroup);
     }
 
     [Fact]

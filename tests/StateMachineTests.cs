@@ -143,7 +143,7 @@ public class FSMAutomataTests
     }
 
     [Fact]
-    public void UpdateRunsEveryStackedStateTopFirst()
+    public void UpdateRunsOnlyTheCurrentStateOnTop()
     {
         var lLog = new List<string>();
         var lAutomata = new FSMAutomata();
@@ -155,7 +155,7 @@ public class FSMAutomataTests
         Assert.True(lAutomata.PopState());
         Assert.True(lAutomata.PopState());
 
-        Assert.Equal(new[] { "top.Update", "bottom.Update", "top.Exit", "bottom.Exit" }, lLog);
+        Assert.Equal(new[] { "top.Update", "top.Exit", "bottom.Exit" }, lLog);
         Assert.False(lAutomata.PopState());
         Assert.Null(lAutomata.GetCurrentState());
     }

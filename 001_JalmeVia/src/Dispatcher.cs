@@ -28,11 +28,12 @@ public class Dispatcher : MonoSingleton<Dispatcher>
         {
             try
             {
-                // Exceptions are swallowed so that one failing action does not stop the rest.
+                // Exceptions are logged, so that one failing action does not stop the rest.
                 dequeue[i]();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                UnityEngine.Debug.LogException(e);
             }
         }
         dequeue.Clear();

@@ -156,7 +156,7 @@ public class PopupGeneric : BasePopup
         else if (aPopupConfig.mCustomButtonResultMap != null)
         {
             InitButtons(aPopupConfig.mCustomButtonResultMap);
-            // The close button, when shown, was already registered above, which is why
+            // The close button was registered when the popup woke up, which is why
             // SetButtonLayout() subtracts it from the count.
             SetButtonLayout(); // Set the layout based on number of buttons 
         }
@@ -241,10 +241,9 @@ public class PopupGeneric : BasePopup
     {
         int numberOfChoices = mButtons.Count;
 
-        // This counts one fewer only when the close button is hidden, which assumes mButtons
-        // counts the close button when it is shown; if that count is off, a popup with two custom
-        // buttons could end up with the one-choice layout.
-        if (!m_BtnClose.gameObject.activeSelf)
+        // mButtons counts the close button, registered when the popup woke up, whether it is
+        // shown or not; it is no choice.
+        if (m_BtnClose != null)
         {
             numberOfChoices--;
         }

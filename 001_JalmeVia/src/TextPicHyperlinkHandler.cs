@@ -44,7 +44,7 @@ public class TextPicHyperlinkHandler : MonoBehaviour
         string lUrl = aURL.Replace("\"", string.Empty);
         if (lUrl.StartsWith("#"))
         {
-            if (!ReferenceEquals(m_Scroller, null))
+            if (m_Scroller != null)
             {
                 string lAnchorName = lUrl.Substring(1);
                 if (mParent != null)

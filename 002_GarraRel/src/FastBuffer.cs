@@ -89,7 +89,9 @@ public class FastBuffer : IDisposable // FastBuffer is the bridging class betwee
     ~FastBuffer()
     {
         // Dispose does not suppress finalization, so the finalizer still calls it. The zero check
-        // below turns that second call into a no-op.
+        // below turns that second call into a no-op. The finalizer thread is attached to the Java
+        // VM first, as a JNI call needs.
+        AndroidJNI.AttachCurrentThread();
         Dispose();
     }
 

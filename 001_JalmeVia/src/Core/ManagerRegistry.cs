@@ -172,10 +172,10 @@ namespace Core
 
         private System.Collections.IEnumerator InstantiateManagers(bool aIsDependenciesEnabled, AsyncManagersLoadInfo aAsyncLoad)
         {
-            // Here the info object is never marked done, so callers waiting on IsDone wait
-            // forever.
+            // Nothing left to load: the info object is done at once.
             if (mNodeList.Count == 0 || mIsLoaded)
             {
+                aAsyncLoad.SetCompleted();
                 yield break;
             }
 

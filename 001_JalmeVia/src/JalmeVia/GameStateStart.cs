@@ -128,11 +128,11 @@ namespace JalmeVia
                 }
                 else
                 {
-                    EventManager.Instance.Dispatch(EGlobalEvent.OnLoadingEnded);
-                    // If loading ends early, this branch repeats each frame, dispatching
-                    // OnLoadingEnded every time, until 2 seconds have passed since entry.
+                    // If loading ends early, this branch repeats each frame until 2 seconds have
+                    // passed since entry; OnLoadingEnded goes out once, then.
                     if ((Time.realtimeSinceStartup - mInitialTime) > MINIMUM_TITLE_SCREEN_DURATION)
                     {
+                        EventManager.Instance.Dispatch(EGlobalEvent.OnLoadingEnded);
                         // The save is loaded here, before the main state reads volume, language
                         // and setup status from it.
                         SaveManager.Instance.Load();

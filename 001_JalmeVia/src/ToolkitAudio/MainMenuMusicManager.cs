@@ -37,10 +37,13 @@ namespace ToolkitAudio
         {
             SoundManager.Instance.ApplySnapshot(aSnapshotName, aTimeDelay);
 
-            // Only the exact name "MusicOn" re-enables the sequence; any other snapshot name
-            // schedules a stop.
+            // Only the exact name "MusicOn" re-enables the sequence, and calls off a stop still
+            // waiting; any other snapshot name schedules a stop.
             if(aSnapshotName == "MusicOn")
+            {
+                StopAllCoroutines();
                 mIsStarted = true;
+            }
             else
                 StartCoroutine(DelayStopMusic(aTimeDelay));
         }

@@ -39,6 +39,13 @@ namespace ToolkitAudio
         private List<AudioSource>       mPlayingAudioSource;
         private readonly HashSet<AudioClip> mPlayingMainSounds = new HashSet<AudioClip>();
         private readonly HashSet<AudioClip> mPlayingSubLayerSounds = new HashSet<AudioClip>();
+        private readonly HashSet<AudioSource> mPausedAudioSources = new HashSet<AudioSource>();
+
+        /// <summary>
+        /// Each sub-layer source with the mixer group it was made for, so it goes back to its own
+        /// pool and group whatever clip or bus it played.
+        /// </summary>
+        private readonly Dictionary<AudioSource, AudioMixerGroup> mSubLayerMixerGroups = new Dictionary<AudioSource, AudioMixerGroup>();
 
         /// <summary>
         /// One clip can be playing on several sources at once, so each clip maps to every source
@@ -94,7 +101,10 @@ namespace ToolkitAudio
             }
 
             if (aIsSubLayer)
+            {
                 mAvailableSubLayerAudioSources.Enqueue(vAudioSource);
+                mSubLayerMixerGroups[vAudioSource] = aMixerGroup;
+            }
             else
                 mAvailableAudioSource.Enqueue(vAudioSource);
         }
@@ -104,6 +114,9 @@ namespace ToolkitAudio
 
         private void FreeAudioSource(AudioSource aSource)
         {
+            // A freed source keeps no pause and no fade for the next sound it plays.
+            mPausedAudioSources.Remove(aSource);
+            mPlayingSoundSettings.RemoveAll(aSettings => aSettings.mAudioSource == aSource);
             // A destroyed source can only be removed from the clip map by searching it, since its
             // clip can no longer be read.
             if (aSource == null)
@@ -124,17 +137,16 @@ namespace ToolkitAudio
             // PlayOn are stopped and released but stay with their owner.
             if (aSource.gameObject == gameObject)
             {
-                // A clip that is also playing as a main sound is treated as main, so its source
-                // returns to the main pool.
-                if (IsPlayingOnSubLayer(vClip))
+                // Each source returns to the pool it came from, routed again to its own group,
+                // since PlayInternal may have routed it to a custom bus.
+                if (mSubLayerMixerGroups.TryGetValue(aSource, out AudioMixerGroup vSubLayerMixerGroup))
                 {
                     mPlayingSubLayerSounds.Remove(vClip);
+                    aSource.outputAudioMixerGroup = vSubLayerMixerGroup;
                     mAvailableSubLayerAudioSources.Enqueue(aSource);
                 }
                 else
                 {
-                    // Resets the output, since PlayInternal may have routed the source to a custom
-                    // bus.
                     aSource.outputAudioMixerGroup = mMixerGroup;
                     mAvailableAudioSource.Enqueue(aSource);
                 }
@@ -205,13 +217,14 @@ namespace ToolkitAudio
             for (int i = 0; i < mPlayingAudioSource.Count; i++)
             {
                 mPlayingAudioSource[i].Pause();
+                mPausedAudioSources.Add(mPlayingAudioSource[i]);
             }
         }
 
         public void Pause(SoundInfo aSoundInfo)
         {
             var vAudioSources = GetAudioSources(aSoundInfo.m_Clip);
-            vAudioSources?.ForEach(aSource => aSource.Pause());
+            vAudioSources?.ForEach(aSource => { aSource.Pause(); mPausedAudioSources.Add(aSource); });
         }
 
         public void Resume()
@@ -219,13 +232,14 @@ namespace ToolkitAudio
             for (int i = 0; i < mPlayingAudioSource.Count; i++)
             {
                 mPlayingAudioSource[i].UnPause();
+                mPausedAudioSources.Remove(mPlayingAudioSource[i]);
             }
         }
 
         public void Resume(SoundInfo aSoundInfo)
         {
             var vAudioSources = GetAudioSources(aSoundInfo.m_Clip);
-            vAudioSources?.ForEach(aSource => aSource.UnPause());
+            vAudioSources?.ForEach(aSource => { aSource.UnPause(); mPausedAudioSources.Remove(aSource); });
         }
 
         public void SetVolume(SoundInfo aSoundInfo, float aVolume, float aTime = 0f)
@@ -327,10 +341,11 @@ namespace ToolkitAudio
         /// </summary>
         public void Update()
         {
-            // Walks backwards because freeing a source removes it from this list.
+            // Walks backwards because freeing a source removes it from this list. A paused source
+            // is kept for its resume.
             for (int i = mPlayingAudioSource.Count - 1; i >= 0; i--)
             {
-                if (mPlayingAudioSource[i] == null || !mPlayingAudioSource[i].isPlaying)
+                if (mPlayingAudioSource[i] == null || (!mPlayingAudioSource[i].isPlaying && !mPausedAudioSources.Contains(mPlayingAudioSource[i])))
                 {
                     FreeAudioSource(mPlayingAudioSource[i]);
                 }

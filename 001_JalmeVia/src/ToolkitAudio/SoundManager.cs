@@ -167,6 +167,8 @@ namespace ToolkitAudio
 
         public void ApplySnapshot(AudioMixerSnapshot aSnapshot, float aDelay = -1f)
         {
+            // A negative delay means the delay set on the snapshot's entry, found by its name, or none.
+            if (aDelay < 0f) { aDelay = m_SnapshotDict.TryGetValue(aSnapshot.name, out SSnapshot vSnapshot) ? vSnapshot.m_Delay : 0f; }
             aSnapshot.TransitionTo(aDelay);
         }
         #endregion 

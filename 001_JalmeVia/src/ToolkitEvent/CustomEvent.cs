@@ -68,9 +68,8 @@ namespace ToolkitEvent
 
             public override string GetTargetName()
             {
-                // Target is null for static methods, so this throws for them. Listener1 has the
-                // only guarded version.
-                return mCallback.Target.ToString() + " => " + mCallback.Method.ToString();
+                // Target is null for static methods, which read as Unknown.
+                return (mCallback.Target ?? "Unknown").ToString() + " => " + mCallback.Method.ToString();
             }
         }
 
@@ -124,7 +123,7 @@ namespace ToolkitEvent
 
             public override string GetTargetName()
             {
-                return mCallback.Target.ToString() + " => " + mCallback.Method.ToString();
+                return (mCallback.Target ?? "Unknown").ToString() + " => " + mCallback.Method.ToString();
             }
         }
 
@@ -148,7 +147,7 @@ namespace ToolkitEvent
 
             public override string GetTargetName()
             {
-                return mCallback.Target.ToString() + " => " + mCallback.Method.ToString();
+                return (mCallback.Target ?? "Unknown").ToString() + " => " + mCallback.Method.ToString();
             }
         }
 
@@ -172,7 +171,7 @@ namespace ToolkitEvent
 
             public override string GetTargetName()
             {
-                return mCallback.Target.ToString() + " => " + mCallback.Method.ToString();
+                return (mCallback.Target ?? "Unknown").ToString() + " => " + mCallback.Method.ToString();
             }
         }
 
@@ -303,9 +302,9 @@ namespace ToolkitEvent
                 if (item != null)
                 {
                     // Delegate equality compares target and method, so an equal delegate built
-                    // from the same method still matches. Only the first match is marked, so a
-                    // callback added twice needs two removals.
-                    if (item.mCallback == aFunction)
+                    // from the same method still matches. Only the first match not yet marked is
+                    // marked, so a callback added twice needs two removals.
+                    if (item.mCallback == aFunction && !mDeletedListener.Contains(item))
                     {
                         mDeletedListener.Add(item);
                         break;
@@ -338,7 +337,7 @@ namespace ToolkitEvent
                 Listener1<T1> item = mListeners[i] as Listener1<T1>;
                 if (item != null)
                 {
-                    if (item.mCallback == aFunction)
+                    if (item.mCallback == aFunction && !mDeletedListener.Contains(item))
                     {
                         mDeletedListener.Add(item);
                         break;
@@ -369,7 +368,7 @@ namespace ToolkitEvent
                 Listener2<T1, T2> item = mListeners[i] as Listener2<T1, T2>;
                 if (item != null)
                 {
-                    if (item.mCallback == aFunction)
+                    if (item.mCallback == aFunction && !mDeletedListener.Contains(item))
                     {
                         mDeletedListener.Add(item);
                         break;
@@ -400,7 +399,7 @@ namespace ToolkitEvent
                 Listener3<T1, T2, T3> item = mListeners[i] as Listener3<T1, T2, T3>;
                 if (item != null)
                 {
-                    if (item.mCallback == aFunction)
+                    if (item.mCallback == aFunction && !mDeletedListener.Contains(item))
                     {
                         mDeletedListener.Add(item);
                         break;
@@ -432,7 +431,7 @@ namespace ToolkitEvent
                 Listener4<T1, T2, T3, T4> item = mListeners[i] as Listener4<T1, T2, T3, T4>;
                 if (item != null)
                 {
-                    if (item.mCallback == aFunction)
+                    if (item.mCallback == aFunction && !mDeletedListener.Contains(item))
                     {
                         mDeletedListener.Add(item);
                         break;

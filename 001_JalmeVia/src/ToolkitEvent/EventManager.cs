@@ -245,14 +245,16 @@ namespace ToolkitEvent
                     }
                 }
                 // Deleting runs after all flushing. An event that gains a listener again in this
-                // frame is still removed if it was marked, and its new listener is dropped with
-                // it.
+                // frame is kept with its new listener.
                 for (int i = 0; i < mEventToDelete.Count; i++)
                 {
                     if (mEvents.ContainsKey(mEventToDelete[i]))
                     {
                         mEvents[mEventToDelete[i]].CleanListener();
-                        mEvents.Remove(mEventToDelete[i]);
+                        if (mEvents[mEventToDelete[i]].Count <= 0)
+                        {
+                            mEvents.Remove(mEventToDelete[i]);
+                        }
                     }
                 }
                 mEventToDelete.Clear();

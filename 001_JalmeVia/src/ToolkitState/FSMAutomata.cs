@@ -80,13 +80,8 @@ namespace ToolkitState
         {
             if (mStack.Count > 0)
             {
-                // A copy of the stack, so states pushed or popped inside UpdateState do not break
-                // the loop. The order is top to bottom.
-                IFSMState[] States = mStack.ToArray();
-                foreach (IFSMState State in States)
-                {
-                    State.UpdateState();
-                }
+                // Only the current state, the top one, updates; the states under it wait.
+                mStack.Peek().UpdateState();
             }
         }
 

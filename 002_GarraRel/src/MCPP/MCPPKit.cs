@@ -14,9 +14,11 @@ namespace MCPP
         public static MCPPKit Shared {
             get {
                 // Unity's overloaded bool also treats a destroyed component as missing. In that
-                // case a new object is created and the Android bridge is configured again.
+                // case a new object is created and the Android bridge is configured again. The
+                // object outlives scene loads, so a reply from the Java thread finds it there.
                 if(!shared) {
                     var go = new GameObject("Shared MCPPKit Object");
+                    DontDestroyOnLoad(go);
                     shared = go.AddComponent<MCPPKit>();
                     AndroidPlugin.Config();
                 }

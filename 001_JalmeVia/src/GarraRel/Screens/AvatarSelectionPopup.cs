@@ -94,7 +94,7 @@ namespace GarraRel.Screens
             SAvatarIconConfig[] avatarIconConfigs = m_IconsConfiguration.GetAvatarIcons();
             // A random avatar is picked as the starting selection. This needs at least one avatar
             // icon to be configured.
-            int startId = avatarIconConfigs[UnityEngine.Random.Range(0, avatarIconConfigs.Length - 1)].m_Id;
+            int startId = avatarIconConfigs[UnityEngine.Random.Range(0, avatarIconConfigs.Length)].m_Id;
             mSelectionListController.LoadSelectionItemGrid(avatarIconConfigs, (SelectionItem aItem ,SAvatarIconConfig aConfig) => {
                 aItem.Id = aConfig.m_Id;
                 aItem.Name = aConfig.m_Name;

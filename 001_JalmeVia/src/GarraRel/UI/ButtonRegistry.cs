@@ -44,17 +44,18 @@ namespace GarraRel.UI
             if (mButtonList.Remove(aButton))
             {
                 TKey lButtonId = default(TKey);
+                bool lFound = false;
                 foreach (var lKvp in mButtonMap)
                 {
                     if (lKvp.Value == aButton)
                     {
                         lButtonId = lKvp.Key;
+                        lFound = true;
                         break;
                     }
                 }
 
-                // A button whose id equals default(TKey) is never removed from the map here.
-                if (!Equals(lButtonId, default(TKey)))
+                if (lFound)
                 {
                     mButtonMap.Remove(lButtonId);
                 }

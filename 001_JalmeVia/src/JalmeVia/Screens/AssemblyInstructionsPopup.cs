@@ -270,7 +270,7 @@ namespace JalmeVia.Screens
             m_BtnNext.interactable = false;
             m_BtnPrevious.interactable = false;
             m_BtnReplay.interactable = false;
-            string videoName = DEFAULT_INSTRUCTIONS_VIDEO;
+            string videoName = m_VideoName;
             // If the clip is already loaded, the load is skipped and the popup goes straight to
             // step 0.
             if (m_VideoPlayer.clip != null)

@@ -404,13 +404,9 @@ namespace JalmeVia.Screens {
             }
 
             if (Application.isPlaying) {
-                // The panel is shown before the car controls are looked up. This assumes a
-                // connected device and a car-controls entry for its model, and neither is checked
-                // here. GetUpdatedControlConfigurations does handle a missing entry.
-                SOCarControls lControls = aLayout.GetCarControls(MonoSingleton<DeviceManager>.Instance.ConnectedDevice.GetCarModel());
-                SOCarControls.SControlInputScheme lControlScheme = lControls.GetControlScheme(mCurrentControlSpeed);
-                SInputControlConfiguration[] lControlConfig = lControlScheme.m_ControlConfigurations;
-                mCurrentControlSpeedScale = lControlScheme.m_OverallPowerScale;
+                // The panel is shown before the car controls are looked up. Without a connected
+                // device, or an entry for its model, the controls are empty.
+                SInputControlConfiguration[] lControlConfig = GetUpdatedControlConfigurations(ref aLayout);
 
                 m_SpeedScaler.Value = mCurrentControlSpeed;
 

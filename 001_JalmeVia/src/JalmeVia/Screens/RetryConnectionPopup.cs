@@ -10,7 +10,7 @@ using Utility.Unity;
 namespace JalmeVia.Screens
 {
     /// <summary>
-    /// Counts down while waiting for a device to reconnect; any device connecting rejoins the
+    /// Counts down while waiting for the lost device to reconnect; a device connecting rejoins the
     /// match.
     /// </summary>
     public class RetryConnectionPopup : BasePopup
@@ -42,7 +42,7 @@ namespace JalmeVia.Screens
             mRemainingTime = CONNECTION_TIMEOUT;
             m_TxtCountdown.text = mRemainingTime.ToString("0");
 
-            // This listener is never removed in this class.
+            // Removed once the popup closes.
             MonoSingleton<EventManager>.Instance.AddListener<DeviceInfo>(EGlobalEvent.OnDeviceConnected, OnDeviceConnected);
         }
 
@@ -68,9 +68,13 @@ namespace JalmeVia.Screens
             if (aParameter is SPopupConfig)
             {
                 SPopupConfig popupConfig = (SPopupConfig)aParameter;
-                // Auto-connect to the first device found is turned on only when the config is
-                // passed.
-                MonoSingleton<DeviceManager>.Instance.AutoConnectionMode = EAutoConnectionMode.ConnectToFirst;
+                // Auto-connect to the lost device is turned on only when the config is passed;
+                // without its address, the car picked last is the one connected to.
+                MonoSingleton<DeviceManager>.Instance.AutoConnectionMode = EAutoConnectionMode.ConnectToAddress;
+                if (popupConfig.AddressToReconnect != null)
+                {
+                    MonoSingleton<DeviceManager>.Instance.AutoConnectAddress = popupConfig.AddressToReconnect;
+                }
             }
 
             InitButtons(new SPopupButton
@@ -92,6 +96,7 @@ namespace JalmeVia.Screens
             // reconnected.
             MonoSingleton<DeviceManager>.Instance.AutoConnectionMode = EAutoConnectionMode.None;
             MonoSingleton<DeviceManager>.Instance.AutoConnectAddress = null;
+            MonoSingleton<EventManager>.Instance.RemoveListener<DeviceInfo>(EGlobalEvent.OnDeviceConnected, OnDeviceConnected);
 
             // The cast assumes every result is an ECustomPopupButton.
             if ((ECustomPopupButton)aResult == ECustomPopupButton.Leave)

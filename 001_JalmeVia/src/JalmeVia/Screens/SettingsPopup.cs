@@ -330,17 +330,17 @@ namespace JalmeVia.Screens
 
 		private void OnBtnClickEula()
 		{
-			MonoSingleton<ScreenManager>.Instance.ShowWithParameter(EScreen.Popup_Information, m_EulaAndroid, EScreenHistory.None);
+			MonoSingleton<ScreenManager>.Instance.ShowWithParameter(EScreen.Popup_Information, Application.platform == RuntimePlatform.IPhonePlayer ? m_EulaIOS : m_EulaAndroid, EScreenHistory.None);
 		}
 
 		private void OnBtnClickFAQ()
 		{
-			MonoSingleton<ScreenManager>.Instance.ShowWithParameter(EScreen.Popup_Information, m_FaqAndroid, EScreenHistory.None);
+			MonoSingleton<ScreenManager>.Instance.ShowWithParameter(EScreen.Popup_Information, Application.platform == RuntimePlatform.IPhonePlayer ? m_FaqIOS : m_FaqAndroid, EScreenHistory.None);
 		}
 
 		private void OnBtnClickPrivacyPolicy()
 		{
-			MonoSingleton<ScreenManager>.Instance.ShowWithParameter(EScreen.Popup_Information, m_PrivacyPolicyAndroid, EScreenHistory.None);
+			MonoSingleton<ScreenManager>.Instance.ShowWithParameter(EScreen.Popup_Information, Application.platform == RuntimePlatform.IPhonePlayer ? m_PrivacyPolicyIOS : m_PrivacyPolicyAndroid, EScreenHistory.None);
 		}
 
 		private void OnBtnClickAssemblyInstructions()

@@ -51,6 +51,11 @@ namespace ToolkitUI.ScreenManagement
                 {
                     BaseScreen candidateCurrent = this.mParent.GetChild(this.mCurrentIndex--).GetComponent<BaseScreen>();
                     this.mCurrent = candidateCurrent != null && !((IBaseScreen)candidateCurrent).IsDestroyed ? candidateCurrent : null;
+                    // A child that is no screen, or a destroyed one, is passed over.
+                    if (this.mCurrent == null)
+                    {
+                        return this.MoveNext();
+                    }
                 }
                 else
                 {
@@ -87,6 +92,7 @@ namespace ToolkitUI.ScreenManagement
         {
             this.transform.SetParent(aRootLayer.transform);
             this.mLayerData = aLayerData;
+            this.mTopToBottomScreenCollection = new TopToBottomScreenCollection(this.transform);
         }
 
         public void Init(EScreenLayers aLayerId, GameObject aRootLayer, ScreenLayerData aLayerData)

@@ -335,7 +335,8 @@ namespace ToolkitUI.ScreenManagement
 
         public T GetScreen<T>(EScreen aScreenId) where T : BaseScreen
         {
-            if (this.HaveScreen(aScreenId))
+            // A screen still being created is not in the list yet.
+            if (this.HaveScreen(aScreenId) && this.mScreenList.ContainsKey(aScreenId))
             {
                 return this.mScreenList[aScreenId] as T;
             }
@@ -477,6 +478,8 @@ namespace ToolkitUI.ScreenManagement
             if (this.mScreenList.ContainsKey(aScreenId))
             {
                 //ScreenManager tarafından otomatik kapatılacaksa buraya düşecek.
+                ((IBaseScreen)this.mScreenList[aScreenId]).SetDestroyed();
+                UnityEngine.Object.Destroy(this.mScreenList[aScreenId].gameObject);
             }
 
             this.mScreenList[aScreenId] = screen;

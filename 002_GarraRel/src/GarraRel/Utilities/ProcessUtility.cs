@@ -111,18 +111,23 @@ namespace GarraRel.Utilities
         {
             process.Start();
 
-			// Standard output is drained before standard error, and only then does the call wait
-			// for exit. Each line gets "\r\n" appended.
-			while (process.StandardOutput.Peek() > -1)
+			// Standard error is read on its own while standard output is read to its end, so a
+			// child that fills either pipe is not blocked, and output that comes slowly is all
+			// read; then the call waits for exit. Each line gets "\r\n" appended.
+			System.Threading.Tasks.Task errorReading = System.Threading.Tasks.Task.Run(() =>
+			{
+				while (!process.StandardError.EndOfStream)
+				{
+					processResult.AddErrorString(process.StandardError.ReadLine() + "\r\n");
+				}
+			});
+
+			while (!process.StandardOutput.EndOfStream)
 			{
                 processResult.AddOutputString(process.StandardOutput.ReadLine() + "\r\n");
 			}
-				
-			while (process.StandardError.Peek() > -1)
-			{
-                processResult.AddErrorString(process.StandardError.ReadLine() + "\r\n");
-			}
 
+			errorReading.Wait();
 			process.WaitForExit();
         }
         # endregion

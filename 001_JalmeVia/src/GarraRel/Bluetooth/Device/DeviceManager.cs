@@ -172,6 +172,8 @@ namespace GarraRel.Bluetooth.Device
 
 		private string mConnectedDeviceAddress;
 
+		private string mDisconnectedDeviceAddress;
+
 		private DeviceInfo mConnectedDevice;
 
 		private float mLastDevicesCheckTime;
@@ -449,6 +451,7 @@ namespace GarraRel.Bluetooth.Device
 				mBLE.DiscoveryEnded -= OnDeviceDiscoveryEnded;
 				mBLE.AdapterOn -= OnBluetoothAdapterOn;
 				mBLE.AdapterOff -= OnBluetoothAdapterOff;
+				mBLE.EncryptDecryptFailed -= OnEncryptDecryptFailed;
 				mBLE = null;
 			}
 			lock (mDevicesLock)
@@ -792,6 +795,7 @@ namespace GarraRel.Bluetooth.Device
 			}
 			else if (mRequestingNextReleaseInfo && IsVersionCheckStateTimeTooLong)
 			{
+				mSkipNextReleaseUpdate = true;
 				mStateMachine.ChangeState(EState.ConnectedAndReady);
 			}
 		}
@@ -888,9 +892,11 @@ namespace GarraRel.Bluetooth.Device
 			if (www.isNetworkError || www.isHttpError)
 			{
 				mOtaUpgradeStatus = EOtaUpgradeStatus.Failed;
+				www.Dispose();
 				yield break;
 			}
 			byte[] data = www.downloadHandler.data;
+			www.Dispose();
 			BLE.UploadOTAPackageBytes(mConnectedDeviceAddress, data, signingKey, signature);
 		}
 
@@ -1030,7 +1036,7 @@ namespace GarraRel.Bluetooth.Device
 			{
 				try
 				{
-					this.DeviceDisconnected(mConnectedDeviceAddress);
+					this.DeviceDisconnected(mDisconnectedDeviceAddress);
 				}
 				catch (Exception)
 				{
@@ -1361,6 +1367,7 @@ namespace GarraRel.Bluetooth.Device
 			{
 				aAddress = mConnectedDeviceAddress;
 			}
+			mDisconnectedDeviceAddress = aAddress;
 			// With an address, the manager waits in Disconnecting for the native disconnect.
 			// Without one, it goes straight to Disconnected. The BluetoothDisabled state is never
 			// overwritten here.
@@ -1463,6 +1470,7 @@ namespace GarraRel.Bluetooth.Device
 		{
 			if (IsConnectedToDevice)
 			{
+				mDisconnectedDeviceAddress = aAddress;
 				mConnectedDevice.IsConnected = false;
 				MonoSingleton<EventManager>.Instance.DispatchAsync(EGlobalEvent.OnDeviceDisconnected, mConnectedDevice);
 				ReleaseConnectedDevice();
@@ -1485,6 +1493,11 @@ namespace GarraRel.Bluetooth.Device
 				mConnectedDevice.RssiChanged -= OnConnectedRssiChanged;
 				mConnectedDevice.Dispose();
 				mConnectedDevice = null;
+			}
+			// A version request still waiting for this device's reply ends with it.
+			if (FirmwareVersionValidator != null)
+			{
+				FirmwareVersionValidator.Dispose();
 			}
 			mConnectedDeviceAddress = null;
 			mConnectingDeviceAddress = null;

@@ -292,7 +292,7 @@ namespace GarraRel.Utility.Extensions
 		{
 			if (aList == null || aList.Count == 0)
 				return string.Empty;
-			var literalString = aList[0].ToString();
+			var literalString = string.Empty + aList[0];
 			for (int i = 1; i < aList.Count; ++i)
 			{
 				literalString += ", " + aList[i];

@@ -109,6 +109,10 @@ namespace JalmeVia.Bluetooth.Debugging
             {
                 mRobot.CommandBytesSent -= OnRobotCommandBytesSent;
             }
+            if (MonoSingleton<DeviceManager>.IsInstantiated)
+            {
+                MonoSingleton<DeviceManager>.Instance.NotificationReceived -= OnDeviceNotificationReceived;
+            }
         }
 
         private void OnGUI()

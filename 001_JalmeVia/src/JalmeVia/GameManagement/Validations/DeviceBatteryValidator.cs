@@ -27,7 +27,8 @@ namespace JalmeVia.GameManagement.Validations
 
         public void RequestBatteryLevel()
         {
-            // Each call adds another subscription; Dispose removes only one.
+            // One subscription whatever the number of calls, so Dispose removes it.
+            DeviceManager.Instance.NotificationReceived -= OnNotificationReceived;
             DeviceManager.Instance.NotificationReceived += OnNotificationReceived;
         }
 

@@ -35,8 +35,7 @@ namespace JalmeVia.GameManagement.Versionning
 
         public void RequestVersion()
         {
-            // Only one request at a time; a lost reply leaves this flag set and blocks further
-            // requests.
+            // Only one request at a time; Dispose ends a request whose reply was lost.
             if (mRequesting)
             {
                 return;
@@ -50,12 +49,14 @@ namespace JalmeVia.GameManagement.Versionning
             mVersion = null;
 
             // Subscribes before sending so a quick reply is not missed.
+            DeviceManager.Instance.NotificationReceived -= OnNotificationReceived;
             DeviceManager.Instance.NotificationReceived += OnNotificationReceived;
             DeviceManager.Instance.ConnectedDevice.Robot.SendCommand(new GetFirmwareCommand());
         }
 
         public void Dispose()
         {
+            mRequesting = false;
             if (DeviceManager.IsInstantiated)
             {
                 DeviceManager.Instance.NotificationReceived -= OnNotificationReceived;
@@ -64,9 +65,9 @@ namespace JalmeVia.GameManagement.Versionning
 
         public bool CheckVersionUpdateRequired()
         {
-            // Ordinal comparison of version strings: "10.0" sorts before "9.0". A null version
-            // sorts first, so update is required.
-            return string.CompareOrdinal(mVersion, m_TargetVersion) < 0;
+            // Versions compare by their numbers: "10.0" is above "9.0". A null or unreadable
+            // version requires an update.
+            return !System.Version.TryParse(mVersion, out System.Version lVersion) || lVersion < new System.Version(m_TargetVersion);
         }
 
         private void OnNotificationReceived(byte[] aBytes)

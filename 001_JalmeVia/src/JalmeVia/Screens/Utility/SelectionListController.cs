@@ -36,8 +36,10 @@ namespace JalmeVia.Screens.Utility {
 		public bool IsLoaded { get { return this.mIsLoaded; } }
 
 		public void LoadSelectionItemGrid<T>(IList<T> aItemsData, Action<SelectionItem,T> aItemSetter, int aSelectedId) {
-			// Only the list is cleared. Item objects from a previous load stay under the content.
+			// The items and the selection of a previous load go before the new ones come.
+			this.mItems.ForEach(aItem => GameObject.Destroy(aItem.gameObject));
 			this.mItems.Clear();
+			this.mSelectedItem = null;
 
 			var toggleGroup = this.mViewportContent.GetComponent<ToggleGroup>();
 			for (int i = 0; i < aItemsData.Count; i++) {

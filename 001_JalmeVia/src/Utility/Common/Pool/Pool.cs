@@ -91,9 +91,9 @@ namespace Utility.Common.Pool
 		{
 			while (mPoolQueue.Count > 0) {
 				var poolableObj = mPoolQueue.Dequeue();
-				// Entries whose GameObject is already destroyed are skipped without the release
-				// hook.
-				if (poolableObj.gameObject != null) {
+				// Entries already destroyed (with their GameObject) are skipped without the
+				// release hook.
+				if (poolableObj != null) {
 					poolableObj.OnReleasePool();
 					// Destruction is deferred to the end of the frame.
 					Object.Destroy(poolableObj.gameObject);

@@ -18,9 +18,9 @@ namespace GarraRel.Utility.Common.Collections
 		
 		public void Enqueue(T aObj)
 		{
-			mQ.Enqueue(aObj);
 			lock (mLockObject) {
-				while (mQ.Count > mSize && mQ.Dequeue() != null) {}
+				mQ.Enqueue(aObj);
+				while (mQ.Count > mSize) { mQ.Dequeue(); }
 			}
 		}
 	}

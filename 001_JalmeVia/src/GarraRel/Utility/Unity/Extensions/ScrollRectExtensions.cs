@@ -32,8 +32,8 @@ namespace GarraRel.Utility.Unity.Extensions
             }
             if (aScrollRect.vertical)
             {
-                // Subtracts the layout group's total vertical padding, which is top plus bottom.
-                lResult.y = -(lViewportPos.y + lTargetPos.y - lPadding.vertical);
+                // Subtracts the layout group's top padding, above the first item.
+                lResult.y = -(lViewportPos.y + lTargetPos.y - lPadding.top);
             }
 
             return lResult;
