@@ -37,8 +37,6 @@ namespace ToolkitAudio
         private Queue<AudioSource>      mAvailableAudioSource;
         private Queue<AudioSource>      mAvailableSubLayerAudioSources;
         private List<AudioSource>       mPlayingAudioSource;
-        private readonly HashSet<AudioClip> mPlayingMainSounds = new HashSet<AudioClip>();
-        private readonly HashSet<AudioClip> mPlayingSubLayerSounds = new HashSet<AudioClip>();
         private readonly HashSet<AudioSource> mPausedAudioSources = new HashSet<AudioSource>();
 
         /// <summary>
@@ -141,7 +139,6 @@ namespace ToolkitAudio
                 // since PlayInternal may have routed it to a custom bus.
                 if (mSubLayerMixerGroups.TryGetValue(aSource, out AudioMixerGroup vSubLayerMixerGroup))
                 {
-                    mPlayingSubLayerSounds.Remove(vClip);
                     aSource.outputAudioMixerGroup = vSubLayerMixerGroup;
                     mAvailableSubLayerAudioSources.Enqueue(aSource);
                 }
@@ -164,7 +161,6 @@ namespace ToolkitAudio
         public AudioSource Play(SoundInfo aSoundInfo, bool aIsSubLayer = false)
         {
             Queue<AudioSource> vAvailableAudioSource = aIsSubLayer ? mAvailableSubLayerAudioSources : mAvailableAudioSource;
-            HashSet<AudioClip> vPlayingSoundList = aIsSubLayer ? mPlayingSubLayerSounds : mPlayingMainSounds;
 
             if(!aIsSubLayer && vAvailableAudioSource.Count == 0)
             {
@@ -178,7 +174,6 @@ namespace ToolkitAudio
             {
                 AudioSource vSource = vAvailableAudioSource.Dequeue();
                 PlayInternal(aSoundInfo, vSource);
-                vPlayingSoundList.Add(aSoundInfo.m_Clip);
 
                 return vSource;
             }
@@ -192,7 +187,6 @@ namespace ToolkitAudio
         public void PlayOn(SoundInfo aSoundInfo, AudioSource aAudioSource, bool aIs3D)
         {
             PlayInternal(aSoundInfo, aAudioSource);
-            mPlayingMainSounds.Add(aSoundInfo.m_Clip);
             aAudioSource.spatialBlend = aIs3D ? 1.0f : 0.0f;
         }
 
@@ -368,12 +362,6 @@ namespace ToolkitAudio
         #endregion
 
         #region UTILS FUNCTIONS
-
-        private bool IsPlayingOnSubLayer(AudioClip aClip)
-        {
-            // A clip counts as sub-layer only if it is not also playing as a main sound.
-            return !mPlayingMainSounds.Contains(aClip) && mPlayingSubLayerSounds.Contains(aClip);
-        }
 
         private void RegisterClip(AudioClip aClip, AudioSource aAudioSource)
         {
