@@ -22,7 +22,7 @@ namespace GarraRel.Utilities
         }
         #endregion
 
-        # region Untity Process Run Methods
+        # region Unity Process Run Methods
 
         /// <summary>
         /// Runs a blocking process and returns the output.
@@ -81,9 +81,9 @@ namespace GarraRel.Utilities
         /// <returns>Information about the process result.</returns>
         /// <param name="fileName">Command line tool file name (including path).</param>
         /// <param name="arguments">Arguments to call the command line tool with.</param>
-        public static ProcessResult RunBlockingProcess(string fileName, string arguments, string workingDorectoryPath = null, bool isVerbose = false)
+        public static ProcessResult RunBlockingProcess(string fileName, string arguments, string workingDirectoryPath = null, bool isVerbose = false)
         {
-            Process process = CreateProcess(fileName, arguments, workingDorectoryPath);
+            Process process = CreateProcess(fileName, arguments, workingDirectoryPath);
             return RunBlockingProcess(process, isVerbose);
         }
 
