@@ -10,7 +10,7 @@ namespace Core
         private readonly Type[] mDependency;
         #endregion
 
-        #region Public Contructor
+        #region Public Constructor
         /// <summary>
         /// With no arguments, params gives an empty array, not null.
         /// </summary>

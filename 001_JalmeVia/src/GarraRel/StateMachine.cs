@@ -144,10 +144,10 @@ namespace GarraRel
                 if (aFlushCommand)
                     m_CommandQueue.Clear();
 
-                CommandStruct mCommandStruct = new CommandStruct();
-                mCommandStruct.StateCommand = EStateCommand.ChangeState;
-                mCommandStruct.StateId = lStateInt;
-                m_CommandQueue.Push(mCommandStruct);
+                CommandStruct lCommandStruct = new CommandStruct();
+                lCommandStruct.StateCommand = EStateCommand.ChangeState;
+                lCommandStruct.StateId = lStateInt;
+                m_CommandQueue.Push(lCommandStruct);
             }
         }
 
@@ -162,10 +162,10 @@ namespace GarraRel
             {
                 m_CommandQueue.Clear();
 
-                CommandStruct mCommandStruct = new CommandStruct();
-                mCommandStruct.StateCommand = EStateCommand.Override;
-                mCommandStruct.StateId = lStateInt;
-                m_CommandQueue.Push(mCommandStruct);
+                CommandStruct lCommandStruct = new CommandStruct();
+                lCommandStruct.StateCommand = EStateCommand.Override;
+                lCommandStruct.StateId = lStateInt;
+                m_CommandQueue.Push(lCommandStruct);
             }
         }
 
@@ -177,10 +177,10 @@ namespace GarraRel
                 if (aFlushCommand)
                     m_CommandQueue.Clear();
 
-                CommandStruct mCommandStruct = new CommandStruct();
-                mCommandStruct.StateCommand = EStateCommand.PushState;
-                mCommandStruct.StateId = lStateInt;
-                m_CommandQueue.Push(mCommandStruct);
+                CommandStruct lCommandStruct = new CommandStruct();
+                lCommandStruct.StateCommand = EStateCommand.PushState;
+                lCommandStruct.StateId = lStateInt;
+                m_CommandQueue.Push(lCommandStruct);
             }
         }
 
@@ -189,10 +189,10 @@ namespace GarraRel
             if (aFlushCommand)
                 m_CommandQueue.Clear();
 
-            CommandStruct mCommandStruct = new CommandStruct();
-            mCommandStruct.StateCommand = EStateCommand.PopState;
-            mCommandStruct.StateId = 0;
-            m_CommandQueue.Push(mCommandStruct);
+            CommandStruct lCommandStruct = new CommandStruct();
+            lCommandStruct.StateCommand = EStateCommand.PopState;
+            lCommandStruct.StateId = 0;
+            m_CommandQueue.Push(lCommandStruct);
         }
 
         /// <summary>
@@ -204,12 +204,12 @@ namespace GarraRel
             if (aFlushCommand)
                 m_CommandQueue.Clear();
 
-            CommandStruct mCommandStruct = new CommandStruct();
-            mCommandStruct.StateCommand = EStateCommand.PopState;
-            mCommandStruct.StateId = 0;
+            CommandStruct lCommandStruct = new CommandStruct();
+            lCommandStruct.StateCommand = EStateCommand.PopState;
+            lCommandStruct.StateId = 0;
             for (int i = 0; i < aCount; i++)
             {
-                m_CommandQueue.Push(mCommandStruct);
+                m_CommandQueue.Push(lCommandStruct);
             }
         }
 
@@ -218,10 +218,10 @@ namespace GarraRel
             if (aFlushCommand)
                 m_CommandQueue.Clear();
 
-            CommandStruct mCommandStruct = new CommandStruct();
-            mCommandStruct.StateCommand = EStateCommand.PopAllState;
-            mCommandStruct.StateId = 0;
-            m_CommandQueue.Push(mCommandStruct);
+            CommandStruct lCommandStruct = new CommandStruct();
+            lCommandStruct.StateCommand = EStateCommand.PopAllState;
+            lCommandStruct.StateId = 0;
+            m_CommandQueue.Push(lCommandStruct);
         }
 
         #endregion
@@ -392,10 +392,7 @@ namespace GarraRel
         {
             if (mCurrentStates.Count > 0)
             {
-                var state_id = mCurrentStates[mCurrentStates.Count - 1];
-                var state = m_StateMap[state_id];
-
-                state.Invoke((int)(aAction));
+                m_StateMap[mCurrentStates[mCurrentStates.Count - 1]].Invoke((int)aAction);
             }
         }
 

@@ -293,11 +293,11 @@ namespace JalmeVia.Screens
 							// ends up as a minutes-only label such as "5 min".
 							if (seconds != 0)
 							{
-								return string.Format(ScriptLocalization.Get("CONTENT/LOBBY/Options/TimeFormatMin"), minutes) + " " +
-									   string.Format(ScriptLocalization.Get("CONTENT/LOBBY/Options/TimeFormatSec"), seconds);
+								return string.Format(ScriptLocalization.Get(Constants.TIME_LIMIT_MIN_FORMAT_LOCID), minutes) + " " +
+									   string.Format(ScriptLocalization.Get(Constants.TIME_LIMIT_SEC_FORMAT_LOCID), seconds);
 							}
 
-							return string.Format(ScriptLocalization.Get("CONTENT/LOBBY/Options/TimeFormatMin"), minutes);
+							return string.Format(ScriptLocalization.Get(Constants.TIME_LIMIT_MIN_FORMAT_LOCID), minutes);
 						});
 					}
 
@@ -312,7 +312,7 @@ namespace JalmeVia.Screens
 					{
 						GoalsNumbers = new int[10];
 						GoalsLabels = new string[10];
-						string lFormat = ScriptLocalization.Get("CONTENT/LOBBY/Options/GoalsFormat");
+						string lFormat = ScriptLocalization.Get(Constants.GOALS_TO_REACH_FORMAT_LOCID);
 						for (int i = 0; i < GoalsLabels.Length; ++i)
 						{
 							// Index i maps to i + 2 goals, so index 0 is 2 goals and index 9 is

@@ -173,7 +173,7 @@ namespace JalmeVia.Screens {
 					IList<string> content = aChallenge.timeLimits.Select(aTime => {
 						int hours, minutes, seconds;
 						TextDisplayHelper.DecomposeSecondsToTimeParts(aTime, out hours, out minutes, out seconds);
-						return seconds == 0 ? string.Format(I2.Loc.ScriptLocalization.Get("CONTENT/LOBBY/Options/TimeFormatMin"), minutes) : string.Format(I2.Loc.ScriptLocalization.Get("CONTENT/LOBBY/Options/TimeFormatMin"), minutes) + " " + string.Format(I2.Loc.ScriptLocalization.Get("CONTENT/LOBBY/Options/TimeFormatSec"), seconds);
+						return seconds == 0 ? string.Format(I2.Loc.ScriptLocalization.Get(Constants.TIME_LIMIT_MIN_FORMAT_LOCID), minutes) : string.Format(I2.Loc.ScriptLocalization.Get(Constants.TIME_LIMIT_MIN_FORMAT_LOCID), minutes) + " " + string.Format(I2.Loc.ScriptLocalization.Get(Constants.TIME_LIMIT_SEC_FORMAT_LOCID), seconds);
 					});
 					this.m_CurrentModeOption.SetOptions(content, aChallenge.timeLimits);
 					// The selection is restored from the saved configuration's time. This assumes

@@ -50,7 +50,7 @@ namespace GarraRel.Bluetooth.Device
             }
         }
 
-        #region Public Contructor
+        #region Public Constructor
 
         public DeviceInfo(string aAddress)
         {

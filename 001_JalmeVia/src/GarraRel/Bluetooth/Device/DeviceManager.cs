@@ -358,7 +358,7 @@ namespace GarraRel.Bluetooth.Device
 			{
 				// This read has a side effect: it restarts the one-second window. It returns true
 				// at most once per second, so read it only where a refresh will follow.
-				if (Time.time - mLastDevicesCheckTime >= 1f)
+				if (Time.time - mLastDevicesCheckTime >= DEVICES_CHECK_INTERVAL)
 				{
 					mLastDevicesCheckTime = Time.time;
 					return true;
@@ -371,9 +371,8 @@ namespace GarraRel.Bluetooth.Device
 		{
 			get
 			{
-				// This literal matches CONNECTION_TIMEOUT (5 s). The window restarts on entering
-				// Connecting and again on entering Connected.
-				if (Time.time - mConnectionStateStartTime >= 5f)
+				// The window restarts on entering Connecting and again on entering Connected.
+				if (Time.time - mConnectionStateStartTime >= CONNECTION_TIMEOUT)
 				{
 					return true;
 				}
@@ -385,8 +384,7 @@ namespace GarraRel.Bluetooth.Device
 		{
 			get
 			{
-				// This literal matches DISCONNECTION_TIMEOUT (2 s).
-				if (Time.time - mDisconnectionStateStartTime >= 2f)
+				if (Time.time - mDisconnectionStateStartTime >= DISCONNECTION_TIMEOUT)
 				{
 					return true;
 				}
@@ -398,9 +396,8 @@ namespace GarraRel.Bluetooth.Device
 		{
 			get
 			{
-				// This literal matches VERSION_CHECK_TIMEOUT (3 s). It is checked only while a
-				// release-info request is outstanding.
-				if (Time.time - mCheckVersionStateStartTime >= 3f)
+				// It is checked only while a release-info request is outstanding.
+				if (Time.time - mCheckVersionStateStartTime >= VERSION_CHECK_TIMEOUT)
 				{
 					return true;
 				}
@@ -419,23 +416,23 @@ namespace GarraRel.Bluetooth.Device
 			{
 				return;
 			}
-			int num = 0;
+			int i = 0;
 			// Walks the queue in order and runs every command whose CanExecute is true. Blocked
 			// commands stay queued until a later frame. Nothing runs until IsReady is set.
-			while (num < mPendingCommands.Count)
+			while (i < mPendingCommands.Count)
 			{
-				DeviceManagerCommand deviceManagerCommand = mPendingCommands[num];
-				if (deviceManagerCommand.CanExecute)
+				DeviceManagerCommand command = mPendingCommands[i];
+				if (command.CanExecute)
 				{
-					mPendingCommands.RemoveAt(num);
-					deviceManagerCommand.Execute();
-					// Execute has already removed the command, so the index steps back to keep the
+					mPendingCommands.RemoveAt(i);
+					command.Execute();
+					// The command has already been removed, so the index steps back to keep the
 					// next command from being skipped. For example, with queue [A, B] and A
 					// runnable, A is removed, B moves to index 0, and the decrement followed by
 					// the increment visits index 0 again.
-					num--;
+					i--;
 				}
-				num++;
+				i++;
 			}
 		}
 
@@ -610,8 +607,8 @@ namespace GarraRel.Bluetooth.Device
 			// only once that device is also in the scanned list.
 			if (!string.IsNullOrEmpty(mConnectedDeviceAddress))
 			{
-				DeviceInfo deviceOrUpdate = GetDeviceOrUpdate(mConnectedDeviceAddress);
-				if (deviceOrUpdate != null)
+				DeviceInfo device = GetDeviceOrUpdate(mConnectedDeviceAddress);
+				if (device != null)
 				{
 					mStateMachine.ChangeState(EState.Connected);
 					return;
@@ -627,35 +624,34 @@ namespace GarraRel.Bluetooth.Device
 		private void OnConnectedEnter()
 		{
 			mConnectionStateStartTime = Time.time;
-			string connectedDeviceAddress = mConnectedDeviceAddress;
-			DeviceInfo deviceOrUpdate = GetDeviceOrUpdate(connectedDeviceAddress);
-			if (deviceOrUpdate == null)
+			DeviceInfo device = GetDeviceOrUpdate(mConnectedDeviceAddress);
+			if (device == null)
 			{
 				return;
 			}
 			mConnectingToDevice = false;
 			// In DFU mode the regular services are absent, so firmware lookup and notification
 			// registration are skipped.
-			if (!deviceOrUpdate.IsDfuPending())
+			if (!device.IsDfuPending())
 			{
-				FirmwareInformation.SetCurrent(FirmwareVersions.FindByService(deviceOrUpdate.Services));
+				FirmwareInformation.SetCurrent(FirmwareVersions.FindByService(device.Services));
 				BluetoothManager.RegisterCharacteristicChangedHandler(FirmwareInformation.MainControlService_Notify, OnDeviceNotification);
 			}
-			deviceOrUpdate.IsConnected = true;
-			mConnectedDevice = deviceOrUpdate;
-			deviceOrUpdate.Initialize();
-			deviceOrUpdate.RssiChanged += OnConnectedRssiChanged;
+			device.IsConnected = true;
+			mConnectedDevice = device;
+			device.Initialize();
+			device.RssiChanged += OnConnectedRssiChanged;
 			if (this.DeviceConnected != null)
 			{
 				try
 				{
-					this.DeviceConnected(deviceOrUpdate);
+					this.DeviceConnected(device);
 				}
 				catch (Exception)
 				{
 				}
 			}
-			MonoSingleton<EventManager>.Instance.Dispatch(EGlobalEvent.OnDeviceSignalStrengthChanged, deviceOrUpdate.Rssi);
+			MonoSingleton<EventManager>.Instance.Dispatch(EGlobalEvent.OnDeviceSignalStrengthChanged, device.Rssi);
 		}
 
 		private void OnConnectedUpdate()
@@ -972,7 +968,7 @@ namespace GarraRel.Bluetooth.Device
 
 		private void OnOtaProgress(float aProgress)
 		{
-			MonoSingleton<EventManager>.Instance.DispatchAsync(EGlobalEvent.OnLoadingProgress, (object)aProgress);
+			MonoSingleton<EventManager>.Instance.DispatchAsync(EGlobalEvent.OnLoadingProgress, aProgress);
 			// At full progress, the loading text switches to a reboot message. The UI call is
 			// posted through the Dispatcher.
 			if (aProgress >= 1f)
@@ -1049,10 +1045,9 @@ namespace GarraRel.Bluetooth.Device
 		{
 			if (AutoReconnectIfLost)
 			{
-				// Waits MINIMUM_DISCONNECTED_TIME_DELAY (3 s) after the drop. mWaitingForScan
-				// stops a new scan being queued on every frame until ScanForDevicesInternal clears
-				// the flag.
-				if (Time.time - mDisconnectionStateStartTime >= 3f && !mWaitingForScan)
+				// Waits MINIMUM_DISCONNECTED_TIME_DELAY after the drop. mWaitingForScan stops a new
+				// scan being queued on every frame until ScanForDevicesInternal clears the flag.
+				if (Time.time - mDisconnectionStateStartTime >= MINIMUM_DISCONNECTED_TIME_DELAY && !mWaitingForScan)
 				{
 					mWaitingForScan = true;
 					ScanForDevices(0);
@@ -1265,7 +1260,7 @@ namespace GarraRel.Bluetooth.Device
 			{
 				return false;
 			}
-			Dictionary<string, bool> dictionary = new Dictionary<string, bool>
+			Dictionary<string, bool> exemptModels = new Dictionary<string, bool>
 			{
 				{
 					"Galaxy S6",
@@ -1276,24 +1271,24 @@ namespace GarraRel.Bluetooth.Device
 					false
 				}
 			};
-			bool value;
+			bool needsLocation;
 			// Listed models are exempt from the version check.
-			if (dictionary.TryGetValue(SystemInfo.deviceName, out value))
+			if (exemptModels.TryGetValue(SystemInfo.deviceName, out needsLocation))
 			{
-				return value;
+				return needsLocation;
 			}
 			// Takes the first run of digits after "Android" in the OS string as the major version.
 			// For example, "Android OS 8.1.0 / API-27" gives 8. Version 7 or later with location
 			// services off means the scan needs location turned on.
 			Match match = new Regex("Android.*?([0-9]+)").Match(SystemInfo.operatingSystem);
-			string text = (match.Success ? match.Groups[1].Value : null);
-			if (text == null)
+			string majorVersionText = (match.Success ? match.Groups[1].Value : null);
+			if (majorVersionText == null)
 			{
 				return false;
 			}
-			if (int.TryParse(text, out var result))
+			if (int.TryParse(majorVersionText, out var majorVersion))
 			{
-				return result >= 7;
+				return majorVersion >= 7;
 			}
 			return false;
 		}
@@ -1323,7 +1318,7 @@ namespace GarraRel.Bluetooth.Device
 			mDevices.Clear();
 			mDeviceMap.Clear();
 			BLE.ScanEnded += OnScanEnded;
-			BLE.StartScan(aTimeout, GetScanFilter("6e400001-b5a3-f393-e0a9-e50e24dcca9e", "8ec90003-f315-4f60-9fb8-838830daea50", "0000fe59-0000-1000-8000-00805f9b34fb"));
+			BLE.StartScan(aTimeout, GetScanFilter(FirmwareInformation.DEFAULT_INFORMATION_SERVICE_UUID, FirmwareInformation.DEFAULT_DFU_SERVICE_UUID, FirmwareInformation.SECURE_DFU_SERVICE_UUID));
 			mStateMachine.ChangeState(EState.Scanning);
 		}
 
@@ -1331,7 +1326,7 @@ namespace GarraRel.Bluetooth.Device
 		{
 			// Android scans without a service filter. Other platforms pass the service UUIDs
 			// joined with "~".
-			return (Application.platform == RuntimePlatform.Android) ? string.Empty : string.Join("~", (IEnumerable<string>)aFilters.NonNulls());
+			return (Application.platform == RuntimePlatform.Android) ? string.Empty : string.Join("~", aFilters.NonNulls());
 		}
 
 		private void StopScanInternal()
@@ -1371,14 +1366,14 @@ namespace GarraRel.Bluetooth.Device
 			// With an address, the manager waits in Disconnecting for the native disconnect.
 			// Without one, it goes straight to Disconnected. The BluetoothDisabled state is never
 			// overwritten here.
-			bool flag = !string.IsNullOrEmpty(aAddress);
-			if (flag)
+			bool hasAddress = !string.IsNullOrEmpty(aAddress);
+			if (hasAddress)
 			{
 				BLE.Disconnect(aAddress);
 			}
 			if (mStateMachine.State != (int)EState.BluetoothDisabled)
 			{
-				mStateMachine.ChangeState(flag ? EState.Disconnecting : EState.Disconnected);
+				mStateMachine.ChangeState(hasAddress ? EState.Disconnecting : EState.Disconnected);
 			}
 			// Release happens after the state change, so Disconnecting's OnEnter still sees
 			// mConnectedDevice when it dispatches the event.
@@ -1516,19 +1511,19 @@ namespace GarraRel.Bluetooth.Device
 				{
 					// Only devices that advertise a supported service, or devices named "DfuTarg",
 					// are listed.
-					if (!FirmwareVersions.IsSupportedDeviceService(BLE.GetDeviceServices(i)) && BLE.GetDeviceName(i) != "DfuTarg")
+					if (!FirmwareVersions.IsSupportedDeviceService(BLE.GetDeviceServices(i)) && BLE.GetDeviceName(i) != DeviceInfo.DFU_BOOTLOADER_DEVICE_NAME)
 					{
 						continue;
 					}
-					string text = BLE.GetDeviceAddress(i);
-					DeviceInfo deviceInfo = GetDevice(text);
+					string address = BLE.GetDeviceAddress(i);
+					DeviceInfo deviceInfo = GetDevice(address);
 					if (deviceInfo == null)
 					{
-						deviceInfo = new DeviceInfo(text);
+						deviceInfo = new DeviceInfo(address);
 						lock (mDevicesLock)
 						{
 							mDevices.Add(deviceInfo);
-							mDeviceMap.Add(text, deviceInfo);
+							mDeviceMap.Add(address, deviceInfo);
 						}
 						mIsDevicesDirty = true;
 					}
@@ -1623,7 +1618,7 @@ namespace GarraRel.Bluetooth.Device
 		{
 			// Other characteristic reads are ignored, and the handler stays subscribed until the
 			// factory key arrives.
-			if (!(aCharacteristic != FirmwareInformation.FactoryKey_UUID))
+			if (aCharacteristic == FirmwareInformation.FactoryKey_UUID)
 			{
 				mBLE.ReadCharacteristicEnded -= OnReadFactoryKey;
 				mBLE.AuthenticationEnded += OnAuthenticationEnded;
@@ -1635,7 +1630,7 @@ namespace GarraRel.Bluetooth.Device
 		{
 			// Any non-zero status ends the link. A zero status continues by writing the session
 			// key.
-			if (aStatus != 0)
+			if (aStatus != BLEBase.MpidStatus.Success)
 			{
 				DisconnectInternal(aAddress);
 				return;
@@ -1646,7 +1641,7 @@ namespace GarraRel.Bluetooth.Device
 
 		private void OnSessionRegistered(string aAddress, BLEBase.MpidStatus aStatus)
 		{
-			if (aStatus != 0)
+			if (aStatus != BLEBase.MpidStatus.Success)
 			{
 				DisconnectInternal(aAddress);
 			}
@@ -1673,9 +1668,9 @@ namespace GarraRel.Bluetooth.Device
 		{
 			lock (mPendingCommands)
 			{
-				foreach (DeviceManagerCommand mPendingCommand in mPendingCommands)
+				foreach (DeviceManagerCommand command in mPendingCommands)
 				{
-					if (mPendingCommand is T result)
+					if (command is T result)
 					{
 						return result;
 					}

@@ -20,7 +20,7 @@ namespace JalmeVia.Bluetooth.Commands
         {
             // Layout: [88, accept code, drive bytes x4], 6 bytes total.
             Array.Resize(ref aBuffer, 6);
-            aBuffer[0] = (byte)88;
+            aBuffer[0] = (byte)'X';
             aBuffer[1] = (byte)PlayerAccept;
             Buffer.BlockCopy(DirectDriveCommand.CurrentBytes, 0, aBuffer, 2, 4);
 

@@ -29,9 +29,9 @@ namespace JalmeVia.Bluetooth.Commands
             aBuffer[1] = (byte)Hosting;
             // Big-endian 16-bit, so the countdown must stay below 655.36 s. For example, 3.5 s
             // gives 350, which is 0x01 then 0x5E.
-            int cd100 = (int)(GameStartCountdown * 100);
-            aBuffer[2] = (byte)((cd100 >> 8) & 0xFF);
-            aBuffer[3] = (byte)(cd100 & 0xFF);
+            int countdownHundredths = (int)(GameStartCountdown * 100);
+            aBuffer[2] = (byte)((countdownHundredths >> 8) & 0xFF);
+            aBuffer[3] = (byte)(countdownHundredths & 0xFF);
             Buffer.BlockCopy(DirectDriveCommand.CurrentBytes, 0, aBuffer, 4, 4);
 
             Debug.LogFormat("MasterSlaverSelect Command: {0}, countdown: {1}", Hosting, GameStartCountdown);

@@ -20,11 +20,11 @@ namespace JalmeVia.Bluetooth.Commands
             // The slot id is written twice, in bytes 1 and 2.
             aBuffer[2] = (byte)TargetSlotId;
 
-            if ((MessageBytes != null))
+            if (MessageBytes != null)
 			{
 				// MessageBytes must be at most 8 bytes or BlockCopy throws. Shorter messages leave
 				// the remaining bytes at zero.
-				Buffer.BlockCopy(MessageBytes, 0, aBuffer, 3, (MessageBytes.Length));
+				Buffer.BlockCopy(MessageBytes, 0, aBuffer, 3, MessageBytes.Length);
 			}
 						 
 			return aBuffer;

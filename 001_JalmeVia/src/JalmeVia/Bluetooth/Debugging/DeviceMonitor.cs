@@ -185,7 +185,7 @@ namespace JalmeVia.Bluetooth.Debugging
                 {
                     fixedHeight = 150
                 };
-                var buttonStyle2 = new GUIStyle(GUI.skin.button)
+                var actionButtonStyle = new GUIStyle(GUI.skin.button)
                 {
                     fontSize = 30,
                     fixedWidth = 100,
@@ -196,7 +196,7 @@ namespace JalmeVia.Bluetooth.Debugging
 
                 using (new GUILayout.VerticalScope())
                 {
-                    if (GUILayout.Button((GameManager.Instance.GameCommunicationsEnabled ? "Disable 2.4Ghz Communications" : "Enable 2.4Ghz Communications"), "BigToggle"))
+                    if (GUILayout.Button(GameManager.Instance.GameCommunicationsEnabled ? "Disable 2.4Ghz Communications" : "Enable 2.4Ghz Communications", "BigToggle"))
                     {
                         GameManager.Instance.GameCommunicationsEnabled = !GameManager.Instance.GameCommunicationsEnabled;
                     }
@@ -270,7 +270,7 @@ namespace JalmeVia.Bluetooth.Debugging
                         GameActionCommand_Packet7.GameAction[] actions = EnumUtility.GetValues<GameActionCommand_Packet7.GameAction>();
                         for (int i = 0; i < actions.Length; ++i)
                         {
-                            if (GUILayout.Button(actions[i].ToString(), buttonStyle2))
+                            if (GUILayout.Button(actions[i].ToString(), actionButtonStyle))
                             {
                                 SendCommand(new GameActionCommand_Packet7() { Action = actions[i] });
                             }

@@ -36,8 +36,8 @@ namespace JalmeVia.GameManagement.Extensions
         public static string GetGameOptionLabel(this SMultiplayerConfiguration aConfiguration)
         {
             return aConfiguration.mMatchMode == EMatchMode.BestOf
-                ? string.Format(I2.Loc.ScriptLocalization.Get("CONTENT/LOBBY/Options/GoalsFormat"), aConfiguration.mGoalsToReach)
-                : string.Format(I2.Loc.ScriptLocalization.Get("CONTENT/LOBBY/Options/TimeFormatMin"), (int)aConfiguration.mTimedGameTime / 60);
+                ? string.Format(I2.Loc.ScriptLocalization.Get(Constants.GOALS_TO_REACH_FORMAT_LOCID), aConfiguration.mGoalsToReach)
+                : string.Format(I2.Loc.ScriptLocalization.Get(Constants.TIME_LIMIT_MIN_FORMAT_LOCID), (int)aConfiguration.mTimedGameTime / 60);
         }
 
         public static string GetGameDescriptionLabel(this SMultiplayerConfiguration aConfiguration)
