@@ -48,7 +48,7 @@ public class DeviceTests : IDisposable
         Assert.Equal("T", System.Text.Encoding.ASCII.GetString(BluetoothBridge.Cars[1].Received[0]));
         Assert.False(ScreenManager.Instance.HaveScreen(EScreen.Popup_CarConnectSelection));
 
-        var lValidator = DeviceManager.Instance.GetComponent<JalmeVia.GameManagement.Versionning.FirmwareVersionValidator>();
+        var lValidator = DeviceManager.Instance.GetComponent<JalmeVia.GameManagement.Versioning.FirmwareVersionValidator>();
         Prefabs.Set(lValidator, "m_TargetVersion", "9.0.0");
         BluetoothBridge.Cars[1].FirmwareVersion = "10.0.0";
         lValidator.RequestVersion();

@@ -17,7 +17,7 @@ using ToolkitAudio;
 using UnityEngine.Audio;
 using GarraRel.UI;
 using JalmeVia.GameManagement.Validations;
-using JalmeVia.GameManagement.Versionning;
+using JalmeVia.GameManagement.Versioning;
 using Outside.Java;
 using ToolkitEvent;
 using ToolkitUI.ScreenManagement;

@@ -73,10 +73,9 @@ namespace JalmeVia
 
         private void SetLanguage(UserSave aUserSave)
         {
-            string code = null;
             // A saved language code wins; with none saved, the code is looked up from the device
             // system language name.
-            code = code ?? aUserSave.LanguageCode ?? LocalizationManager.GetLanguageCode(Application.systemLanguage.ToString());
+            string code = aUserSave.LanguageCode ?? LocalizationManager.GetLanguageCode(Application.systemLanguage.ToString());
 
             LocalizationManager.CurrentLanguageCode = code;
         }

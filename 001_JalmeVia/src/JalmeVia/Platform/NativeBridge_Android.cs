@@ -7,7 +7,7 @@ namespace JalmeVia.Platform
     /// <summary>
     /// Sends platform requests to a static Java class through JNI.
     /// </summary>
-    public partial class NativeBridge_Android : PlatformNativeBridge
+    public class NativeBridge_Android : PlatformNativeBridge
     {
         private readonly AndroidJavaObject mJavaBridge;
 

@@ -14,20 +14,20 @@ namespace JalmeVia.GameManagement.Statistics
         }
 
         /// <summary>
-        /// Returns -1 when no team has been used yet, 1 when orange leads, and 0 when blue leads or
-        /// the counts are tied.
+        /// Returns the team as its value: None when no team has been used yet, Orange when orange
+        /// leads, and Blue when blue leads or the counts are tied.
         /// </summary>
         public override float GetValue()
         {
             if(mUserSave.Statistics.TotalOrangeTeamUseCount + mUserSave.Statistics.TotalBlueTeamUseCount == 0)
             {
-                return -1.0f;
+                return (float)ETeam.None;
             }
             else if(mUserSave.Statistics.TotalOrangeTeamUseCount > mUserSave.Statistics.TotalBlueTeamUseCount)
             {
-                return 1.0f;
+                return (float)ETeam.Orange;
             }
-            return 0.0f;
+            return (float)ETeam.Blue;
         }
 
         protected override void Initialize()

@@ -16,20 +16,20 @@ namespace JalmeVia.GameManagement.Statistics
         }
 
         /// <summary>
-        /// Returns 0 with no car use recorded, 2 when Dominus leads, and 1 when Octane leads or the
-        /// counts are tied.
+        /// Returns the car model as its value: Unknown with no car use recorded, Dominus when it
+        /// leads, and Octane when it leads or the counts are tied.
         /// </summary>
         public override float GetValue()
         {
             if(mUserSave.Statistics.TotalCarDominusUseCount + mUserSave.Statistics.TotalCarOctaneUseCount == 0)
             {
-                return 0.0f;
+                return (float)ECarModel.Unknown;
             }
             if(mUserSave.Statistics.TotalCarDominusUseCount > mUserSave.Statistics.TotalCarOctaneUseCount)
             {
-                return 2.0f;
+                return (float)ECarModel.Dominus;
             }
-            return 1.0f;
+            return (float)ECarModel.Octane;
         }
 
         protected override void Initialize()

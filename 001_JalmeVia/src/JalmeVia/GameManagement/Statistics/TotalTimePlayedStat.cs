@@ -10,7 +10,7 @@ namespace JalmeVia.GameManagement.Statistics
         /// Set when a game starts; an end without a preceding start measures from the previous
         /// start, or from zero.
         /// </summary>
-        private float m_RealTimeSinceGameStart;
+        private float mGameStartRealTime;
 
         public TotalTimePlayedStat() : base(EStatValueType.Time, "CONTENT/PlayerStat/TotalTimePlayed")
         {
@@ -37,13 +37,13 @@ namespace JalmeVia.GameManagement.Statistics
 
         private void OnGameStarted()
         {
-            m_RealTimeSinceGameStart = Time.realtimeSinceStartup;
+            mGameStartRealTime = Time.realtimeSinceStartup;
         }
 
         private void OnGameEnded(bool aFinished, Match aMatch, GameResult aResult)
         {
             // Counts any ended game, including unfinished ones; e.g. 95.8 s of real time adds 95.
-            mUserSave.Statistics.TotalTimePlayed += (int)(Time.realtimeSinceStartup - m_RealTimeSinceGameStart);
+            mUserSave.Statistics.TotalTimePlayed += (int)(Time.realtimeSinceStartup - mGameStartRealTime);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace JalmeVia.GameManagement.Validations
         private float m_MinimumLevelForUpdate = 0.5f;
 
         private float mBatteryLevel;
-        private readonly GameInfoNotification_Packet9 NotificationReader = new GameInfoNotification_Packet9();
+        private readonly GameInfoNotification_Packet9 mNotificationReader = new GameInfoNotification_Packet9();
 
         private void OnDestroy()
         {
@@ -50,11 +50,11 @@ namespace JalmeVia.GameManagement.Validations
         private void OnNotificationReceived(byte[] aBytes)
         {
             // The first byte selects the packet type; an empty array throws here.
-            NotificationType notificationType = (NotificationType)(aBytes[0]);
+            NotificationType notificationType = (NotificationType)aBytes[0];
             if (notificationType == NotificationType.GameInfo)
             {
-                NotificationReader.Read(aBytes);
-                mBatteryLevel = NotificationReader.VehicleBatteryLevel;
+                mNotificationReader.Read(aBytes);
+                mBatteryLevel = mNotificationReader.VehicleBatteryLevel;
             }
         }
     }

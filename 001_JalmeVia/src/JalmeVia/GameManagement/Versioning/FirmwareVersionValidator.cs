@@ -6,7 +6,7 @@ using JalmeVia.GameManagement.Communications;
 using System;
 using UnityEngine;
 
-namespace JalmeVia.GameManagement.Versionning
+namespace JalmeVia.GameManagement.Versioning
 {
     public class FirmwareVersionValidator : MonoBehaviour, IFirmwareVersionValidator
     {
@@ -26,7 +26,7 @@ namespace JalmeVia.GameManagement.Versionning
 
         private bool mRequesting;
         private string mVersion;
-        private readonly FirmwareVersionNotification_Packet NotificationReader = new FirmwareVersionNotification_Packet();
+        private readonly FirmwareVersionNotification_Packet mNotificationReader = new FirmwareVersionNotification_Packet();
 
         private void OnDestroy()
         {
@@ -72,11 +72,11 @@ namespace JalmeVia.GameManagement.Versionning
 
         private void OnNotificationReceived(byte[] aBytes)
         {
-            NotificationType notificationType = (NotificationType)(aBytes[0]);
+            NotificationType notificationType = (NotificationType)aBytes[0];
             if (notificationType == NotificationType.FirmwareVersion)
             {
-                NotificationReader.Read(aBytes);
-                mVersion = NotificationReader.FirmwareVersion;
+                mNotificationReader.Read(aBytes);
+                mVersion = mNotificationReader.FirmwareVersion;
                 // The listener stays subscribed, so later firmware notifications still update the
                 // version.
                 mRequesting = false;
