@@ -7,7 +7,7 @@ namespace JalmeVia
     public static class TDEventFields
     {
 
-        #region [rgn] Prameters
+        #region Parameters
         // Car
         public const string CAR_ID                          = "car_id";
         public const string BATTERY_LEVEL                   = "battery_level";

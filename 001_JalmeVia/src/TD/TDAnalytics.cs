@@ -167,8 +167,6 @@ namespace TD
             {
                 try
                 {
-                    string lMsg = String.Format("- AddEvent - <{0}> ", aEventName);
-
                     Dictionary<string, object> lEvent = new Dictionary<string, object>();
                     //Event name
                     lEvent["event_name"] = aEventName;
@@ -176,8 +174,6 @@ namespace TD
                     for (int i = 0; i < aParamsList.Count; i++)
                     {
                         lEvent[aParamsList[i].Key] = aParamsList[i].Value;
-
-                        lMsg += String.Format(" Param={0} Value={1}", aParamsList[i].Key, aParamsList[i].Value);
                     }
 
                     m_TreasureData.AddEvent(m_Table, lEvent, OnEventSuccess, OnEventError);

@@ -12,12 +12,12 @@ namespace ToolkitAudio
     public class MainMenuMusicManager : MonoSingleton<MainMenuMusicManager>
     {
         bool mIsStarted;
-        readonly string [] mOriginalMusicTracks = { "02_AngelWings",
-                                                    "03_Darkness", "04_FlyingForever",
-                                                    "05_ICanBe", "06_InMyDreams", "07_Lacuna",
-                                                    "08_LoveThruTheNight",
-                                                    "09_SeeingWhatsNext", "10_WeSpeakChinese",
-                                                    "11_Whiplash" };
+        readonly string [] mOriginalMusicTracks = { Sound.RL_MusicAngelWings,
+                                                    Sound.RL_MusicDarkness, Sound.RL_MusicFlyingForever,
+                                                    Sound.RL_MusicICanBe, Sound.RL_MusicInMyDreams, Sound.RL_MusicLacuna,
+                                                    Sound.RL_MusicLoveThruTheNight,
+                                                    Sound.RL_MusicSeeingWhatsNext, Sound.RL_MusicWeSpeakChinese,
+                                                    Sound.RL_MusicWhiplash };
 
         List<string> mCurrentPlaylist = new List<string>();
 
@@ -29,7 +29,7 @@ namespace ToolkitAudio
             // Refilling the playlist here means each sequence starts with the full track list, and
             // the opening track below is not part of that list.
             mCurrentPlaylist = new List<string>(mOriginalMusicTracks);
-            SoundManager.Instance.Play("Hollywood Principle - Firework");
+            SoundManager.Instance.Play(Sound.RL_MusicFirework);
             mIsStarted = true;
         }
 
@@ -59,7 +59,7 @@ namespace ToolkitAudio
                 if (mCurrentPlaylist.Count == 0)
                 {
                     mCurrentPlaylist = new List<string>(mOriginalMusicTracks);
-                    SoundManager.Instance.Play("Hollywood Principle - Firework");
+                    SoundManager.Instance.Play(Sound.RL_MusicFirework);
                 }
                 else
                 {

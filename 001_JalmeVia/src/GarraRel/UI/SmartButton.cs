@@ -16,7 +16,7 @@ namespace GarraRel.UI {
         /// Played on click; a null or empty id plays nothing.
         /// </summary>
         [SerializeField]
-        private string m_SoundId = "RL_UI_Basic_Select_ForCalvirel";
+        private string m_SoundId = Sound.RL_UI_Basic_Select_ForCalvirel;
 
         private bool mIsPressedDown;
         

@@ -110,8 +110,8 @@ namespace JalmeVia.Screens
         {
             TDAnalytics.AddEvent(
                 TDEvents.ASSEMBLY_VIDEO_VIEW,
-                EventParam.Of("time_spent", GetTrackedDuration(TDEvents.ASSEMBLY_VIDEO_VIEW)),
-                EventParam.Of("assembly_video_view_skip", mStepIndex < mTotalSteps - 1)
+                EventParam.Of(TDEventFields.TIME_SPENT, GetTrackedDuration(TDEvents.ASSEMBLY_VIDEO_VIEW)),
+                EventParam.Of(TDEventFields.ASSEMBLY_VIDEO_VIEW_SKIP, mStepIndex < mTotalSteps - 1)
             );
 
             m_BtnNext.onClick.RemoveAllListeners();
@@ -135,7 +135,7 @@ namespace JalmeVia.Screens
         private void GotoNextStep()
         {
             // Moving on from the first step turns Previous back on.
-            if (mStepIndex == default)
+            if (mStepIndex == 0)
             {
                 m_BtnPrevious.interactable = true;
             }
@@ -158,11 +158,11 @@ namespace JalmeVia.Screens
             // reached.
             if (mStepIndex < 0)
             {
-                mStepIndex = default;
+                mStepIndex = 0;
             }
             UpdatePage();
 
-            if (mStepIndex == default)
+            if (mStepIndex == 0)
             {
                 m_BtnPrevious.interactable = false;
             }
@@ -270,12 +270,11 @@ namespace JalmeVia.Screens
             m_BtnNext.interactable = false;
             m_BtnPrevious.interactable = false;
             m_BtnReplay.interactable = false;
-            string videoName = m_VideoName;
             // If the clip is already loaded, the load is skipped and the popup goes straight to
             // step 0.
             if (m_VideoPlayer.clip != null)
             {
-                if (m_VideoPlayer.clip.name == videoName)
+                if (m_VideoPlayer.clip.name == m_VideoName)
                 {
                     m_BtnNext.interactable = true;
                     m_BtnReplay.interactable = true;
@@ -287,7 +286,7 @@ namespace JalmeVia.Screens
                     FlushVideo();
                 }
             }
-            ResourceRequest request = Resources.LoadAsync(videoName);
+            ResourceRequest request = Resources.LoadAsync(m_VideoName);
             while (!request.isDone)
             {
                 yield return null;

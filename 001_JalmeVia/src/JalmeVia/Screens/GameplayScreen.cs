@@ -121,10 +121,10 @@ namespace JalmeVia.Screens {
 
         #region MONOINHERITANCE
         private void Awake() {
-            global::Utility.Unity.UnityUtils.ValidateMissingLink(m_MatchScoreBoard);
-            global::Utility.Unity.UnityUtils.ValidateMissingLink(m_InputController);
-            global::Utility.Unity.UnityUtils.ValidateMissingLink(m_SpeedScaler);
-            global::Utility.Unity.UnityUtils.ValidateMissingLink(m_StartCountdown);
+            UnityUtils.ValidateMissingLink(m_MatchScoreBoard);
+            UnityUtils.ValidateMissingLink(m_InputController);
+            UnityUtils.ValidateMissingLink(m_SpeedScaler);
+            UnityUtils.ValidateMissingLink(m_StartCountdown);
         }
 
         private void Start() {
@@ -639,9 +639,9 @@ namespace JalmeVia.Screens {
             DisableAllGameplayScreen();
             CloseAllGameplayScreens();
             if (aFinished) {
-                MonoSingleton<SoundManager>.Instance.Play("RL_GoalHorn_ForCalvirel");
+                MonoSingleton<SoundManager>.Instance.Play(Sound.RL_GoalHorn_ForCalvirel);
             }
-            GameManager.Instance.StartCoroutine(WaitForEndOfCebrationMove(aMatch, aFinished));
+            GameManager.Instance.StartCoroutine(WaitForEndOfCelebrationMove(aMatch, aFinished));
         }
 
         private void OnGameEnded(bool aFinished, Match aMatch, GameResult aResult) {
@@ -656,7 +656,7 @@ namespace JalmeVia.Screens {
         /// The end event is sent only after any celebration move finishes and a further 3 seconds
         /// pass, so the goal horn and the move can play out.
         /// </summary>
-        private IEnumerator WaitForEndOfCebrationMove(Match aMatch, bool aFinished) {
+        private IEnumerator WaitForEndOfCelebrationMove(Match aMatch, bool aFinished) {
             yield return new WaitWhile(() => GameManager.Instance.CarMoveRunner.IsRunningCarMove);
             yield return new WaitForSeconds(3f);
             EventManager.Instance.Dispatch(EGlobalEvent.OnGameEnded, aFinished, aMatch, aMatch.ToGameResult());
@@ -688,7 +688,7 @@ namespace JalmeVia.Screens {
             PauseGameplayInternal(true);
             m_OvertimePanel.gameObject.SetActive(true);
 
-            MonoSingleton<SoundManager>.Instance.Play("RL_Warning_Overtime");
+            MonoSingleton<SoundManager>.Instance.Play(Sound.RL_Warning_Overtime);
         }
 
         private void OnGameTimeUp() {
@@ -809,7 +809,7 @@ namespace JalmeVia.Screens {
 
             if (aDisplayPrompt) {
                 DeviceMonitor.LogToFile("Action", "Prompt Resume popup to Host", DebugLogger.ELogLevel.Info);
-                PopupHelper.PromptGenericPopup<EPopupButtons>(EScreen.Popup_Generic_GameResume, EPopupButtons.OkOnly,
+                PopupHelper.PromptGenericPopup(EScreen.Popup_Generic_GameResume, EPopupButtons.OkOnly,
                     "UI/POPUP/GameResume/Title",
                     "UI/POPUP/GameResume/Desc",
                     result => {
@@ -927,11 +927,11 @@ namespace JalmeVia.Screens {
             mMatch.ScoresEdited = true;
             TD.TDAnalytics.AddEvent(
                 TDEvents.SCORES_EDITED,
-                TD.EventParam.Of("player_team", GameManager.Instance.LocalPlayer.Team.ToString()),
-                TD.EventParam.Of("edit_original_score_blue", mMatch.BlueScore),
-                TD.EventParam.Of("edit_original_score_orange", mMatch.OrangeScore),
-                TD.EventParam.Of("edit_new_score_blue", aTeamAScore),
-                TD.EventParam.Of("edit_new_score_orange", aTeamBScore)
+                TD.EventParam.Of(TDEventFields.PLAYER_TEAM, GameManager.Instance.LocalPlayer.Team.ToString()),
+                TD.EventParam.Of(TDEventFields.EDIT_ORIGINAL_SCORE_BLUE, mMatch.BlueScore),
+                TD.EventParam.Of(TDEventFields.EDIT_ORIGINAL_SCORE_ORANGE, mMatch.OrangeScore),
+                TD.EventParam.Of(TDEventFields.EDIT_NEW_SCORE_BLUE, aTeamAScore),
+                TD.EventParam.Of(TDEventFields.EDIT_NEW_SCORE_ORANGE, aTeamBScore)
             );
             StartCoroutine(EditScoreCoroutine(aTeamAScore, aTeamBScore));
         }
@@ -1010,8 +1010,8 @@ namespace JalmeVia.Screens {
                 if (AnalyticsUtility.GetTrackedDuration(mCurrentControlSpeed) > 10f) {
                     TD.TDAnalytics.AddEvent(
                         TDEvents.CAR_SPEED_PLAYED,
-                        TD.EventParam.Of("game_config_speed", mCurrentControlSpeed.ToString()),
-                        TD.EventParam.Of("time_spent", AnalyticsUtility.GetTrackedDuration(mCurrentControlSpeed))
+                        TD.EventParam.Of(TDEventFields.GAME_CONFIG_SPEED, mCurrentControlSpeed.ToString()),
+                        TD.EventParam.Of(TDEventFields.TIME_SPENT, AnalyticsUtility.GetTrackedDuration(mCurrentControlSpeed))
                     );
                 }
 
@@ -1029,7 +1029,7 @@ namespace JalmeVia.Screens {
         /// Boost scales speed and forces full throttle until deactivation restores both.
         /// </summary>
         private void OnBtnBoostActivated() {
-            MonoSingleton<SoundManager>.Instance.Play("RL_Boost_Standard_Start_ForCalvirel");
+            MonoSingleton<SoundManager>.Instance.Play(Sound.RL_Boost_Standard_Start_ForCalvirel);
             m_InputController.SetSpeedOverride(m_GameplayConfiguration.BoostConfig.m_SpeedScaleFactor);
             m_InputController.OverrideInputValue(EInputControlAction.Throttle, 1f);
         }

@@ -81,8 +81,8 @@ namespace JalmeVia.Screens
         {
             if (m_Sections != null)
             {
-                for (int aSectionIndex = 0; aSectionIndex < m_Sections.Length; ++aSectionIndex)
-                    m_Sections[aSectionIndex].m_Name = m_Sections[aSectionIndex].m_Section.ToString();
+                for (int i = 0; i < m_Sections.Length; ++i)
+                    m_Sections[i].m_Name = m_Sections[i].m_Section.ToString();
             }
         }
 
@@ -91,11 +91,11 @@ namespace JalmeVia.Screens
             mUserSave = SaveManager.Instance.GetUserSave();
             if (aParameter is SScreenConfig)
             {
-                var aConfig = (SScreenConfig)aParameter;
+                var config = (SScreenConfig)aParameter;
                 // An explicit config with None keeps the current tab instead of restoring the
                 // saved one; only a missing config falls back to mUserSave.GarageTab.
-                if (aConfig.mSelectedSection != SectionTab.None)
-                    this.SetSelectedTab(aConfig.mSelectedSection);
+                if (config.mSelectedSection != SectionTab.None)
+                    this.SetSelectedTab(config.mSelectedSection);
             }
             else
                 this.SetSelectedTab(mUserSave.GarageTab);
@@ -103,14 +103,14 @@ namespace JalmeVia.Screens
 
         protected override void OnBeforeShow()
         {
-            foreach (var aSection in m_Sections)
+            foreach (var section in m_Sections)
             {
-                var aSectionTab = aSection.m_Section;
+                var sectionTab = section.m_Section;
                 // A listener is added on every show and never removed here, so repeated shows
                 // stack duplicate handlers calling SetSelectedTab for the same tab.
-                aSection.m_TabToggle.onUserValueChanged.AddListener((isOn) => 
+                section.m_TabToggle.onUserValueChanged.AddListener((isOn) => 
                 {
-                    SetSelectedTab(aSectionTab);
+                    SetSelectedTab(sectionTab);
                 });
             }
             mUserInfoCache = new SUserInfoCache()
@@ -129,19 +129,19 @@ namespace JalmeVia.Screens
             // The cache was taken in OnBeforeShow, so analytics fire only when the pick differs
             // from the value at show time, not on every intermediate change.
             if (mUserInfoCache.AvatarId != mUserSave.AvatarId)
-                TDAnalytics.AddEvent(TDEvents.AVATAR_SELECTED, TD.EventParam.Of("avatar_id", ProfileManager.Instance.GetAvatarIconConfig(mUserSave.AvatarId).m_Name));
+                TDAnalytics.AddEvent(TDEvents.AVATAR_SELECTED, TD.EventParam.Of(TDEventFields.AVATAR_ID, ProfileManager.Instance.GetAvatarIconConfig(mUserSave.AvatarId).m_Name));
             if (mUserInfoCache.CelebrationMoveId != mUserSave.CelebrationMoveId)
-                TDAnalytics.AddEvent(TDEvents.CELEBRATION_MOVE_SELECTED, TD.EventParam.Of("celebration_move_id", ProfileManager.Instance.GetCelebrationMove(mUserSave.CelebrationMoveId).m_Name));
+                TDAnalytics.AddEvent(TDEvents.CELEBRATION_MOVE_SELECTED, TD.EventParam.Of(TDEventFields.CELEBRATION_MOVE_ID, ProfileManager.Instance.GetCelebrationMove(mUserSave.CelebrationMoveId).m_Name));
 
             // Persist the last open tab so a later OnInit without an SScreenConfig reopens it.
             mUserSave.GarageTab = mSelectedSection.m_Section;
             SaveManager.Instance.Save();
             // Controllers are created once in Awake but disposed on every hide; showing again
             // relies on whatever Dispose leaves usable.
-            foreach (var aSection in m_Sections)
+            foreach (var section in m_Sections)
             {
-                aSection.mListController.SelectedItemChanged.RemoveAllListeners();
-                aSection.mListController.Dispose();
+                section.mListController.SelectedItemChanged.RemoveAllListeners();
+                section.mListController.Dispose();
             }
             base.OnBeforeHide();
         }
@@ -149,18 +149,18 @@ namespace JalmeVia.Screens
         private void SetSelectedTab(SectionTab aSectionTab)
         {
             // determine selected section
-            var aSelectedSection = this.m_Sections.Find((aSection) => aSection.m_Section == aSectionTab);
+            var selectedSection = this.m_Sections.Find((aSection) => aSection.m_Section == aSectionTab);
             // Find yields a default struct when nothing matches, whose m_Section is None, so None
             // here means "not found". An empty m_Sections array would throw on the fallback.
-            if (aSelectedSection.m_Section == SectionTab.None)
-                aSelectedSection = this.m_Sections[0];      // no matching section, fall back to the first one
+            if (selectedSection.m_Section == SectionTab.None)
+                selectedSection = this.m_Sections[0];      // no matching section, fall back to the first one
 
             // On first selection mSelectedSection is still the default struct with None, so there
             // is no previous tab to unselect.
             if (mSelectedSection.m_Section != SectionTab.None)
                 this.SetTabSelected(mSelectedSection, false);
-            this.SetTabSelected(aSelectedSection, true);
-            mSelectedSection = aSelectedSection;
+            this.SetTabSelected(selectedSection, true);
+            mSelectedSection = selectedSection;
         }
 
         private void SetTabSelected(SSection aSection, bool aSelected)
@@ -212,8 +212,8 @@ namespace JalmeVia.Screens
                     if (ProfileManager.Instance.GetPlayerCelebrationMoveId() != aId)
                     {
                         ProfileManager.Instance.SetPlayerCelebrationMoveId(aId);
-                        var aMove = ProfileManager.Instance.GetPlayerCelebrationMove();
-                        GameManager.Instance.CarMoveRunner.StartMove(aMove);
+                        var move = ProfileManager.Instance.GetPlayerCelebrationMove();
+                        GameManager.Instance.CarMoveRunner.StartMove(move);
                     }
                     break;
             }

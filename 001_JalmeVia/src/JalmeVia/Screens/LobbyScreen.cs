@@ -434,7 +434,7 @@ namespace JalmeVia.Screens
 			// cheat skips this check.
 			if (!Cheats.SkipGoalConnectionCheck && MonoSingleton<GameManager>.Instance.LobbyWarnings.AnyOfFlag(ELobbyWarning.GoalADisconnected, ELobbyWarning.GoalBDisconnected))
 			{
-				PopupHelper.PromptGenericPopup<EPopupResult>(EScreen.Popup_Generic_GoalDisconnected, EPopupButtons.OkOnly, "UI/POPUP/GoalDisconnected/Title", "UI/POPUP/GoalDisconnected/Desc", null, false,
+				PopupHelper.PromptGenericPopup(EScreen.Popup_Generic_GoalDisconnected, EPopupButtons.OkOnly, "UI/POPUP/GoalDisconnected/Title", "UI/POPUP/GoalDisconnected/Desc", null, false,
 					aOpenBehaviour: PopupHelper.PopupOpenBehaviour.Enqueue);
 			}
 			else

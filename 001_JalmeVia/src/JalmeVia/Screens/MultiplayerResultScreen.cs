@@ -61,7 +61,7 @@ namespace JalmeVia.Screens
                 // team enum.
                 m_ContentAnimator.SetInteger("Winner", (int)results.WinnerTeam);
                 // Update Audio
-                MonoSingleton<ToolkitAudio.SoundManager>.Instance.Play(results.IsWinner ? "RL_UI_StatEvent_GameWin_ForCalvirel" : "RL_UI_StatEvent_GameLose_ForCalvirel");
+                MonoSingleton<ToolkitAudio.SoundManager>.Instance.Play(results.IsWinner ? ToolkitAudio.Sound.RL_UI_StatEvent_GameWin_ForCalvirel : ToolkitAudio.Sound.RL_UI_StatEvent_GameLose_ForCalvirel);
                 MonoSingleton<ToolkitAudio.MainMenuMusicManager>.Instance.ToggleSequence("MusicOn", 4f);
             }
         }

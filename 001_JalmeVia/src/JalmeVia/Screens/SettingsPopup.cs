@@ -134,11 +134,11 @@ namespace JalmeVia.Screens
 		{
 			if(MonoSingleton<GameManager>.Instance.Match.GetState().NoneOf(EMatchState.Starting, EMatchState.Running, EMatchState.Paused))
 			{
-				SeLayout(Layout.Default);
+				SetLayout(Layout.Default);
 			}
 			else
 			{
-				SeLayout(Layout.Gameplay);
+				SetLayout(Layout.Gameplay);
 			}
 			m_AppVersion.text = GarraRel.BuildInfo.Build.VersionInfo.Version;
 
@@ -236,7 +236,7 @@ namespace JalmeVia.Screens
 			ClosePopup();
 		}
 
-		private void SeLayout(Layout aLayout)
+		private void SetLayout(Layout aLayout)
 		{
 			// The int value of the Layout enum is passed straight to the animator "State"
 			// parameter, so enum values must match the animator states.
@@ -274,7 +274,7 @@ namespace JalmeVia.Screens
 			// opened; switching away and back sends nothing.
 			if(mUserInfoCache.ControlsLayout != save.ControlsLayout)
 			{
-				TDAnalytics.AddEvent(TDEvents.CONTROLS_SELECTED, EventParam.Of("controls_id", save.ControlsLayout.GetName()));
+				TDAnalytics.AddEvent(TDEvents.CONTROLS_SELECTED, EventParam.Of(TDEventFields.CONTROLS_ID, save.ControlsLayout.GetName()));
 			}
 		}
 
@@ -362,7 +362,7 @@ namespace JalmeVia.Screens
 				// does nothing.
 				if(aResult == 1)
 				{
-					MonoSingleton<SoundManager>.Instance.Play("RL_UI_Basic_Back_ForCalvirel");
+					MonoSingleton<SoundManager>.Instance.Play(Sound.RL_UI_Basic_Back_ForCalvirel);
 					MonoSingleton<GameManager>.Instance.BroadcastLeaveMatch();
 				}
 			});

@@ -58,9 +58,9 @@ namespace JalmeVia.Screens {
 
 		protected override void OnInit(object aParameter) {
 			if ( aParameter is TrainingResult ) {
-				this.mGameResult                    =  (TrainingResult)aParameter;
+				this.mGameResult = (TrainingResult)aParameter;
 				// If the mode is not found, IndexOf returns -1 and this index throws.
-				string                       descId =  GAME_MODES_LOCID[(int)Array.IndexOf(TrainingModes, this.mGameResult.GameConfiguration.mTrainingConfiguration.mTrainingMode)];
+				string descId = GAME_MODES_LOCID[Array.IndexOf(TrainingModes, this.mGameResult.GameConfiguration.mTrainingConfiguration.mTrainingMode)];
 				this.m_TxtChallengeObjective.text = I2.Loc.ScriptLocalization.Get(descId);
 			}
 

@@ -125,13 +125,13 @@ namespace JalmeVia.Screens {
 		#endregion
 
 		private void LoadGameOptions(SOChallengeConfiguration.SChallengeConfig[] aChallenges, SGameConfiguration aConfiguration) {
-			string[] timeLimitContent = new string[aChallenges.Length];
+			string[] challengeNames = new string[aChallenges.Length];
 			for (int i = 0; i < aChallenges.Length; i++) {
-				timeLimitContent[i] = I2.Loc.ScriptLocalization.Get(aChallenges[i].nameLocId);
+				challengeNames[i] = I2.Loc.ScriptLocalization.Get(aChallenges[i].nameLocId);
 			}
 
 			this.m_TxtGameModeOptionLabel.text = I2.Loc.ScriptLocalization.Get(TIME_LIMIT_LABEL_LOCID);
-			this.m_GameModeOption.SetOptions(timeLimitContent, aChallenges);
+			this.m_GameModeOption.SetOptions(challengeNames, aChallenges);
 
 			// The last started challenge is reselected if there is one. Otherwise the carousel
 			// keeps its current selection.
@@ -303,7 +303,7 @@ namespace JalmeVia.Screens {
 			// Another host already exists, so the lobby is abandoned. Any other result, including
 			// a timeout, goes on to start the game.
 			if(lobbyWarning.HasFlag(ELobbyWarning.AlreadyHaveHost) && !aLobby.Configuration.IsOpenPlay()) {
-				PopupHelper.PromptGenericPopup<EPopupResult>(EScreen.Popup_Generic_GameAlreadyCreated, EPopupButtons.OkOnly, "UI/POPUP/MultiGameAlreadyCreated/Title", "UI/POPUP/MultiGameAlreadyCreated/Desc");
+				PopupHelper.PromptGenericPopup(EScreen.Popup_Generic_GameAlreadyCreated, EPopupButtons.OkOnly, "UI/POPUP/MultiGameAlreadyCreated/Title", "UI/POPUP/MultiGameAlreadyCreated/Desc");
 			} else {
 				shouldLeave = false;
 			}
@@ -326,7 +326,7 @@ namespace JalmeVia.Screens {
 			if (!aConfiguration.IsOpenPlay() && 
 				!Cheats.SkipGoalConnectionCheck && 
 				GameManager.Instance.LobbyWarnings.AnyOfFlag(ELobbyWarning.GoalADisconnected, ELobbyWarning.GoalBDisconnected)) {
-				PopupHelper.PromptGenericPopup<EPopupResult>(EScreen.Popup_Generic_GoalDisconnected, EPopupButtons.OkOnly, "UI/POPUP/GoalDisconnected/Title", "UI/POPUP/GoalDisconnected/Desc");
+				PopupHelper.PromptGenericPopup(EScreen.Popup_Generic_GoalDisconnected, EPopupButtons.OkOnly, "UI/POPUP/GoalDisconnected/Title", "UI/POPUP/GoalDisconnected/Desc");
 				GameManager.Instance.BroadcastLeaveLobby();
 				return;
 			}

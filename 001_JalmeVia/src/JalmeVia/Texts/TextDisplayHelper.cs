@@ -21,11 +21,10 @@ namespace JalmeVia.Texts {
 
         public static void DecomposeSecondsToTimeParts(float aTimeSeconds, out int aHours, out int aMinutes, out int aSeconds)
         {
-            float vTimeRemainder = aTimeSeconds;
             // Example: 3725 seconds gives 1 hour, 2 minutes and 5 seconds.
-            aSeconds = (int)vTimeRemainder % 60;
-            aMinutes = (int)vTimeRemainder / 60 % 60;
-            aHours = (int)vTimeRemainder / 3600;
+            aSeconds = (int)aTimeSeconds % 60;
+            aMinutes = (int)aTimeSeconds / 60 % 60;
+            aHours = (int)aTimeSeconds / 3600;
         }
 
         /// <summary>
