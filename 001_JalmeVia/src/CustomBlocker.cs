@@ -38,10 +38,10 @@ public class CustomBlocker : MonoBehaviour
     {
         if (m_UseAutoClose && Core.Managers.IsReady())
         {
-            var _screenBase = GetComponentInParent<ToolkitUI.ScreenManagement.BaseScreen>();
-            if (_screenBase)
+            var screenBase = GetComponentInParent<ToolkitUI.ScreenManagement.BaseScreen>();
+            if (screenBase)
             {
-                MonoSingleton<ToolkitUI.ScreenManagement.ScreenManager>.Instance.Hide(_screenBase.ScreenId);
+                MonoSingleton<ToolkitUI.ScreenManagement.ScreenManager>.Instance.Hide(screenBase.ScreenId);
             }
         }
 

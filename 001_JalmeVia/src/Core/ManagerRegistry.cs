@@ -83,8 +83,7 @@ namespace Core
             if (mDependenciesList.ContainsKey(aType))
             {
                 DependencyNode node = mDependenciesList[aType];
-                var memInfo = aType;
-                var attributes = memInfo.GetCustomAttributes(true);
+                var attributes = aType.GetCustomAttributes(true);
                 foreach (object attribute in attributes)
                 {
                     if (attribute is DependencyAttribute)
@@ -139,7 +138,7 @@ namespace Core
                         DependencyNode node = mNodeList[i];
                         if (!HaveUnprocessedParent(node))
                         {
-                            InstanciateNode(node);
+                            InstantiateNode(node);
                             // The break restarts the scan after each removal, keeping the index
                             // valid.
                             mNodeList.Remove(node);
@@ -153,7 +152,7 @@ namespace Core
                 // Instantiate nodes
                 foreach (DependencyNode node in mNodeList)
                 {
-                    InstanciateNode(node);
+                    InstantiateNode(node);
                 }
                 mNodeList.Clear();
             }
@@ -201,7 +200,7 @@ namespace Core
                         if (!HaveUnprocessedParent(node))
                         {
                             yield return aAsyncLoad;
-                            InstanciateNode(node);
+                            InstantiateNode(node);
                             mNodeList.RemoveAt(i);
                             break;
                         }
@@ -217,7 +216,7 @@ namespace Core
                 foreach (DependencyNode node in mNodeList)
                 {
                     yield return aAsyncLoad;
-                    InstanciateNode(node);
+                    InstantiateNode(node);
                     aAsyncLoad.SetProgress(loadIndex++ / (float)loadCount);
                 }
                 mNodeList.Clear();
@@ -226,7 +225,7 @@ namespace Core
             mIsLoaded = true;
         }
 
-        private static void InstanciateNode(DependencyNode aNode)
+        private static void InstantiateNode(DependencyNode aNode)
         {
             // Instances are parented under the registry so they survive scene loads with it.
             GameObject instance = Instantiate(aNode.Prefab, mInstance.transform);

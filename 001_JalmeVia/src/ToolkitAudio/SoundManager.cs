@@ -135,8 +135,8 @@ namespace ToolkitAudio
 
             for (int i = 0; i < m_SoundDiffuserList.Count; i++)
             {
-                GameObject vDiffuserName = new GameObject();
-                SoundDiffuser vDiffuser = vDiffuserName.AddComponent<SoundDiffuser>();
+                GameObject vDiffuserObject = new GameObject();
+                SoundDiffuser vDiffuser = vDiffuserObject.AddComponent<SoundDiffuser>();
 
                 AudioMixerGroup vMainMixerGroup = m_SoundDiffuserList[i].m_MixerGroup;
 

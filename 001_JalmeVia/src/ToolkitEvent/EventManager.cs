@@ -209,10 +209,10 @@ namespace ToolkitEvent
             if (mEvents.ContainsKey(aEvent) && !mIsApplicationPaused)
             {
                 mEvents[aEvent].DispatchAsync(aParams);
-                var retVal = new EventInfo();
-                retVal.mEvent = mEvents[aEvent];
-                retVal.mEventType = aEvent;
-                mAsyncEvents.Add(retVal);
+                var eventInfo = new EventInfo();
+                eventInfo.mEvent = mEvents[aEvent];
+                eventInfo.mEventType = aEvent;
+                mAsyncEvents.Add(eventInfo);
                 CheckRef(aEvent);
                 return true;
             }

@@ -111,10 +111,7 @@ namespace ToolkitUI.ScreenManagement
         public void AddScreen(Component aScreen)
         {
             aScreen.transform.SetParent(this.transform);
-            if (!this.ConfigureScreenCanvas(aScreen))
-            {
-                string screenName = aScreen is BaseScreen ? ((BaseScreen) aScreen).ScreenId.ToString() : aScreen.gameObject.name;
-            }
+            this.ConfigureScreenCanvas(aScreen);
 
             this.SetScreenOrder();
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ListExtensions = GarraRel.Utility.Extensions.ListExtensions;
 using UnityEngine;
 
 namespace ToolkitUI.ScreenManagement
@@ -109,10 +108,6 @@ namespace ToolkitUI.ScreenManagement
 
         protected override void Init()
         {
-            if (ReferenceEquals(this.m_ScreenCamera, null)) { }
-            if (ReferenceEquals(this.m_ScreenMap, null)) { }
-            if (ReferenceEquals(m_LayerMap, null)) { }
-
             this.mScreenList = new Dictionary<EScreen, BaseScreen>();
             this.mExistingScreens = new HashSet<EScreen>();
             this.mLayerList = new Dictionary<EScreenLayers, ScreenLayer>();
@@ -518,12 +513,6 @@ namespace ToolkitUI.ScreenManagement
                     {
                         screenTable.Add(screen);
                     }
-                    else
-                    {
-                    }
-                }
-                else
-                {
                 }
             }
         }
@@ -544,12 +533,12 @@ namespace ToolkitUI.ScreenManagement
             {
                 screen.SetInteractable(!blockedByAbove);
 
-                ScreenLayer ml = this.mTopToBottomScreenCollection.GetTopMostUsedLayer();
-                if (ml != null)
+                ScreenLayer topLayer = this.mTopToBottomScreenCollection.GetTopMostUsedLayer();
+                if (topLayer != null)
                 {
-                    if (ml.LayerData.m_BlockInput)
+                    if (topLayer.LayerData.m_BlockInput)
                     {
-                        SetScreensBelowInteractable(ml.LayerId, false);
+                        SetScreensBelowInteractable(topLayer.LayerId, false);
                     }
                 }
             }
@@ -608,7 +597,7 @@ namespace ToolkitUI.ScreenManagement
         {
             this.mRootLayers = new GameObject("Layers");
             this.mRootLayers.transform.SetParent(this.transform);
-            this.mLayerEnums = Enum.GetValues(typeof(EScreenLayers)).Cast<EScreenLayers>().ToList().ToList();
+            this.mLayerEnums = Enum.GetValues(typeof(EScreenLayers)).Cast<EScreenLayers>().ToList();
             this.mLayerEnums.Sort((a, b) => ((int)a).CompareTo((int)b));
 
             int siblingIndex = 0;

@@ -103,9 +103,9 @@ namespace Brareno.Screens.Debug
                 // being clickable.
                 if (cheat.mText == "-")
                 {
-                    GameObject goSeperator = new GameObject("Seperator", typeof(RectTransform));
-                    ((RectTransform)goSeperator.transform).SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 20);
-                    goSeperator.transform.SetParent(m_VerticalLayoutGroup.transform);
+                    GameObject goSeparator = new GameObject("Separator", typeof(RectTransform));
+                    ((RectTransform)goSeparator.transform).SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 20);
+                    goSeparator.transform.SetParent(m_VerticalLayoutGroup.transform);
                 }
                 else
                 {
@@ -116,7 +116,7 @@ namespace Brareno.Screens.Debug
                     btnCheat.onClick.AddListener(() =>
                     {
                         cheat.mAction();
-                        ToggleMinimized(false);
+                        SetExpanded(false);
                     });
                 }
             }
@@ -131,18 +131,17 @@ namespace Brareno.Screens.Debug
             if (mInstance == null)
                 return;
 
-            bool enable = mInstance.m_BtnToggleMinimize.gameObject.activeSelf;
-            mInstance.m_BtnToggleMinimize.gameObject.SetActive(!enable);
+            bool isShown = mInstance.m_BtnToggleMinimize.gameObject.activeSelf;
+            mInstance.m_BtnToggleMinimize.gameObject.SetActive(!isShown);
 
-            if (enable)
+            if (isShown)
                 mInstance.m_VerticalLayoutGroup.gameObject.SetActive(false);
         }
 
         private void OnBtnClickToggleMinimize()
         {
-            // Opens the list when hidden and hides it when open. The parameter value goes straight
-            // to SetActive.
-            ToggleMinimized(!m_VerticalLayoutGroup.gameObject.activeSelf);
+            // Opens the list when hidden and hides it when open.
+            SetExpanded(!m_VerticalLayoutGroup.gameObject.activeSelf);
         }
 
         private void OnBtnClickToggleComm()
@@ -150,9 +149,9 @@ namespace Brareno.Screens.Debug
             m_CommLogsPanel.gameObject.SetActive(!m_CommLogsPanel.gameObject.activeSelf);
         }
 
-        private void ToggleMinimized(bool aMinimized)
+        private void SetExpanded(bool aExpanded)
         {
-            m_VerticalLayoutGroup.gameObject.SetActive(aMinimized);
+            m_VerticalLayoutGroup.gameObject.SetActive(aExpanded);
         }
 
         private void OnEmulateCarConnecting(ECarModel aCarModel)

@@ -73,7 +73,7 @@ namespace Utility.Common.Pool
 			poolable.OnExitPool();
 			poolable.gameObject.SetActive(true);
 
-			return (Poolable)poolable;
+			return poolable;
 		}
 
 		public void SetInPool(Poolable aPoolableObj)
