@@ -7,13 +7,13 @@ namespace MCPP
     {
         static AndroidJavaClass activity;
         static AndroidJavaObject activityContext = null;
-        static AndroidJavaObject GrpcUnityclass;
+        static AndroidJavaObject grpcUnityBridge;
         static string GRPC_SDK_UNITY_BRIDGE = "com.grpc.library.mcpp.calvirel.mccp_grpc_android_sdk.unity.UnityBridge";
         static AndroidGrpcSdkPluginCallback androidGrpcSdkPluginCallback;
 
         /// <summary>
         /// Does anything only on Android. It must run before GetNextReleaseInfo, because
-        /// GrpcUnityclass stays null until the bridge is built with the activity and the callback
+        /// grpcUnityBridge stays null until the bridge is built with the activity and the callback
         /// proxy.
         /// </summary>
         public static void Config() {
@@ -21,14 +21,14 @@ namespace MCPP
                 activity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
                 activityContext = activity.GetStatic<AndroidJavaObject>("currentActivity");
                 androidGrpcSdkPluginCallback  = new AndroidGrpcSdkPluginCallback();
-                GrpcUnityclass = new AndroidJavaObject(GRPC_SDK_UNITY_BRIDGE, activityContext, androidGrpcSdkPluginCallback);
+                grpcUnityBridge = new AndroidJavaObject(GRPC_SDK_UNITY_BRIDGE, activityContext, androidGrpcSdkPluginCallback);
             }
         }
 
         public static void GetNextReleaseInfo(string host, string port, string channel, string currentVersion) {
             // On other platforms the request is dropped, so OnReceiveReleaseInfo never fires.
             if(Application.platform == RuntimePlatform.Android){
-                GrpcUnityclass.Call("GetNextReleaseInfo", host, port, channel, currentVersion);
+                grpcUnityBridge.Call("GetNextReleaseInfo", host, port, channel, currentVersion);
             }
         }
     }
