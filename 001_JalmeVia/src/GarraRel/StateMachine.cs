@@ -392,7 +392,7 @@ namespace GarraRel
         {
             if (mCurrentStates.Count > 0)
             {
-                m_StateMap[mCurrentStates[mCurrentStates.Count - 1]].Invoke((int)aAction);
+                GetTopState().Invoke((int)aAction);
             }
         }
 
